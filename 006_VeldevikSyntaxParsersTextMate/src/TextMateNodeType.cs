@@ -1,0 +1,9 @@
+namespace Veldevik.Syntax.Parsers.TextMate
+{
+    public enum TextMateNodeType
+    {
+        Unit,
+        Folding,
+        Indent
+    }
+}
