@@ -1,0 +1,4 @@
+namespace Veldevik.Common.Collections
+{
+    // The collection helpers' namespace; the licence files import it.
+}
