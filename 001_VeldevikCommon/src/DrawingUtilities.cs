@@ -59,5 +59,28 @@ namespace Veldevik.Common
         {
             return image != null && Image.IsAlphaPixelFormat(image.PixelFormat);
         }
+
+        /// <summary>
+        /// Fills a border of the given width along the inner edges of the rectangle.
+        /// </summary>
+        public static void DrawBorderWithBrush(Graphics g, Brush brush, Rectangle rect, int width)
+        {
+            g.FillRectangle(brush, rect.Left, rect.Top, rect.Width, width);
+            g.FillRectangle(brush, rect.Left, rect.Bottom - width, rect.Width, width);
+            g.FillRectangle(brush, rect.Left, rect.Top + width, width, rect.Height - (2 * width));
+            g.FillRectangle(brush, rect.Right - width, rect.Top + width, width, rect.Height - (2 * width));
+        }
+
+        /// <summary>
+        /// Fills a triangle pointing down in the middle of the rectangle: size + 1 rows, the first
+        /// 2 * size + 1 pixels wide, each next one 2 pixels narrower.
+        /// </summary>
+        public static void DrawTriangleDown(Graphics g, Brush brush, Rectangle rect, int size)
+        {
+            int centerX = rect.Left + (rect.Width / 2);
+            int top = rect.Top + ((rect.Height - (size + 1)) / 2);
+            for (int i = 0; i <= size; i++)
+                g.FillRectangle(brush, centerX - (size - i), top + i, (2 * (size - i)) + 1, 1);
+        }
     }
 }

@@ -187,8 +187,8 @@ namespace Veldevik.Editor
             /// Rates the annotation for sorting the Z-order of painted annotations - to determine which
             /// annotations should be painted atop the other ones.
             /// </summary>
-            /// <returns>A greater value indicates a more important annotation, which should be painted later
-            /// and possibly overlap other annotations.</returns>
+            /// <returns>A smaller value indicates a more important annotation, which is painted later
+            /// and possibly overlaps other annotations.</returns>
             protected virtual int RateAnnotationTypeForSoringByZOrder(ScrollBarAnnotationType type)
             {
                 switch (type)

@@ -149,8 +149,8 @@ namespace Veldevik.Editor
             return edit!.Source!.ModifiedLineRegions.Select(x =>
             {
                 var type = x.Saved ?
-                    ScrollBarAnnotationType.ChangeSaved :
-                    ScrollBarAnnotationType.ChangeUnsaved;
+                    ScrollBarAnnotationType.SavedChange :
+                    ScrollBarAnnotationType.UnsavedChange;
                 var line1 = GetDisplayLine(x.StartLineIndex);
                 var line2 = GetDisplayLine(x.StartLineIndex + x.LineCount);
                 var length = Math.Max(line2 - line1, 1);

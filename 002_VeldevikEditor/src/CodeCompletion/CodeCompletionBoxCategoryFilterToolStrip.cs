@@ -30,6 +30,7 @@ namespace Veldevik.Editor.CodeCompletion
         static private Image? defaultImage;
         private AlphaImageList? categoryAlphaImages;
         private readonly Func<CodeCompletionBoxPainter> getPainter;
+        private bool settingSelection;
 
         #region events
 
@@ -82,8 +83,10 @@ namespace Veldevik.Editor.CodeCompletion
             {
                 var selection = new HashSet<CodeCompletionCategory>(value ?? Enumerable.Empty<CodeCompletionCategory>());
 
+                settingSelection = true;
                 foreach (var button in Items.Cast<ToolStripButton>())
                     button.Checked = selection.Contains(GetButtonCategory(button));
+                settingSelection = false;
             }
         }
 
@@ -149,7 +152,7 @@ namespace Veldevik.Editor.CodeCompletion
                 button.Image = directImage;
             else if (category.ImageIndex != null)
             {
-                if (CategoryAlphaImages != null && category.ImageIndex.Value < CategoryAlphaImages.Images.Count)
+                if (CategoryAlphaImages != null && category.ImageIndex.Value >= 0 && category.ImageIndex.Value < CategoryAlphaImages.Images.Count)
                     button.Image = CategoryAlphaImages.Images[category.ImageIndex.Value];
                 else
                     button.ImageIndex = category.ImageIndex.Value;
@@ -162,6 +165,10 @@ namespace Veldevik.Editor.CodeCompletion
             return button;
         }
 
-        private void Button_CheckedChanged(object sender, EventArgs e) => OnSelectedCategoryFiltersChanged();
+        private void Button_CheckedChanged(object sender, EventArgs e)
+        {
+            if (!settingSelection)
+                OnSelectedCategoryFiltersChanged();
+        }
     }
 }

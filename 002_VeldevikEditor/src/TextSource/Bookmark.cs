@@ -370,7 +370,7 @@ namespace Veldevik.Editor.TextSource
 		/// </summary>
 		public bool ShouldSerializeGroup()
 		{
-			return (group != -1);
+			return (group != 0);
 		}
 
 		/// <summary>

@@ -46,7 +46,7 @@ namespace Veldevik.Editor.CodeCompletion.Painting
                     return ControlState.Pressed;
 
                 if (b.Selected)
-                    return ControlState.Mouse;
+                    return ControlState.Hovered;
 
                 return ControlState.Enabled;
             }

@@ -114,7 +114,7 @@ namespace Veldevik.Editor.CodeCompletion.Painting
             var b =
                 CodeCompletionBoxPainterBrush.CategoryFilterToolbarBackground;
 
-            if ((controlState & ControlState.Mouse) != ControlState.DefaultState)
+            if ((controlState & ControlState.Hovered) != ControlState.DefaultState)
                 b =
                     CodeCompletionBoxPainterBrush.CategoryFilterButtonHovered;
             else

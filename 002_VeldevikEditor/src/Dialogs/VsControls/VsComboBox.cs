@@ -1161,7 +1161,7 @@ namespace Veldevik.Editor.Dialogs.VsControls
                 result |= ControlState.Pressed;
 
             if (isHovered)
-                result |= ControlState.Hot;
+                result |= ControlState.Hovered;
 
             if (textBox.Focused || comboBox.Focused)
             {

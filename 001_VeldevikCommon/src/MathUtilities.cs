@@ -1,0 +1,16 @@
+namespace Veldevik.Common
+{
+    /// <summary>
+    /// Small arithmetic helpers.
+    /// </summary>
+    public static class MathUtilities
+    {
+        /// <summary>
+        /// Gets a boolean value that indicates whether the value is even.
+        /// </summary>
+        public static bool IsEven(int value)
+        {
+            return (value & 1) == 0;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Veldevik.Editor
+{
+    /// <summary>
+    /// Part being drawn in custom drawing; see <see cref="CustomDrawEventArgs.DrawState"/>.
+    /// </summary>
+    public enum DrawState
+    {
+    }
+}

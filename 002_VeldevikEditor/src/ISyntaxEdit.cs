@@ -1,0 +1,63 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using Veldevik.Editor.TextSource;
+
+namespace Veldevik.Editor
+{
+    /// <summary>
+    /// Represents the editor control as its parts (scroll-bar annotations, key lists, printing) see it.
+    /// </summary>
+    public interface ISyntaxEdit
+    {
+        /// <summary>
+        /// Gets the scrolling settings and scroll bars.
+        /// </summary>
+        IScrolling Scrolling { get; }
+
+        /// <summary>
+        /// Gets the lines as they are displayed.
+        /// </summary>
+        IDisplayLines DisplayLines { get; }
+
+        /// <summary>
+        /// Gets the count of lines that fit in the client area.
+        /// </summary>
+        int LinesInHeight { get; }
+
+        /// <summary>
+        /// Gets the styles that lines can be highlighted with.
+        /// </summary>
+        IList<ILineStyle> LineStyles { get; }
+
+        /// <summary>
+        /// Gets the gutter.
+        /// </summary>
+        IGutter Gutter { get; }
+
+        /// <summary>
+        /// Gets the colors of syntax errors, or null for the defaults.
+        /// </summary>
+        ISyntaxPaint? SyntaxPaint { get; }
+
+        /// <summary>
+        /// Gets the text source shown by the editor.
+        /// </summary>
+        ITextSource? Source { get; }
+
+        /// <summary>
+        /// Gets the caret position (X is the char, Y the line).
+        /// </summary>
+        Point Position { get; }
+
+        /// <summary>
+        /// Occurs when <see cref="Source"/> has changed.
+        /// </summary>
+        event EventHandler<SourceChangedEventArgs> SourceChanged;
+
+        /// <summary>
+        /// Repaints the editor.
+        /// </summary>
+        void Refresh();
+    }
+}
