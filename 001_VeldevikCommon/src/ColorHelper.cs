@@ -22,5 +22,13 @@ namespace Veldevik.Common
         {
             return (0.299 * color.R + 0.587 * color.G + 0.114 * color.B) < 128;
         }
+
+        /// <summary>
+        /// Gets the HTML form of a colour: its known name, or #RRGGBB.
+        /// </summary>
+        public static string ColorToHtml(this Color color)
+        {
+            return ColorTranslator.ToHtml(color);
+        }
     }
 }
