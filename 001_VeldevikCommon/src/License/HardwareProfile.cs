@@ -12,12 +12,19 @@ namespace Veldevik.Common.License
         {
             get
             {
+                try
+                {
                 String drive = Environment.SystemDirectory.Substring(0, 2);
 
                 ManagementObject disk = new ManagementObject(
                     "Win32_LogicalDisk.DeviceID=\"" + drive + "\"");
 
                 return disk.GetPropertyValue("VolumeSerialNumber").ToString();
+                }
+                catch
+                {
+                    return String.Empty;
+                }
             }
         }
 
@@ -28,7 +35,7 @@ namespace Veldevik.Common.License
                 try
                 {
                     ManagementObjectSearcher searcher =
-                        new ManagementObjectSearcher("SELECT * FROM Win32_baseboard");
+                        new ManagementObjectSearcher("SELECT * FROM Win32_Processor");
                     ManagementObjectCollection collection = searcher.Get();
 
                     foreach (ManagementObject obj in collection)
