@@ -167,7 +167,7 @@ namespace Veldevik.Editor
         private IEnumerable<ScrollBarAnnotation> GetErrors()
         {
             var errors = edit!.Source!.SyntaxErrors.Where(
-                x => x.ErrorType != SyntaxErrorType.Ignore);
+                x => x.ErrorType != SyntaxErrorType.Hidden);
             if (EditConsts.MaxScrollBarAnnotationsErrorsCount > 0)
                 errors = errors.Take(EditConsts.MaxScrollBarAnnotationsErrorsCount);
 
@@ -179,7 +179,7 @@ namespace Veldevik.Editor
         {
             switch (errorType)
             {
-                case SyntaxErrorType.Syntax:
+                case SyntaxErrorType.Error:
                     return ScrollBarAnnotationType.SyntaxError;
                 case SyntaxErrorType.Warning:
                     return ScrollBarAnnotationType.SyntaxWarning;
