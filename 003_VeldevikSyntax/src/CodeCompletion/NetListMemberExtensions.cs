@@ -8,7 +8,7 @@ namespace Veldevik.Syntax.CodeCompletion
     /// <summary>
     /// Extensions for <see cref="ListMember"/> class.
     /// </summary>
-    internal static class NetListMemberExtensions
+    public static class NetListMemberExtensions
     {
         /// <summary>
         /// Represents the HTML format string used to apply color to text.

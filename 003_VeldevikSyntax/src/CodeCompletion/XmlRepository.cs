@@ -30,6 +30,7 @@ namespace Veldevik.Syntax.CodeCompletion
         public bool AutoCompleteClosingTags { get; set; } = true;
 
         private ICodeSnippetsProvider codeSnippets;
+        private string codeSnippetsLanguage;
         private System.Xml.Schema.XmlSchema schema;
         private IDisposable internalImages;
         private IDisposable internalImagesHighDpi;
@@ -94,9 +95,10 @@ namespace Veldevik.Syntax.CodeCompletion
         /// </summary>
         public override ICodeSnippetsProvider GetCodeSnippets(string language)
         {
-            if (codeSnippets != null)
+            if (codeSnippets != null && codeSnippetsLanguage == language)
                 return codeSnippets;
             codeSnippets = new CodeSnippets();
+            codeSnippetsLanguage = language;
 
             var manager = new ResourceManager(typeof(XmlParserWithSchema));
             var docs = manager.GetObject($"CodeSnippets.{language}") as string;

@@ -109,7 +109,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
         /// <summary>
         /// Previous state. Set on entering a comment state.
         /// </summary>
-        private int prevState = 0;
+        private int prevState = -1;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="CssParser"/> class.
@@ -122,6 +122,8 @@ namespace Veldevik.Syntax.Parsers.Advanced
         public override void ReparseText()
         {
             this.Reset();
+            this.nestingLevel = 0;
+            this.prevState = -1;
 
             this.MoveNext();
 
@@ -421,8 +423,6 @@ namespace Veldevik.Syntax.Parsers.Advanced
                 {
                     if (bodyRequired)
                         result = false;
-                    else
-                        result = true;
                 }
             }
             finally
@@ -645,7 +645,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
 
                             while (!this.Eof)
                             {
-                                if (this.lineIndex > l)
+                                if (this.lineIndex > l || this.Token == (int)CssLexerToken.Close_brace)
                                 {
                                     break;
                                 }
@@ -656,7 +656,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
                                     break;
                                 }
 
-                                valBuffer += this.TokenString;
+                                valBuffer = this.source.Substring(value.Position.X, this.CurrentPosition.X - value.Position.X);
                                 this.MoveNext();
                             }
 
@@ -948,6 +948,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
             }
 
             commentNode.Range.EndPoint = endPos;
+            this.AddNode(commentNode);
 
             return true;
         }
@@ -993,7 +994,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
             {
                 case '{':
                     result = CssLexerToken.Open_brace;
-                    this.nestingLevel++;
+                    this.nestingLevel = this.State == this.stateNormal ? 1 : this.nestingLevel + 1;
                     if (this.State == this.stateNormal)
                         this.State = this.stateProperty;
                     break;
@@ -1081,7 +1082,8 @@ namespace Veldevik.Syntax.Parsers.Advanced
         protected virtual int LexCommentEnd()
         {
             var len = this.source.Length;
-            this.prevState = this.prevState == this.stateNormal ? this.State : this.prevState;
+            if (this.prevState < 0)
+                this.prevState = this.State != this.stateComment ? this.State : (this.nestingLevel > 0 ? this.stateProperty : this.stateNormal);
 
             while (this.currentPos < len)
             {
@@ -1092,7 +1094,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
                     if (this.currentPos < len && this.source[this.currentPos] == '/')
                     {
                         this.State = this.prevState;
-                        this.prevState = this.stateNormal;
+                        this.prevState = -1;
                         this.currentPos++;
                         return (int)CssLexerToken.Comment;
                     }
@@ -1290,6 +1292,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
             this.RegisterLexerProc(this.statePropertyValue, 'A', 'Z', this.lexPropertyValueProc);
             this.RegisterLexerProc(this.statePropertyValue, '_', this.lexPropertyValueProc);
             this.RegisterLexerProc(this.statePropertyValue, new char[] { '"', '\'' }, this.lexStringProc);
+            this.RegisterLexerProc(this.statePropertyValue, new char[] { '#', '%', '-', '+', '(', ')', '!', '*', '=' }, this.lexPropertyValueProc);
             this.RegisterLexerProc(this.statePropertyValue, 'a', 'z', this.lexPropertyValueProc);
             this.RegisterLexerProc(this.statePropertyValue, '0', '9', this.lexPropertyValueProc);
             this.RegisterLexerProc(this.statePropertyValue, '/', this.lexCommentProc);

@@ -30,6 +30,11 @@ namespace Veldevik.Syntax.Parsers.Advanced
             return new XmlRepository(CaseSensitive, SyntaxTree);
         }
 
+        protected override void InitLanguage()
+        {
+            Scheme.FileType = "xml";
+        }
+
         public override void ResetOptions()
         {
             Options = SyntaxConsts.DefaultXmlWithSchemaOptions;
