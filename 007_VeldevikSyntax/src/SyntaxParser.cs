@@ -151,6 +151,11 @@ namespace Veldevik.Syntax
         public void Notify(EventArgs e) => notifyHandler?.Invoke(this, e);
 
         /// <summary>
+        /// Tells the notifiers that the styles changed, so all lines are coloured again.
+        /// </summary>
+        public void Update() => Notify(new SyntaxParserEventArgs(false, true, 0, int.MaxValue));
+
+        /// <summary>
         /// Clears the syntax tree, the folded ranges and the look-ahead and goes to the start of the text.
         /// </summary>
         public override void Reset()
@@ -729,7 +734,7 @@ namespace Veldevik.Syntax
                 if (outline)
                 {
                     string text = child.FindAttribute(SyntaxConsts.OutlineText)?.Value as string ?? "...";
-                    ranges.Add(new OutlineRange(range.StartPoint, range.EndPoint, level, text));
+                    ranges.Add(new OutlineRange(range.StartPoint, range.EndPoint, level, text, (child.Options & SyntaxNodeOptions.CollapsedByDefault) == 0));
                 }
 
                 OutlineNode(child, ranges, outline ? level + 1 : level);
