@@ -46,7 +46,7 @@ namespace Veldevik.Syntax.Lexer
     {
         public LexScheme()
         {
-            Styles = new LexStyles(this);
+            Styles = new LexStyles();
         }
 
         public string FileType { get; set; } = string.Empty;
@@ -59,13 +59,6 @@ namespace Veldevik.Syntax.Lexer
     /// </summary>
     public class LexStyles : System.Collections.ObjectModel.Collection<LexStyle>
     {
-        private readonly ILexScheme scheme;
-
-        public LexStyles(ILexScheme scheme)
-        {
-            this.scheme = scheme;
-        }
-
         protected override void InsertItem(int index, LexStyle item)
         {
             base.InsertItem(index, item);
