@@ -58,7 +58,10 @@ namespace Veldevik.Syntax.Parsers.TextMate
             foreach (string line in code)
             {
                 string lineToScan = line.Replace("$0", string.Empty);
-                string pattern = @"(\$\{[0-9]+:)([A-Za-z]+)(\})";
+
+                // Variables such as $TM_SELECTED_TEXT have no value here and are dropped.
+                lineToScan = Regex.Replace(lineToScan, @"\$(TM_[A-Z_]+|\{TM_[A-Z_]+(:[^${}]*)?\})", string.Empty);
+                string pattern = @"(\$\{[0-9]+:)([A-Za-z_][A-Za-z0-9_]*)(\})";
 
                 Regex regex = new(
                     pattern,
@@ -97,6 +100,12 @@ namespace Veldevik.Syntax.Parsers.TextMate
                 }
 
                 lineToScan = Regex.Replace(lineToScan, pattern, $"{DelimStr}$2{DelimStr}");
+
+                // Tab stops without a name ($1, ${1}, ${1:}) are dropped, other default texts stay as
+                // plain text, and an escaped dollar becomes the doubled delimiter.
+                lineToScan = Regex.Replace(lineToScan, @"\$\{[0-9]+:?\}|\$[0-9]+", string.Empty);
+                lineToScan = Regex.Replace(lineToScan, @"\$\{[0-9]+:([^${}]*)\}", "$1");
+                lineToScan = lineToScan.Replace(@"\$", DelimStr + DelimStr);
                 lineToScan = lineToScan.Replace(DelimStr, "$");
 
                 sb.AppendLine(lineToScan);

@@ -1,7 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text.Json;
 using Veldevik.Syntax.Lexer;
 using TextMateSharp.Grammars;
 using TextMateSharp.Internal.Themes.Reader;
@@ -78,7 +78,8 @@ namespace Veldevik.Syntax.Parsers.TextMate
         /// <param name="themeName">The theme name.</param>
         public void LoadTheme(ThemeName themeName)
         {
-            RegistryOptions registryOptions = new(themeName);
+            RegistryOptions registryOptions = new((TextMateSharp.Grammars.ThemeName)Enum.Parse(
+                typeof(TextMateSharp.Grammars.ThemeName), themeName.ToString()));
             Registry registry = new(registryOptions);
             theme = registry.GetTheme();
             rawTheme = registryOptions.GetDefaultTheme();
@@ -91,7 +92,7 @@ namespace Veldevik.Syntax.Parsers.TextMate
         /// <param name="extension">The language file extension to load.</param>
         public void LoadGrammar(string extension)
         {
-            RegistryOptions options = new(ThemeName.Dark);
+            RegistryOptions options = new(TextMateSharp.Grammars.ThemeName.Dark);
             Registry registry = new(options);
 
             Language? language = options.GetLanguageByExtension(extension);
@@ -133,10 +134,10 @@ namespace Veldevik.Syntax.Parsers.TextMate
                         Path.GetDirectoryName(path)!,
                         g.Path!);
 
-                    RegistryOptions options = new(ThemeName.Dark);
+                    RegistryOptions options = new(TextMateSharp.Grammars.ThemeName.Dark);
                     Registry registry = new(options);
 
-                    grammar = registry.LoadGrammarFromPathSync(grammarPath);
+                    grammar = registry.LoadGrammarFromPathSync(grammarPath, 0, new Dictionary<string, int>());
                 }
             }
 
@@ -144,6 +145,7 @@ namespace Veldevik.Syntax.Parsers.TextMate
             {
                 this.grammar = grammar;
                 this.grammarDefinition = grammarDefinition;
+                this.language = grammarDefinition.Contributes.Languages?.FirstOrDefault();
                 return true;
             }
 
@@ -166,7 +168,7 @@ namespace Veldevik.Syntax.Parsers.TextMate
                     FileAccess.Read,
                     FileShare.ReadWrite))
                 {
-                    return LoadThemeFromStream(fs, options);
+                    return LoadThemeFromStream(fs, options ?? new ThemeLocator(path));
                 }
             }
             catch
@@ -185,7 +187,7 @@ namespace Veldevik.Syntax.Parsers.TextMate
         {
             try
             {
-                options ??= new RegistryOptions(ThemeName.DarkPlus);
+                options ??= new RegistryOptions(TextMateSharp.Grammars.ThemeName.DarkPlus);
                 using (var reader = new StreamReader(stream))
                 {
                     rawTheme = ThemeReader.ReadThemeSync(reader);
@@ -218,14 +220,7 @@ namespace Veldevik.Syntax.Parsers.TextMate
                 FileAccess.Read,
                 FileShare.ReadWrite))
             {
-                GrammarDefinition? grammarDefinition =
-                    JsonSerializer.Deserialize<GrammarDefinition>(
-                    fs,
-                    new JsonSerializerOptions()
-                    {
-                        AllowTrailingCommas = true,
-                        ReadCommentHandling = JsonCommentHandling.Skip,
-                    });
+                GrammarDefinition? grammarDefinition = GrammarDefinition.Parse(fs);
 
                 Language? language = grammarDefinition?.Contributes?.Languages?.FirstOrDefault();
 
@@ -265,20 +260,7 @@ namespace Veldevik.Syntax.Parsers.TextMate
             if (!File.Exists(path))
                 return null;
 
-            using (Stream fs = new FileStream(
-                path,
-                FileMode.Open,
-                FileAccess.Read,
-                FileShare.ReadWrite))
-            {
-                return JsonSerializer.Deserialize<LanguageConfiguration>(
-                    fs,
-                    new JsonSerializerOptions()
-                    {
-                        AllowTrailingCommas = true,
-                        ReadCommentHandling = JsonCommentHandling.Skip,
-                    });
-            }
+            return LanguageConfiguration.LoadFromLocal(path);
         }
 
         /// <summary>
@@ -292,20 +274,7 @@ namespace Veldevik.Syntax.Parsers.TextMate
             if (!File.Exists(path))
                 return null;
 
-            using (Stream fs = new FileStream(
-                path,
-                FileMode.Open,
-                FileAccess.Read,
-                FileShare.ReadWrite))
-            {
-                return JsonSerializer.Deserialize<LanguageSnippets>(
-                    fs,
-                    new JsonSerializerOptions()
-                    {
-                        AllowTrailingCommas = true,
-                        ReadCommentHandling = JsonCommentHandling.Skip,
-                    });
-            }
+            return LanguageSnippets.LoadFromLocal(path);
         }
     }
 }

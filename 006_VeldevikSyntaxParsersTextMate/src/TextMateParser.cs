@@ -825,8 +825,8 @@ namespace Veldevik.Syntax.Parsers.TextMate
 
             if (bracePairs.ContainsKey(ch))
             {
-                // The inserted text is a space, the caret marker and the matching closing char.
-                caretAndSelect = " " + SyntaxConsts.DefaultCaretAndSelectSymbol.ToString() + bracePairs[ch].ToString();
+                // The inserted text is the caret marker and the matching closing char.
+                caretAndSelect = SyntaxConsts.DefaultCaretAndSelectSymbol.ToString() + bracePairs[ch].ToString();
             }
 
             if (!string.IsNullOrEmpty(caretAndSelect))
@@ -987,7 +987,11 @@ namespace Veldevik.Syntax.Parsers.TextMate
 
         protected virtual void OnLanguageChanged()
         {
-            UpdateGrammarByLanguage();
+            // Without a language, the grammar comes from the file name again.
+            if (language == TextMateLanguage.None)
+                UpdateGrammar();
+            else
+                UpdateGrammarByLanguage();
         }
 
         /// <summary>

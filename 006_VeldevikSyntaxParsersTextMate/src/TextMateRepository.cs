@@ -72,7 +72,7 @@ namespace Veldevik.Syntax.Parsers.TextMate
                 members.Add(m);
 
                 var x = position.X;
-                while (x > 0 && x <= text.Length && char.IsLetterOrDigit(text[x - 1]))
+                while (x > 0 && x <= text.Length && (char.IsLetterOrDigit(text[x - 1]) || text[x - 1] == '_'))
                 {
                     x--;
                 }
