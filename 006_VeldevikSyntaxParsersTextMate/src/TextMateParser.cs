@@ -192,6 +192,8 @@ namespace Veldevik.Syntax.Parsers.TextMate
                 case CodeCompletionType.CompleteWord:
                 case CodeCompletionType.AutoCompleteBraces:
                 case CodeCompletionType.ListWord:
+                case CodeCompletionType.ListMembers:
+                case CodeCompletionType.ListMembersNoDot:
                 {
                     var repo = CompletionRepository as ITextMateRepository;
                     repo.CodeCompletion(e, text, position, validTokens);
@@ -722,12 +724,14 @@ namespace Veldevik.Syntax.Parsers.TextMate
                 if (!string.IsNullOrEmpty(rule.name))
                 {
                     ruleName = rule.name;
-                    return true;
+                    break;
                 }
             }
 
             // Scopes are checked in order. A comment, punctuation, string or preprocessor scope
-            // rejects the token. Otherwise the last scope becomes the rule name.
+            // rejects the token, also under a named rule. Otherwise, without a rule name, the last
+            // scope becomes the rule name.
+            string namedRule = ruleName;
             foreach (var scope in scopes)
             {
                 if (scope.Contains("comment"))
@@ -742,7 +746,8 @@ namespace Veldevik.Syntax.Parsers.TextMate
                 if (scope.Contains("preprocessor"))
                     return false;
 
-                ruleName = scope;
+                if (namedRule == string.Empty)
+                    ruleName = scope;
             }
 
             return !string.IsNullOrEmpty(ruleName);

@@ -51,6 +51,7 @@ namespace Veldevik.Syntax.Parsers.TextMate
                 case CodeCompletionType.ListMembers:
                 case CodeCompletionType.CompleteWord:
                 case CodeCompletionType.ListMembersNoDot:
+                case CodeCompletionType.ListWord:
                     ListMembers(e, text, position, tokens);
                     break;
             }

@@ -216,12 +216,12 @@ namespace Veldevik.Syntax
         private int updateCount;
 
         /// <summary>
-        /// Starts an update: the list is cleared for the new ranges.
+        /// Starts an update. The list is cleared by <see cref="SyntaxParser.Reset()"/>, so that several passes
+        /// (folding markers, then indentation) add to the same ranges.
         /// </summary>
         public void BeginUpdate()
         {
-            if (updateCount++ == 0)
-                Clear();
+            updateCount++;
         }
 
         public void EndUpdate()
