@@ -26,6 +26,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn
             Project = project;
             Action = action;
             Diagnostics = diagnostics;
+            PrimaryDiagnostic = System.Linq.Enumerable.FirstOrDefault(diagnostics);
         }
 
         /// <summary>

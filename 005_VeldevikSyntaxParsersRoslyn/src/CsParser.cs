@@ -22,7 +22,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn
         /// Initializes a new instance of the <see cref="CsParser"/> class. .
         /// </summary>
         public CsParser()
-            : this(CodeCompletion.CsSolution.DefaultSolution)
+            : this(Roslyn.CodeCompletion.CsSolution.DefaultSolution)
         {
         }
 

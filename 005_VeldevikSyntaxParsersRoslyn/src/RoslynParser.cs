@@ -392,7 +392,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn
             public SpanResolver(SourceText text)
             {
                 foreach (var line in text.Lines)
-                    lines.Add(new LineSpan(line.LineNumber, line.Start, line.End + 2));
+                    lines.Add(new LineSpan(line.LineNumber, line.Start, line.EndIncludingLineBreak));
             }
 
             /// <summary>
@@ -1289,7 +1289,8 @@ namespace Veldevik.Syntax.Parsers.Roslyn
         /// <inheritdoc />
         public override void OnTextChanged(ITextUndo operation)
         {
-            SourceTextContainer.OnTextChanged(this, operation);
+            if (!SourceTextContainer.OnTextChanged(this, operation))
+                SetSourceText(Strings);
         }
 
         /// <inheritdoc />
@@ -1662,7 +1663,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn
                         return;
                 }
 
-                if (startPos.X < 0 || startPos.X < 0)
+                if (startPos.X < 0 || startPos.Y < 0)
                     startPos = position;
                 bool hasRefactors = await Repository.HasCodeRefactorsAsync(
                     startPos, endPos, allDocuments, cancellationToken);

@@ -26,7 +26,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn
         public bool Changed
         {
             get => changed;
-            set => changed = true;
+            set => changed = value;
         }
 
         /// <summary>
@@ -62,7 +62,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn
             if (operation.Start + operation.Len > currentText.Length)
                 return false;
 
-            var change = new TextChangeRange(span, operation.Text == null ? operation.Len : 0);
+            var change = new TextChangeRange(span, operation.Text?.Length ?? 0);
 
             currentText = currentText.WithChanges(new TextChange(span,
                 operation.Text != null ? operation.Text : string.Empty));

@@ -38,7 +38,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn
         public override int GetHashCode()
         {
             return ListExtension.CombineHash(
-                baseDirectory.GetHashCode(),
+                System.StringComparer.OrdinalIgnoreCase.GetHashCode(baseDirectory ?? string.Empty),
                 searchPaths.GetHashValues());
         }
 

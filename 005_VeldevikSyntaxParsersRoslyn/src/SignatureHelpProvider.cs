@@ -245,7 +245,8 @@ namespace Veldevik.Syntax.Parsers.Roslyn
                 var constructor = triggerInfoType!.GetConstructors(flags).Single();
                 return constructor.Invoke(new object[]
                 {
-                    triggerInfo.TriggerReason, triggerInfo.TriggerCharacter
+                    Enum.ToObject(constructor.GetParameters()[0].ParameterType, (int)triggerInfo.TriggerReason),
+                    triggerInfo.TriggerCharacter
                 });
             }
 

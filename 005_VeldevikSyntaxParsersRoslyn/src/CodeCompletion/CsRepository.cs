@@ -460,7 +460,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
                     if (sym != null && node.Parent.IsKind(SyntaxKind.SwitchStatement))
                     {
                         var typeSym = sym.Type as INamedTypeSymbol;
-                        if (typeSym != null)
+                        if (typeSym != null && typeSym.TypeKind == TypeKind.Enum)
                         {
                             var symTypeName = typeSym.ToMinimalDisplayString(model, pos);
                             foreach (var m in typeSym.MemberNames)
@@ -1021,7 +1021,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
                     token.IsKind(SyntaxKind.ColonToken))
             {
                 SyntaxTriviaList list = token.TrailingTrivia;
-                if (list.ToString().Contains("\r\n"))
+                if (list.ToString().Contains("\n"))
                 {
                     if (list.Span.Start < pos && !(list.Span.End < pos))
                     {

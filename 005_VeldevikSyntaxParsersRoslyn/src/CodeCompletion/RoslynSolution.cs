@@ -329,7 +329,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
             {
                 var main = projectId != null ? solution.GetProject(projectId) : null;
                 if (main != null)
-                    foreach (var project in solution.Projects.OrderBy(p => p == main))
+                    foreach (var project in solution.Projects.OrderByDescending(p => p == main))
                     {
                         // SingleOrDefault throws if one project holds two documents whose names
                         // match case-insensitively.

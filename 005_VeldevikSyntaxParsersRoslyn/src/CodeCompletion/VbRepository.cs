@@ -146,6 +146,8 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
                     break;
                 case SyntaxKind.SimpleDoLoopBlock:
                 case SyntaxKind.DoWhileLoopBlock:
+                case SyntaxKind.DoUntilLoopBlock:
+                case SyntaxKind.DoLoopWhileBlock:
                 case SyntaxKind.DoLoopUntilBlock:
                     var doLoopBlockSyntax = node as DoLoopBlockSyntax;
                     if (!doLoopBlockSyntax.DoStatement.IsMissing)
@@ -334,6 +336,9 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
                         return false;
                     var accessorBlockSyntax = node as AccessorBlockSyntax;
                     return accessorBlockSyntax != null && !accessorBlockSyntax.EndBlockStatement.IsMissing;
+                case SyntaxKind.SimpleDoLoopBlock:
+                case SyntaxKind.DoWhileLoopBlock:
+                case SyntaxKind.DoUntilLoopBlock:
                 case SyntaxKind.DoLoopWhileBlock:
                 case SyntaxKind.DoLoopUntilBlock:
                     if (!ParserConsts.StatementsGuideLines)
@@ -1340,7 +1345,6 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
                 case "BC30185":
                     code += @"End Enum";
                     break;
-                case "BC30195":
                 case "BC30624":
                     code += @"End Structure";
                     break;

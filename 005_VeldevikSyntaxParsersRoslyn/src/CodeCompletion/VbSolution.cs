@@ -398,7 +398,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
                 this.solution = solution;
                 sourceResolver = new ScriptSourceFileResolver(
                     solution,
-                    solution.ScriptSearchPaths);
+                    solution.ScriptSearchPaths, null);
             }
 
             public bool IsFileReferenced(SyntaxNode node, string fileName)
