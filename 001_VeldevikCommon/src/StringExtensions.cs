@@ -37,6 +37,18 @@ namespace Veldevik.Common
             return text?.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\"", "&quot;");
         }
 
+        /// <summary>
+        /// Removes the given prefix, repeated, from the start of the text.
+        /// </summary>
+        public static string TrimStart(this string text, string prefix)
+        {
+            if (string.IsNullOrEmpty(prefix))
+                return text;
+            while (text.StartsWith(prefix, StringComparison.Ordinal))
+                text = text.Substring(prefix.Length);
+            return text;
+        }
+
         private static bool IsWordChar(char ch) => char.IsLetterOrDigit(ch) || ch == '_';
     }
 }

@@ -91,7 +91,7 @@ namespace Veldevik.Syntax
     /// Represents a node of the syntax tree.
     /// </summary>
     [Serializable]
-    public class SyntaxNode : ISyntaxNode
+    internal class SyntaxNode : ISyntaxNode
     {
         private SyntaxNodes childList;
         private SyntaxAttributes attributeList;

@@ -28,7 +28,7 @@ namespace Veldevik.Syntax
     /// <summary>
     /// Represents the tree of syntax nodes built by a parser.
     /// </summary>
-    public class SyntaxTree : ISyntaxTree
+    internal class SyntaxTree : ISyntaxTree
     {
         private readonly Stack<ISyntaxNode> stack = new Stack<ISyntaxNode>();
 

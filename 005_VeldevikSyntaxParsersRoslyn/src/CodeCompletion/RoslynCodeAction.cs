@@ -41,7 +41,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
 
         /// <inheritdoc/>
         public IEnumerable<ICodeRefactor> Children =>
-            Action.NestedCodeActions.Select(x => new RoslynCodeAction(repository, x)).ToList();
+            Action.NestedActions.Select(x => new RoslynCodeAction(repository, x)).ToList();
 
         /// <summary>
         /// Applies the action: other documents of the solution are changed in place, the changes of the
@@ -53,7 +53,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
         {
             var result = await repository.ApplyCodeActionAsync(Action, cancellationToken).ConfigureAwait(false);
             if (result.Count > 0)
-                (repository.Owner as SyntaxParser)?.Notify(new TextChangesEventArgs(result));
+                repository.Owner?.Notify(new TextChangesEventArgs(result));
             return result;
         }
     }

@@ -24,22 +24,6 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
     /// </summary>
     public class RoslynRepository : CodeCompletionRepository, IRoslynRepository
     {
-        private static readonly string[] CompletionTags =
-        {
-            WellKnownTags.EnumMember, WellKnownTags.Namespace, WellKnownTags.Class, WellKnownTags.Constant,
-            WellKnownTags.Delegate, WellKnownTags.Enum, WellKnownTags.Event, WellKnownTags.Field,
-            WellKnownTags.Interface, WellKnownTags.Method, WellKnownTags.Property, WellKnownTags.Structure,
-            WellKnownTags.Local, WellKnownTags.Keyword, WellKnownTags.Snippet,
-        };
-
-        private static readonly int[] CompletionImages =
-        {
-            ParserConsts.EnumMemberIndex, ParserConsts.NamespaceIndex, ParserConsts.ClassIndex, ParserConsts.ConstIndex,
-            ParserConsts.DelegateIndex, ParserConsts.EnumIndex, ParserConsts.EventIndex, ParserConsts.FieldIndex,
-            ParserConsts.InterfaceIndex, ParserConsts.MethodIndex, ParserConsts.PropertyIndex, ParserConsts.StructIndex,
-            ParserConsts.LocalIndex, ParserConsts.KeywordIndex, ParserConsts.SnippetIndex,
-        };
-
         private static int untitledCount;
 
         private readonly ISyntaxParser owner;
@@ -70,7 +54,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
         /// <summary>
         /// Gets the parser that owns this repository.
         /// </summary>
-        public ISyntaxParser Owner => owner;
+        public SyntaxParser Owner => owner as SyntaxParser;
 
         /// <summary>
         /// Gets the solution that holds the document.
@@ -508,10 +492,10 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
                 case CodeCompletionType.MethodParameters:
                 case CodeCompletionType.MethodInvocation:
                     e.CompletionType = CodeCompletionType.ParameterInfo;
-                    ParameterInfo(document, text, pos, e, cancellationToken);
+                    FillParameterInfo(document, text, pos, e, cancellationToken);
                     break;
                 case CodeCompletionType.TipInfo:
-                    QuickInfo(document, text, pos, e);
+                    FillQuickInfo(document, text, pos, e);
                     break;
                 default:
                     if (CanProvideCodeCompletion(tree.GetRoot(cancellationToken), pos))
@@ -591,7 +575,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
             var members = new RoslynListMembers();
             foreach (var item in items)
             {
-                if (item.Tags.Contains(WellKnownTags.Snippet) && !HasSnippetMembers(document.Project.Language))
+                if (item.Tags.Contains(Microsoft.CodeAnalysis.Tags.WellKnownTags.Snippet) && !HasSnippetMembers(document.Project.Language))
                     continue;
                 members.Add(new RoslynListMember(item, service, document));
                 if (item == best)
@@ -614,7 +598,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
         /// <param name="pos">The character index.</param>
         /// <param name="e">Code completion arguments.</param>
         /// <param name="cancellationToken">Cancellation token.</param>
-        protected virtual void ParameterInfo(Document document, SourceText text, int pos, CodeCompletionArgs e,
+        protected virtual void FillParameterInfo(Document document, SourceText text, int pos, CodeCompletionArgs e,
             CancellationToken cancellationToken)
         {
             var trigger = new SignatureHelpTriggerInfo
@@ -626,7 +610,24 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
             var items = signatureHelpProvider.GetItems(document, pos, trigger, cancellationToken);
             if (items == null || items.Items.Count == 0)
                 return;
-            var members = new RoslynParameterInfo(items);
+            var members = new ParameterInfo();
+            foreach (var item in items.Items)
+            {
+                var member = (ListMember)members.AddListMember();
+                member.Name = item.ToDisplayString(false, null);
+                member.Description = item.GetDescription();
+                member.CurrentParamIndex = items.ArgumentIndex;
+                member.Parameters = new ParameterMembers();
+                foreach (var parameter in item.Parameters)
+                {
+                    var parameterMember = member.Parameters.AddParameterMember();
+                    parameterMember.Name = parameter.Name;
+                    parameterMember.Text = parameter.ToDisplayString(false, null);
+                    parameterMember.Description = parameter.GetDescription();
+                }
+            }
+
+            members.SelIndex = items.SelectedItemIndex ?? 0;
             e.StartPosition = GetPositionFromPos(text, items.ApplicableSpan.Start);
             e.EndPosition = GetPositionFromPos(text, items.ApplicableSpan.End);
             e.SelIndex = members.SelIndex;
@@ -640,24 +641,22 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
         /// <param name="text">The document text.</param>
         /// <param name="pos">The character index.</param>
         /// <param name="e">Code completion arguments.</param>
-        protected virtual void QuickInfo(Document document, SourceText text, int pos, CodeCompletionArgs e)
+        protected virtual void FillQuickInfo(Document document, SourceText text, int pos, CodeCompletionArgs e)
         {
             var model = document.GetSemanticModelAsync().Result;
             var position = GetPositionFromPos(text, pos);
             var symbol = FindDeclaration(model, position, true);
             if (symbol == null || !FindReferenceToken(model.SyntaxTree, position, out var token, out _))
                 return;
-            var members = new RoslynListMembers();
             var comment = symbol.GetDocumentationComment();
-            var member = new RoslynSpecialListMember(symbol)
+            var members = new QuickInfo(-1)
             {
-                Name = GetQuickInfoName(token.Parent),
-                Description = symbol.ToExtendedDisplayString() +
+                Text = symbol.ToExtendedDisplayString() +
                     (string.IsNullOrEmpty(comment.SummaryText) ? string.Empty : "\r\n" + comment.SummaryText),
             };
-            members.Add(member);
             e.StartPosition = GetPositionFromPos(text, token.SpanStart);
             e.EndPosition = GetPositionFromPos(text, token.Span.End);
+            e.CompletionName = GetQuickInfoName(token.Parent);
             e.Provider = members;
             e.ToolTip = true;
         }
@@ -738,7 +737,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
                 .WithChangedOption(FormattingOptions.TabSize, language, spacesInTab)
                 .WithChangedOption(FormattingOptions.IndentationSize, language, spacesInTab);
             var args = new FormattingOptionsEventArgs(options);
-            (owner as SyntaxParser)?.Notify(args);
+            Owner?.Notify(args);
             return document.WithSyntaxRoot(Formatter.Format(newRoot, span, workspace, args.Options));
         }
 

@@ -235,7 +235,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
             string? v = GetLanguageVersion(projectId);
             if (!string.IsNullOrWhiteSpace(v))
             {
-                LanguageVersion lv = LanguageVersion.Default;
+                LanguageVersion lv = Microsoft.CodeAnalysis.VisualBasic.LanguageVersion.Default;
                 if (LanguageVersionFacts.TryParse(v, ref lv))
                 {
                     result = result.WithLanguageVersion(lv);

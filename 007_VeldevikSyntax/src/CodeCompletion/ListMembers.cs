@@ -218,7 +218,7 @@ namespace Veldevik.Syntax.CodeCompletion
 
         public int MemberType { get; set; }
 
-        public string Description { get; set; }
+        public virtual string Description { get; set; }
 
         /// <summary>
         /// Gets or sets the qualifier shown before the name, e.g. "public static".
