@@ -38,7 +38,7 @@ namespace Veldevik.Common
         }
 
         /// <summary>
-        /// Removes the given prefix, repeated, from the start of the text.
+        /// Removes all leading occurrences of a prefix (not a set of characters).
         /// </summary>
         public static string TrimStart(this string text, string prefix)
         {
