@@ -241,6 +241,13 @@ namespace Veldevik.Editor
         /// </summary>
         public void Notification(object sender, EventArgs e)
         {
+            // Parsers that work in a thread notify from it.
+            if (IsHandleCreated && InvokeRequired)
+            {
+                BeginInvoke(new Action(() => Notification(sender, e)));
+                return;
+            }
+
             UpdateScrollBar();
             if ((source.State & TextSource.NotifyState.PositionChanged) != 0)
                 ScrollToCaret();

@@ -63,6 +63,7 @@ namespace Veldevik.Editor.TextSource
                 undoList.Clear();
                 redoList.Clear();
                 position = Point.Empty;
+                lexer?.Prepare(FileName, lines, null, false);
                 Reparse();
                 Notify(NotifyState.StringsChanged | NotifyState.CountChanged | NotifyState.PositionChanged);
             }
@@ -329,6 +330,9 @@ namespace Veldevik.Editor.TextSource
             text = Normalize(text);
             var removed = GetText(start, end);
             var states = lineStates.ToArray();
+            if (lexer != null && lexer.SupportsTextChanges())
+                lexer.OnTextChanged(new TextChange(GetOffset(start), removed.Replace("\n", Environment.NewLine).Length,
+                    text.Replace("\n", Environment.NewLine)));
             var parts = (lines[start.Y].Substring(0, start.X) + text + lines[end.Y].Substring(end.X)).Split('\n');
             int oldCount = end.Y - start.Y + 1;
             lines.RemoveRange(start.Y, oldCount);
@@ -350,6 +354,11 @@ namespace Veldevik.Editor.TextSource
             return newEnd;
         }
 
+        private int GetOffset(Point point)
+        {
+            return lines.Take(point.Y).Sum(x => x.Length + Environment.NewLine.Length) + point.X;
+        }
+
         private bool UndoCore(TextUndoList from, TextUndoList to)
         {
             if (from.Count == 0)
@@ -368,6 +377,26 @@ namespace Veldevik.Editor.TextSource
         {
             Reparse();
             Notify(state | NotifyState.Modified | NotifyState.ModifiedChanged | NotifyState.CountChanged);
+        }
+
+        /// <summary>
+        /// A change sent to parsers that follow the text change by change: Len chars from Start of
+        /// <see cref="StringList.Text"/> are replaced by Text.
+        /// </summary>
+        private class TextChange : ITextUndo
+        {
+            public TextChange(int start, int len, string text)
+            {
+                Start = start;
+                Len = len;
+                Text = text;
+            }
+
+            public int Start { get; }
+
+            public int Len { get; }
+
+            public string Text { get; }
         }
 
         private void Reparse()
