@@ -23,20 +23,21 @@ namespace Veldevik.Common
             control.PreviewKeyDown += (s, e) =>
             {
                 // Обязательно отмечаем Tab как «нужный» для контрола
-                if (e.KeyCode == Keys.Tab)
+                if (e.KeyCode == Keys.Tab && !e.Shift)
                     e.IsInputKey = true;
             };
 
             control.KeyDown += (s, e) =>
             {
-                if (e.KeyCode == Keys.Tab)
+                if (e.KeyCode == Keys.Tab && !e.Shift)
                 {
                     Control fromControl = isInner ? control.Parent : control;
                     Control parent = fromControl?.Parent;
                     if (parent == null)
                         return;
 
-                    bool moved = parent.SelectNextControl(fromControl, forward: true, tabStopOnly: true, nested: true, wrap: false);
+                    // Not nested for an inner control: a forward search from its host would enter the host's own children.
+                    bool moved = parent.SelectNextControl(fromControl, forward: true, tabStopOnly: true, nested: !isInner, wrap: false);
 
                     if (!moved)
                     {

@@ -220,6 +220,9 @@ namespace Veldevik.Common
 
             var resourceName = GetImageResourceName(description.ResourceName, highDpi);
             var stream = description.Assembly.GetManifestResourceStream(resourceName);
+            // The high-DPI variant is optional: without it the normal image is scaled.
+            if (stream == null && highDpi)
+                return null;
             if (stream == null)
                 throw new Exception(string.Format("Couldn't load embedded resource {0} from assembly {1}",
                     resourceName, description.Assembly.FullName));
@@ -259,7 +262,7 @@ namespace Veldevik.Common
             where TValue : IDisposable
         {
             foreach (var v in dictionary.Values)
-                v.Dispose();
+                v?.Dispose();
             // Clearing after disposal means a repeated call does not dispose the same objects
             // twice.
             dictionary.Clear();

@@ -88,7 +88,7 @@ namespace Veldevik.Common
         /// Gets or sets the background rendering mode for the control.
         /// </summary>
         [Category("Appearance")]
-        [DefaultValue(typeof(BackgroundRenderingMode), "Internally")]
+        [DefaultValue(typeof(BackgroundRenderingMode), "Internal")]
         [Description("Gets or sets the background rendering mode for the control.")]
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
         public virtual BackgroundRenderingMode? BackgroundRendering { get; set; }
@@ -224,7 +224,7 @@ namespace Veldevik.Common
             Control parent = this.Parent;
 
             // A null result from the helper is treated as false.
-            bool useWindowsEffects = ControlUtilities.GetRenderTransparencyWithVisualStyles(parent) ?? false;
+            bool useWindowsEffects = parent != null && (ControlUtilities.GetRenderTransparencyWithVisualStyles(parent) ?? false);
 
             if (parent != null)
             {

@@ -32,7 +32,7 @@ namespace Veldevik.Common.License
 
                 var versionKey
                     = studioCuKey.GetSubKeyNames()
-                                 .Where(x => Int32.Parse(x) == majorVersion)
+                                 .Where(x => Int32.TryParse(x, out var version) && version == majorVersion)
                                  .FirstOrDefault();
 
                 if (versionKey == null)

@@ -19,6 +19,7 @@ namespace Veldevik.Common.Controls.TreeView
 		/// </summary>
 		private readonly string dragAndDropDataFormatName = $"{typeof(TreeViewDragAndDropManager).FullName}#{Guid.NewGuid().ToString("N")}";
 		private bool isDisposed = false;
+		private bool handlersAttached;
 		private TreeViewDropMarker dropMarker = new TreeViewDropMarker();
 
 		public TreeViewDragAndDropManager(System.Windows.Forms.TreeView treeView, IDragAndDropListener listener)
@@ -83,6 +84,10 @@ namespace Veldevik.Common.Controls.TreeView
 				throw new ObjectDisposedException(this.GetType().FullName);
 
 			this.treeView.AllowDrop = enable;
+			// The handlers are attached once, however often drag and drop is enabled.
+			if (enable == this.handlersAttached)
+				return;
+			this.handlersAttached = enable;
 
 			if (enable)
 			{

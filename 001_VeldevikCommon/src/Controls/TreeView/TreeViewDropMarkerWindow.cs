@@ -26,6 +26,7 @@ namespace Veldevik.Common.Controls.TreeView
 			this.BackColor = Color.Magenta;
 			this.FormBorderStyle = FormBorderStyle.None;
 			this.ShowInTaskbar = false;
+			this.StartPosition = FormStartPosition.Manual;
 		}
 
 		protected override CreateParams CreateParams

@@ -1,0 +1,4 @@
+using Xunit;
+
+// The tests share WinForms state and the static DisplayScaling factor.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
