@@ -149,8 +149,8 @@ namespace Veldevik.Editor
             return edit!.Source!.ModifiedLineRegions.Select(x =>
             {
                 var type = x.Saved ?
-                    ScrollBarAnnotationType.ChangeSaved :
-                    ScrollBarAnnotationType.ChangeUnsaved;
+                    ScrollBarAnnotationType.SavedChange :
+                    ScrollBarAnnotationType.UnsavedChange;
                 var line1 = GetDisplayLine(x.StartLineIndex);
                 var line2 = GetDisplayLine(x.StartLineIndex + x.LineCount);
                 var length = Math.Max(line2 - line1, 1);
@@ -167,7 +167,7 @@ namespace Veldevik.Editor
         private IEnumerable<ScrollBarAnnotation> GetErrors()
         {
             var errors = edit!.Source!.SyntaxErrors.Where(
-                x => x.ErrorType != SyntaxErrorType.Ignore);
+                x => x.ErrorType != SyntaxErrorType.Hidden);
             if (EditConsts.MaxScrollBarAnnotationsErrorsCount > 0)
                 errors = errors.Take(EditConsts.MaxScrollBarAnnotationsErrorsCount);
 
@@ -179,7 +179,7 @@ namespace Veldevik.Editor
         {
             switch (errorType)
             {
-                case SyntaxErrorType.Syntax:
+                case SyntaxErrorType.Error:
                     return ScrollBarAnnotationType.SyntaxError;
                 case SyntaxErrorType.Warning:
                     return ScrollBarAnnotationType.SyntaxWarning;
