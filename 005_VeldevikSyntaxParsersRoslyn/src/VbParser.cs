@@ -149,7 +149,10 @@ namespace Veldevik.Syntax.Parsers.Roslyn
             }
 
             if (node.IsKind(SyntaxKind.FunctionBlock) || node.IsKind(SyntaxKind.SubBlock))
+            {
+                ProcessDividers(dividers, resolver, ((Microsoft.CodeAnalysis.VisualBasic.Syntax.MethodBlockBaseSyntax)node).EndBlockStatement);
                 return;
+            }
             var children = node.ChildNodes();
             foreach (var ch in children)
             {
