@@ -15,7 +15,7 @@ namespace Veldevik.Editor
     /// with <see cref="ScrollBarAnnotations"/>.
     /// </summary>
     [DesignerCategory("Code")]
-    public class SyntaxEdit : UnifiedControl, ISyntaxEdit, INotifier
+    public partial class SyntaxEdit : UnifiedControl, ISyntaxEdit, INotifier
     {
         private readonly EditScrollBar vScrollBar;
         private TextSource.TextSource source;

@@ -10,7 +10,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
     /// <summary>
     /// Represents a code fix or refactoring offered by Roslyn for the document of a <see cref="RoslynRepository"/>.
     /// </summary>
-    public class RoslynCodeAction : ICodeFix, ICodeRefactor
+    public class RoslynCodeAction : ICodeFix, ICodeRefactor, IApplicableCodeAction
     {
         private readonly RoslynRepository repository;
 

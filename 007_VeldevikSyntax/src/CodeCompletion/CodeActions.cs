@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
 
 namespace Veldevik.Syntax.CodeCompletion
 {
@@ -20,6 +22,15 @@ namespace Veldevik.Syntax.CodeCompletion
         string ActionDescription { get; }
 
         IEnumerable<ICodeRefactor> Children { get; }
+    }
+
+    /// <summary>
+    /// A code fix or refactoring that the editor can apply: the changes of the parser's own document
+    /// reach the editor as a <see cref="TextChangesEventArgs"/> notification of the parser.
+    /// </summary>
+    public interface IApplicableCodeAction
+    {
+        Task<TextUndoList> ApplyAsync(CancellationToken cancellationToken = default);
     }
 
     /// <summary>

@@ -1,0 +1,315 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using Veldevik.Common;
+using Veldevik.Editor.CodeCompletion;
+using Veldevik.Syntax;
+using Veldevik.Syntax.CodeCompletion;
+
+namespace Veldevik.Editor
+{
+    /// <summary>
+    /// Code completion of the editor: the parser's <see cref="CodeCompletionArgs.Provider"/> is shown in
+    /// <see cref="CodeCompletionBox"/> at the caret, or in a tool tip for parameter info and quick info.
+    /// </summary>
+    public partial class SyntaxEdit
+    {
+        private CodeCompletionBox codeCompletionBox;
+        private ToolTip codeCompletionToolTip;
+        private Point codeCompletionStart;
+        private Dictionary<IListMember, ICodeActionItem> codeActions;
+        private CodeCompletionFollower codeCompletionFollower;
+
+        /// <summary>
+        /// Gets the completion list shown at the caret.
+        /// </summary>
+        public CodeCompletionBox CodeCompletionBox
+        {
+            get
+            {
+                if (codeCompletionBox == null)
+                {
+                    codeCompletionBox = new CodeCompletionBox();
+                    codeCompletionBox.Accepted += (s, e) => AcceptCodeCompletion();
+                    Controls.Add(codeCompletionBox);
+                    KeyDown += CodeCompletionKeyDown;
+                    codeCompletionFollower = new CodeCompletionFollower(this);
+                }
+
+                return codeCompletionBox;
+            }
+        }
+
+        /// <summary>
+        /// Asks the parser of <see cref="Source"/> for code completion at the caret and shows what it gives:
+        /// a list of members or snippets in <see cref="CodeCompletionBox"/>, parameter info or quick info in a tool tip.
+        /// With <see cref="CodeCompletionType.CompleteWord"/> a single member that starts with the word is inserted at once.
+        /// </summary>
+        /// <returns>true if something was shown or inserted.</returns>
+        public bool CodeCompletion(CodeCompletionType type)
+        {
+            CloseCodeCompletion();
+            codeActions = null;
+            var lexer = source.Lexer;
+            if (lexer == null)
+                return false;
+
+            var (start, end) = WordBoundsAt(Position);
+            var args = new CodeCompletionArgs
+            {
+                CompletionType = type,
+                CompletionName = source.GetText(start, Position),
+                StartPosition = start,
+                EndPosition = end,
+                DisplayPosition = Position,
+            };
+            // Off the UI thread's synchronization context, so that a parser that waits for its own tasks can't block on it.
+            var line = source.Lines[Position.Y];
+            var position = Position;
+            Task.Run(() => lexer.CodeCompletion(line, null, position, false, args)).Wait();
+            if (!args.NeedShow || args.Provider == null)
+                return false;
+
+            switch (args.Provider)
+            {
+                case QuickInfo quickInfo:
+                    return ShowCodeCompletionToolTip(quickInfo.Text);
+                case IListMembers list when args.ToolTip || args.CompletionType == CodeCompletionType.ParameterInfo || list is ParameterInfo:
+                    return ShowCodeCompletionToolTip(GetParameterInfoText(list, args.SelIndex));
+                case IListMembers list:
+                    return ShowCodeCompletionList(list, args.SelIndex, args.StartPosition, type == CodeCompletionType.CompleteWord);
+                case ICodeSnippetsProvider snippets:
+                    return ShowCodeCompletionList(GetSnippetMembers(snippets), -1, start, type == CodeCompletionType.CompleteWord);
+                default:
+                    return false;
+            }
+        }
+
+        /// <summary>
+        /// Lists the parser's code fixes for the syntax error at the caret and its refactorings of the selection;
+        /// the chosen one is applied.
+        /// </summary>
+        public async void ShowCodeActions()
+        {
+            CloseCodeCompletion();
+            var lexer = source.Lexer;
+            if (lexer == null)
+                return;
+
+            var (start, end) = GetSelection();
+            var error = source.SyntaxErrors.FirstOrDefault(x => x.Range != null
+                && ComparePositions(x.Range.StartPoint, Position) <= 0 && ComparePositions(x.Range.EndPoint, Position) >= 0);
+            var items = new List<ICodeActionItem>();
+            if (error != null)
+                items.AddRange((await lexer.GetCodeFixesAsync(error, false, CancellationToken.None)).Select(x => new CodeActionItem { CodeFix = x }));
+            items.AddRange((await lexer.GetCodeRefactorsAsync(start, end, false, CancellationToken.None))
+                .SelectMany(x => x.Children.Any() ? x.Children : new[] { x }).Select(x => new CodeActionItem { CodeRefactor = x }));
+            if (items.Count == 0 || IsDisposed)
+                return;
+
+            var members = new ListMembers();
+            codeActions = new Dictionary<IListMember, ICodeActionItem>();
+            foreach (var item in items)
+            {
+                var member = members.AddListMember();
+                member.Name = item.Name;
+                member.Description = item.Description;
+                codeActions[member] = item;
+            }
+
+            ShowCodeCompletionList(members, 0, Position, false);
+        }
+
+        /// <summary>
+        /// Hides the completion list and the completion tool tip.
+        /// </summary>
+        public void CloseCodeCompletion()
+        {
+            codeCompletionToolTip?.Hide(this);
+            if (codeCompletionBox != null && codeCompletionBox.Visible)
+            {
+                codeCompletionBox.Visible = false;
+                source.RemoveNotifier(codeCompletionFollower);
+                codeCompletionBox.Provider?.OnClosePopup(new ClosingEventArgs(codeCompletionBox.Provider, false, '\0'));
+            }
+        }
+
+        /// <summary>
+        /// Inserts the selected item of <see cref="CodeCompletionBox"/> in place of the typed word (or applies
+        /// the selected code action) and hides the list.
+        /// </summary>
+        public void AcceptCodeCompletion()
+        {
+            var box = CodeCompletionBox;
+            var provider = box.Provider;
+            var item = box.SelectedItem;
+            if (!box.Visible || item == null)
+                return;
+
+            box.Visible = false;
+            source.RemoveNotifier(codeCompletionFollower);
+            provider.SelIndex = provider.IndexOf(item);
+            var closing = new ClosingEventArgs(provider, true, '\0');
+            provider.OnClosePopup(closing);
+            if (!closing.Accepted)
+                return;
+
+            if (codeActions != null && codeActions.TryGetValue(item, out var action))
+            {
+                (action.CustomData as IApplicableCodeAction)?.ApplyAsync();
+                return;
+            }
+
+            var text = (closing.InsertText ?? closing.Text ?? string.Empty).Replace("\r\n", "\n");
+            int caret = text.IndexOf(SyntaxConsts.DefaultCaretSymbol);
+            var start = codeCompletionStart;
+            var end = Position.Y == start.Y ? WordBoundsAt(Position).End : Position;
+            selectionAnchor = null;
+            var after = source.Replace(start, new Point(Math.Max(end.X, start.X), start.Y), caret >= 0 ? text.Remove(caret, 1) : text);
+            if (caret >= 0)
+            {
+                var before = text.Substring(0, caret).Split('\n');
+                after = before.Length == 1 ? new Point(start.X + caret, start.Y) : new Point(before[before.Length - 1].Length, start.Y + before.Length - 1);
+            }
+
+            Position = after;
+            Invalidate();
+        }
+
+        private bool ShowCodeCompletionList(IListMembers list, int selIndex, Point start, bool completeWord)
+        {
+            if (list is ListMembers members && members.NeedSort)
+                list.Sort();
+
+            codeCompletionStart = start.Y == Position.Y && start.X <= Position.X ? start : WordBoundsAt(Position).Start;
+            var box = CodeCompletionBox;
+            box.SetProvider(list, selIndex, source.GetText(codeCompletionStart, Position));
+            box.Visible = true;
+            source.AddNotifier(codeCompletionFollower);
+            if (completeWord && box.Items.Count == 1)
+            {
+                AcceptCodeCompletion();
+                return true;
+            }
+
+            var caret = CodeCompletionPoint(codeCompletionStart);
+            box.Location = new Point(Math.Max(0, Math.Min(caret.X, ClientSize.Width - box.Width)),
+                caret.Y + LineHeight + box.Height <= ClientSize.Height || caret.Y < box.Height ? caret.Y + LineHeight : caret.Y - box.Height);
+            box.BringToFront();
+            return true;
+        }
+
+        private bool ShowCodeCompletionToolTip(string text)
+        {
+            if (string.IsNullOrEmpty(text))
+                return false;
+
+            codeCompletionToolTip ??= new ToolTip();
+            var caret = CodeCompletionPoint(Position);
+            codeCompletionToolTip.Show(text, this, caret.X, caret.Y + LineHeight);
+            return true;
+        }
+
+        private Point CodeCompletionPoint(Point position) =>
+            new Point(GutterWidth + (position.X * CharWidth), (position.Y - TopLine) * LineHeight);
+
+        private static string GetParameterInfoText(IListMembers list, int selIndex)
+        {
+            var item = selIndex >= 0 && selIndex < list.Count ? list[selIndex] : list.SelectedItem ?? list.FirstOrDefault();
+            if (item == null)
+                return null;
+
+            var member = item as ListMember;
+            var text = (member?.DisplayText ?? item.Name) + (member?.GetParamText(false) ?? string.Empty);
+            if (list.Count > 1)
+                text = $"{list.IndexOf(item) + 1} of {list.Count}  {text}";
+            return string.IsNullOrEmpty(item.Description) ? text : text + "\n" + item.Description;
+        }
+
+        private IListMembers GetSnippetMembers(ICodeSnippetsProvider snippets)
+        {
+            var line = source.Lines[Position.Y];
+            var indent = snippets.UseIndent ? line.Substring(0, line.Length - line.TrimStart().Length) : string.Empty;
+            var members = new ListMembers { Images = snippets.Images };
+            foreach (var snippet in snippets)
+            {
+                var code = (snippet.Code.Code ?? string.Empty).Replace("\r\n", "\n").Replace("\n", "\n" + indent);
+                var delimiter = snippet.Code.Delimiter;
+                foreach (var literal in snippet.Declarations.SelectMany(x => x.Literals))
+                    code = code.Replace(delimiter + literal.ID + delimiter, literal.Default);
+                code = code.Replace(delimiter + "end" + delimiter, SyntaxConsts.DefaultCaretSymbol.ToString())
+                    .Replace(delimiter + "selected" + delimiter, string.Empty).Replace(delimiter + delimiter, delimiter);
+                var member = members.AddListMember();
+                member.Name = snippet.Header.Shortcut ?? snippet.Header.Title;
+                member.Description = snippet.Header.Description ?? snippet.Header.Title;
+                member.ImageIndex = snippet.ImageIndex;
+                member.InsertText = code;
+            }
+
+            return members;
+        }
+
+        private void CodeCompletionKeyDown(object sender, KeyEventArgs e)
+        {
+            if (e.Handled || !codeCompletionBox.Visible)
+                return;
+
+            switch (e.KeyData)
+            {
+                case Keys.Up:
+                case Keys.Down:
+                    codeCompletionBox.MoveSelection(e.KeyData == Keys.Up ? -1 : 1);
+                    break;
+                case Keys.PageUp:
+                case Keys.PageDown:
+                    codeCompletionBox.MoveSelection((e.KeyData == Keys.PageUp ? -1 : 1) * codeCompletionBox.VisibleItemCount);
+                    break;
+                case Keys.Enter:
+                case Keys.Tab:
+                    AcceptCodeCompletion();
+                    break;
+                case Keys.Escape:
+                    CloseCodeCompletion();
+                    break;
+                default:
+                    return;
+            }
+
+            e.Handled = true;
+        }
+
+        // Follows the typing while the list is shown: filters it by the typed part of the word, and hides it
+        // when the caret leaves the word.
+        private void FollowCodeCompletion()
+        {
+            if (!codeCompletionBox.Visible)
+                return;
+
+            var typed = Position.Y == codeCompletionStart.Y && Position.X >= codeCompletionStart.X
+                ? source.GetText(codeCompletionStart, Position) : null;
+            if (typed == null || typed.Any(x => !IsWordChar(x)))
+                CloseCodeCompletion();
+            else if (typed != codeCompletionBox.Filter)
+                codeCompletionBox.Filter = typed;
+        }
+
+        private class CodeCompletionFollower : INotifier
+        {
+            private readonly SyntaxEdit owner;
+
+            public CodeCompletionFollower(SyntaxEdit owner) => this.owner = owner;
+
+            public void Notification(object sender, EventArgs e)
+            {
+                if (owner.IsHandleCreated && owner.InvokeRequired)
+                    owner.BeginInvoke(new Action(owner.FollowCodeCompletion));
+                else
+                    owner.FollowCodeCompletion();
+            }
+        }
+    }
+}

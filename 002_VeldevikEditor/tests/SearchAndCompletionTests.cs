@@ -1,0 +1,80 @@
+using System.Drawing;
+using System.Linq;
+using System.Windows.Forms;
+using Veldevik.Editor.Dialogs;
+using Veldevik.Syntax.Parsers.Roslyn;
+using Veldevik.Syntax.Parsers.Roslyn.CodeCompletion;
+using Xunit;
+
+namespace Veldevik.Editor.Tests
+{
+    public class SearchAndCompletionTests
+    {
+        private class TestEdit : SyntaxEdit
+        {
+            public void Press(Keys keys) => OnKeyDown(new KeyEventArgs(keys));
+        }
+
+        private static (TestEdit Edit, Form Form) Show(string text)
+        {
+            var edit = new TestEdit { Dock = DockStyle.Fill };
+            var form = new Form { ClientSize = new Size(500, 300) };
+            form.Controls.Add(edit);
+            form.Show();
+            edit.Text = text;
+            return (edit, form);
+        }
+
+        [Fact]
+        public void FindsReplacesAndGoesToLine()
+        {
+            var (edit, form) = Show("one two\ntwo one\nthree");
+            using (form)
+            {
+                edit.SearchText = "two";
+                edit.Press(Keys.F3);
+                Assert.Equal(new Point(7, 0), edit.Position);
+                Assert.Equal("two", edit.SelectedText);
+                Assert.Equal(2, edit.Source.SearchResults.Count);
+                edit.Press(Keys.F3);
+                Assert.Equal(new Point(3, 1), edit.Position);
+
+                edit.ReplaceText = "2";
+                edit.Press(Keys.H | Keys.Control);
+                var dialog = form.OwnedForms.OfType<FindReplaceDialog>().Single();
+                Assert.Equal("two", dialog.FindWhat);
+                dialog.Replace();
+                Assert.Equal("2 one", edit.Source.Lines[1]);
+                Assert.Equal("two", edit.SelectedText);
+                dialog.Close();
+
+                edit.Press(Keys.G | Keys.Control);
+                var gotoLine = form.OwnedForms.OfType<GotoLineDialog>().Single();
+                gotoLine.LineNumber = 3;
+                gotoLine.AcceptButton.PerformClick();
+                Assert.Equal(new Point(0, 2), edit.Position);
+            }
+        }
+
+        [Fact]
+        public void CompletionListShowsAtTheCaretAndInsertsTheChosenItem()
+        {
+            var (edit, form) = Show(string.Empty);
+            using (form)
+            {
+                edit.Source.Lexer = new CsParser(new CsSolution());
+                edit.Text = "class C\n{\n    void M()\n    {\n        System.Console.Wr\n    }\n}";
+                edit.Position = new Point(25, 4);
+                edit.Press(Keys.J | Keys.Control);
+                var box = edit.CodeCompletionBox;
+                Assert.True(box.Visible);
+                Assert.True(box.Top > 4 * edit.Font.Height && box.Left > 8 * 23);
+                Assert.All(box.Items, x => Assert.StartsWith("Wr", x.Name));
+                box.SelectedIndex = box.Items.Select(x => x.Name).ToList().IndexOf("WriteLine");
+                edit.Press(Keys.Enter);
+                Assert.False(box.Visible);
+                Assert.Equal("        System.Console.WriteLine", edit.Source.Lines[4]);
+            }
+        }
+    }
+}
