@@ -12,5 +12,13 @@ namespace Veldevik.Common
         {
             return (value & 1) == 0;
         }
+
+        /// <summary>
+        /// Limits a value to the range from min to max.
+        /// </summary>
+        public static int Clamp(int value, int min, int max)
+        {
+            return value < min ? min : value > max ? max : value;
+        }
     }
 }

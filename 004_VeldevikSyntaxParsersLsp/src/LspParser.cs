@@ -33,6 +33,7 @@ namespace Veldevik.Syntax.Parsers.Lsp
         private CancellationTokenSource? declarationTokenSource;
         private CancellationTokenSource? outlineTokenSource;
         private bool opened;
+        private int version;
         private bool needUpdate;
         private LspDocument? document;
         private Diagnostic[]? publishedDiagnostics;
@@ -620,7 +621,7 @@ namespace Veldevik.Syntax.Parsers.Lsp
             if (!SupportsOutlining())
             {
                 if (needUpdate)
-                    OutlineCore();
+                    UpdateDocument();
                 base.Outline();
                 return;
             }
@@ -779,7 +780,9 @@ namespace Veldevik.Syntax.Parsers.Lsp
                     tokenizer = null;
                 }
 
-                Workspace.DisconnectParser(this);
+                if (opened && document is not null)
+                    document.Client.TextDocument.DidCloseTextDocument(new() { TextDocument = document.FileName });
+                workspaceScope?.Workspace?.DisconnectParser(this);
             }
 
             base.Dispose(disposing);
@@ -1290,9 +1293,15 @@ namespace Veldevik.Syntax.Parsers.Lsp
             if (client is null)
                 return null;
 
-            if (!opened)
+            if (!opened || document?.FileName != fileName)
             {
                 opened = true;
+                version = 0;
+
+                // The document opened before on this server (this file before a reopen, or the file before a
+                // rename) is closed first.
+                if (document is not null && document.Client == client)
+                    document.Client.TextDocument.DidCloseTextDocument(new() { TextDocument = document.FileName });
 
                 client.TextDocument.DidOpenTextDocument(
                     new()
@@ -1314,7 +1323,7 @@ namespace Veldevik.Syntax.Parsers.Lsp
                         TextDocument = new()
                         {
                             Uri = DocumentUri.FromFileSystemPath(fileName),
-                            Version = 0,
+                            Version = ++version,
                         },
                         ContentChanges =
                         new Container<TextDocumentContentChangeEvent>(

@@ -12,6 +12,7 @@ using OmniSharp.Extensions.LanguageServer.Protocol;
 using OmniSharp.Extensions.LanguageServer.Protocol.Client;
 using OmniSharp.Extensions.LanguageServer.Protocol.Document;
 using OmniSharp.Extensions.LanguageServer.Protocol.Models;
+using Range = OmniSharp.Extensions.LanguageServer.Protocol.Models.Range;
 
 namespace Veldevik.Syntax.Parsers.Lsp
 {
@@ -62,10 +63,14 @@ namespace Veldevik.Syntax.Parsers.Lsp
             {
                 case CodeCompletionType.ParameterInfo:
                 case CodeCompletionType.ParameterTip:
+                case CodeCompletionType.Params:
                     await ParameterInfoAsync(position, e, document, cancellationToken);
                     break;
                 case CodeCompletionType.AutoList:
                 case CodeCompletionType.List:
+                case CodeCompletionType.Full:
+                case CodeCompletionType.ListMembers:
+                case CodeCompletionType.CompleteWord:
                     await ListMembersAsync(position, e, document, cancellationToken);
                     break;
                 case CodeCompletionType.QuickInfo:
@@ -142,10 +147,11 @@ namespace Veldevik.Syntax.Parsers.Lsp
                     parameterMember.Description = GetSignatureParameterDescription(parameter);
                 }
 
-                if (activeSignatureIndex < 0 && parameters2.Count() == signatures.Length)
+                // Without an active signature, the first one with room for the current parameter is taken.
+                if (activeSignatureIndex < 0 && parameters2.Count() > (signatureHelp.ActiveParameter ?? 0))
                     activeSignatureIndex = signatureIndex;
                 listMember.Description = GetSignatureDescription(signature);
-                listMember.CurrentParamIndex = signatureHelp.ActiveParameter ?? -1;
+                listMember.CurrentParamIndex = signature.ActiveParameter ?? signatureHelp.ActiveParameter ?? -1;
                 members.Add(listMember);
             }
             if (activeSignatureIndex >= 0)

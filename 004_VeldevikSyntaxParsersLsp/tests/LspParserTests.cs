@@ -1,0 +1,173 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Veldevik.Common;
+using Veldevik.Syntax.CodeCompletion;
+using Xunit;
+
+namespace Veldevik.Syntax.Parsers.Lsp.Tests
+{
+    public sealed class LspParserTests : INotifier, IDisposable
+    {
+        private static readonly string[] Program =
+        {
+            "struct Point { int x; int y; int sum(int a, int b) { return a + b; } };",
+            "int twice(int v) { return v * 2; }",
+            "int main() {",
+            "  Point p;",
+            "  p.x = twice(3);",
+            "  return p.sum(p.x, 2);",
+            "}",
+        };
+
+        private readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "lsp" + Guid.NewGuid().ToString("N"))).FullName;
+        private readonly List<LspParser> parsers = new();
+        private readonly ConcurrentQueue<EventArgs> notifications = new();
+
+        public void Notification(object sender, EventArgs e) => notifications.Enqueue(e);
+
+        public void Dispose()
+        {
+            foreach (var parser in parsers)
+                parser.Dispose();
+            Directory.Delete(dir, true);
+        }
+
+        private ClangdParser Open(params string[] lines)
+        {
+            string path = Path.Combine(dir, "a.cpp");
+            File.WriteAllLines(path, lines);
+            var parser = new ClangdParser();
+            parsers.Add(parser);
+            parser.AddNotifier(this);
+            var strings = new StringList();
+            strings.AddRange(lines);
+            parser.Strings = strings;
+            parser.FileName = path;
+            return parser;
+        }
+
+        private static T WaitFor<T>(Func<T> get, Func<T, bool> done)
+        {
+            var watch = Stopwatch.StartNew();
+            T value;
+            while (!done(value = get()) && watch.Elapsed < TimeSpan.FromSeconds(30))
+                Thread.Sleep(50);
+            return value;
+        }
+
+        private static List<ISyntaxError> Errors(LspParser parser)
+        {
+            var errors = new List<ISyntaxError>();
+            parser.GetSyntaxErrors(errors);
+            return errors;
+        }
+
+        [Fact]
+        public void Diagnostics_ComeFromTheServerAndGoWhenTheTextIsFixed()
+        {
+            var parser = Open("int main() {", "  return missing;", "}");
+            var error = Assert.Single(WaitFor(() => Errors(parser), x => x.Count > 0));
+            Assert.Equal((new Point(9, 1), new Point(16, 1)), (error.Range.StartPoint, error.Range.EndPoint));
+            Assert.Equal(("undeclared_var_use", SyntaxErrorType.Error), (error.ErrorCode, error.ErrorType));
+            Assert.Contains("missing", error.Description);
+
+            parser.Strings[1] = "  return 0;";
+            parser.StopParsing();
+            parser.Outline();
+            Assert.Empty(WaitFor(() => Errors(parser), x => x.Count == 0));
+        }
+
+        [Fact]
+        public async Task Completion_ParameterInfoAndHover()
+        {
+            var parser = Open(Program);
+
+            var e = new CodeCompletionArgs { CompletionType = CodeCompletionType.CharsTyped, KeyChar = '.' };
+            await parser.DoCodeCompletionAsync(new Point(4, 4), e, CancellationToken.None, false);
+            var names = ((IListMembers)e.Provider).Select(x => x.Name.Trim()).ToList();
+            Assert.Contains("x", names);
+            Assert.Contains(names, x => x.StartsWith("sum("));
+            Assert.Equal((new Point(4, 4), new Point(5, 4)), (e.StartPosition, e.EndPosition));
+
+            e = new CodeCompletionArgs { CompletionType = CodeCompletionType.CharsTyped, KeyChar = ',' };
+            await parser.DoCodeCompletionAsync(new Point(20, 5), e, CancellationToken.None, false);
+            var signature = (ListMember)Assert.Single((IListMembers)e.Provider);
+            Assert.True(e.ToolTip);
+            Assert.Equal((2, 1), (signature.Parameters.Count, signature.CurrentParamIndex));
+            Assert.Contains("sum", signature.Name);
+
+            e = new CodeCompletionArgs { CompletionType = CodeCompletionType.QuickInfo };
+            await parser.DoCodeCompletionAsync(new Point(19, 0), e, CancellationToken.None, false);
+            var info = (QuickInfo)e.Provider;
+            Assert.StartsWith("field x", info.Text);
+            Assert.Equal(4, info.ImageIndex);
+        }
+
+        [Fact]
+        public async Task Definition_AndReferences()
+        {
+            var parser = Open(Program);
+            var location = await parser.FindDeclarationAsync(new Point(9, 4));
+            Assert.Equal((parser.FileName, 1, 4), (location!.FileName, location.Line, location.Column));
+
+            foreach (bool allDocuments in new[] { true, false })
+            {
+                var references = new RangeList();
+                Assert.Equal(3, await parser.FindReferencesAsync(new Point(19, 0), references, allDocuments));
+                Assert.Equal(new[] { 0, 4, 5 }, references.Select(x => x.StartPoint.Y).OrderBy(x => x));
+            }
+        }
+
+        [Fact]
+        public void Formatting_ChangesTheTextThroughTheParser()
+        {
+            var parser = Open("int f(){return 1;}", "int g() {", "return 2;", "}");
+            Point start = new(0, 0), end = new(18, 0);
+            parser.SmartFormat(ref start, ref end, true, 4, false, new TextUndoList());
+            var changes = WaitFor(() => notifications.OfType<TextChangesEventArgs>().ToList(), x => x.Count > 0);
+            Assert.NotEmpty(Assert.Single(changes).Changes);
+
+            parser.FormatOnServer = true;
+            parser.SmartFormatChars = new[] { '\n' };
+            var pos = new Point(0, 2);
+            parser.SmartFormat(ref pos, true, 4, new TextUndoList(), "\n");
+            changes = WaitFor(() => notifications.OfType<TextChangesEventArgs>().ToList(), x => x.Count > 1);
+            Assert.Contains(changes[1].Changes, x => x.Start.Y == 2 && x.Text == "    ");
+        }
+
+        [Fact]
+        public void Folding_FallsBackToTheParserAndTheTokenizerColours()
+        {
+            var parser = Open(Program);
+            parser.Outline();
+            Assert.NotNull(WaitFor(() => notifications.OfType<OutliningEventArgs>().FirstOrDefault(), x => x is not null));
+
+            var data = new StringItemInfo[Program[2].Length];
+            parser.ParseText(0, 2, Program[2], ref data);
+            Assert.Equal(ColorHelper.HexToColor("#569CD6"), parser.Scheme!.Styles[data[0].Data - 1].ForeColor);
+        }
+
+        [Fact]
+        public void ServerLocatorAndDeploymentOptions()
+        {
+            var locator = new ClangdLocator();
+            var options = new ServerDeploymentOptions(() => false) { Mode = ServerDeploymentMode.System };
+            Assert.True(File.Exists(locator.GetServerStartInfo(options).FileName));
+            options.Mode = ServerDeploymentMode.ApplicationDefined;
+            Assert.Throws<InvalidOperationException>(() => locator.GetServerStartInfo(options));
+            options.ApplicationDefinedServerDirectory = Path.Combine(dir, "none");
+            Assert.Throws<DirectoryNotFoundException>(() => locator.GetServerStartInfo(options));
+
+            var workspace = Open(Program).Workspace;
+            Assert.NotNull(workspace.LanguageClient);
+            Assert.ThrowsAny<Exception>(() => workspace.DeploymentOptions.Mode = ServerDeploymentMode.ApplicationDefined);
+        }
+    }
+}
