@@ -54,5 +54,25 @@ namespace Veldevik.Syntax.Parsers.Roslyn.Tests
             Assert.Contains(4, dividers);
             Assert.DoesNotContain(9, dividers);
         }
+        [Fact]
+        public void CompletesEndConstructsAndCorrectsCase()
+        {
+            var parser = CreateParser("Class C\n    Sub M(a As Integer)\n        If a > 0 Then\n    End Sub\nEnd Class");
+            Assert.True(parser.ProcessAutoComplete("        If a > 0 Then", new Point(21, 2), out var code));
+            Assert.Equal("\r\n\r\nEnd If", code);
+            parser.Strings = new StringList { Text = "Class C\n    Sub M(a As Integer)\n        If a > 0\n    End Sub\nEnd Class" };
+            parser.ForceReparseText();
+            Assert.True(parser.ProcessAutoComplete("        If a > 0", new Point(16, 2), out code));
+            Assert.Equal(" Then\r\n\r\nEnd If", code);
+
+            string text = "Class C\n    sub M()\n        dim x as integer = 1\n    end sub\nEnd Class";
+            parser.Strings = new StringList { Text = text };
+            parser.Options |= SyntaxOptions.CorrectCodeCase;
+            var operations = new TextUndoList();
+            Point start = new Point(0, 1), end = new Point(11, 3);
+            Assert.True(parser.SmartFormat(ref start, ref end, true, 4, false, operations));
+            Assert.Equal("Class C\n    Sub M()\n        Dim x As Integer = 1\n    End Sub\nEnd Class",
+                CsRepositoryTests.Apply(text, operations));
+        }
     }
 }

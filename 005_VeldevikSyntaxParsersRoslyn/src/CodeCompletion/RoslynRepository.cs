@@ -679,7 +679,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
                 return false;
             if (IsBlockSyntax(node) && node.Parent != null && !IsBlockSyntax(node.Parent))
                 node = node.Parent;
-            var span = TextSpan.FromBounds(text.Lines.GetLineFromPosition(node.SpanStart).Start, token.Span.End);
+            var span = TextSpan.FromBounds(node.GetFirstToken().GetPreviousToken().Span.End, token.Span.End);
             var end = position;
             return FormatSpan(document, text, tree, span, useSpaces, spacesInTab, operations, ref position, ref end);
         }
@@ -862,8 +862,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
         {
             var preChanges = PreProcessFormatChanges(document, tree, text, span);
             var formatted = CreateFormattedDocument(document, tree.GetRoot(), span, useSpaces, spacesInTab);
-            var newText = formatted.GetTextAsync().Result;
-            var changes = newText.GetTextChanges(text).ToList();
+            var changes = formatted.GetTextChangesAsync(document).Result.ToList();
             if (preChanges != null)
             {
                 foreach (var change in preChanges)
