@@ -102,10 +102,10 @@ namespace Veldevik.Syntax.Parsers.Advanced
                 switch (template)
                 {
                 case TemplateLanguage.Vb:
-                    rslt = ParseTemplateBody(vbParser, (int)XmlParserToken.Tag, (int)XmlParserToken.ASPCloseTag, "VB");
+                    rslt = ParseTemplateBody(vbParser, VbOffset, CsOffset, "VB");
                     break;
                 case TemplateLanguage.Cs:
-                	rslt = ParseTemplateBody(csParser, (int)XmlParserToken.ASPCloseTag, int.MaxValue, "CS");
+                	rslt = ParseTemplateBody(csParser, CsOffset, int.MaxValue, "CS");
                     break;
                 default:
                     rslt = base.ParseBody();

@@ -872,7 +872,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
 			AddStyle(
 				StringConsts.DirectivesInternalName,
 				Color.Black,
-				Color.Yellow,
+				backDirectiveColor,
 				LexFontStyle.None,
 				false);
 			AddStyle(
@@ -939,7 +939,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
 			AddStyle(
 				StringConsts.DirectivesInternalName,
 				Color.Black,
-				Color.Yellow,
+				backDirectiveColor,
 				LexFontStyle.None,
 				false);
 			AddStyle(
@@ -1012,7 +1012,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
 			AddStyle(
 				StringConsts.DirectivesInternalName,
 				Color.Black,
-				Color.Yellow,
+				backDirectiveColor,
 				LexFontStyle.None,
 				false);
 			AddStyle(
@@ -1534,7 +1534,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
 			protected virtual int LexHtmlComment()
 			{
 				currentPos++;
-				if (source.Length > currentPos + 3 && source[currentPos] == '#' &&
+				if (source.Length > currentPos + 2 && source[currentPos] == '#' &&
 					source[currentPos + 1] == '-' && source[currentPos + 2] == '-')
 				{
 					currentPos += 3;
@@ -1710,7 +1710,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
 			protected virtual int LexHtmlComment()
 			{
 				currentPos++;
-				if (source.Length > currentPos + 3 && source[currentPos] == '#' &&
+				if (source.Length > currentPos + 2 && source[currentPos] == '#' &&
 					source[currentPos + 1] == '-' && source[currentPos + 2] == '-')
 				{
 					currentPos += 3;

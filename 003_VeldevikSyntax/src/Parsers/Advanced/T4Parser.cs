@@ -27,8 +27,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
 
 		/// <summary>
 		/// Walks element content until end of input or a close tag for the current node. A failed
-		/// nested tag parse makes the result false, but the embedded-code branches assign their
-		/// result directly.
+		/// nested tag parse or code block makes the result false.
 		/// </summary>
 		protected override bool ParseBody()
 		{
@@ -50,13 +49,13 @@ namespace Veldevik.Syntax.Parsers.Advanced
 						switch (template)
 						{
 							case TemplateLanguage.Vb:
-								result = ParseTemplateBody(vbParser,
-									(int)VbAHtmlLexerToken.CloseTemplate,
-									(int)VbAHtmlLexerToken.OpenExpr, "VB");
+								if (!ParseTemplateBody(vbParser,
+									VbOffset,
+									CsOffset, "VB")) result = false;
 								break;
 							case TemplateLanguage.Cs:
-								result = ParseTemplateBody(csParser,
-									(int)VbAHtmlLexerToken.OpenExpr, Int32.MaxValue, "CS");
+								if (!ParseTemplateBody(csParser,
+									CsOffset, Int32.MaxValue, "CS")) result = false;
 								break;
 							default:
 								MoveNext();
@@ -142,12 +141,12 @@ namespace Veldevik.Syntax.Parsers.Advanced
 							{
 								case TemplateLanguage.Vb:
 									ParseTemplateBody(vbParser,
-										(int)VbAHtmlLexerToken.CloseTemplate,
-										(int)VbAHtmlLexerToken.OpenExpr, "VB");
+										VbOffset,
+										CsOffset, "VB");
 									break;
 								case TemplateLanguage.Cs:
 									ParseTemplateBody(csParser,
-										(int)VbAHtmlLexerToken.OpenExpr, Int32.MaxValue, "CS");
+										CsOffset, Int32.MaxValue, "CS");
 									break;
 								default:
 									MoveNext();
@@ -216,13 +215,13 @@ namespace Veldevik.Syntax.Parsers.Advanced
 						switch (template)
 						{
 							case TemplateLanguage.Vb:
-								result = ParseTemplateBody(vbParser,
-									(int)VbAHtmlLexerToken.CloseTemplate,
-									(int)VbAHtmlLexerToken.OpenExpr, "VB");
+								if (!ParseTemplateBody(vbParser,
+									VbOffset,
+									CsOffset, "VB")) result = false;
 								break;
 							case TemplateLanguage.Cs:
-								result = ParseTemplateBody(csParser,
-									(int)VbAHtmlLexerToken.OpenExpr, Int32.MaxValue, "CS");
+								if (!ParseTemplateBody(csParser,
+									CsOffset, Int32.MaxValue, "CS")) result = false;
 								break;
 							default:
 								MoveNext();

@@ -1,13 +1,14 @@
 namespace Veldevik.Syntax
 {
     /// <summary>
-    /// Node types of an XML syntax tree (Text must stay 4: the template parsers name attributes by it).
+    /// Node types of an XML syntax tree (Text must stay 4: the template parsers name attributes by it; Element is 2,
+    /// the type of their tag nodes).
     /// </summary>
     public enum XmlNodeType
     {
-        Element,
-        Attribute,
         Value,
+        Attribute,
+        Element,
         CloseTag,
         Text,
         DocumentType,
