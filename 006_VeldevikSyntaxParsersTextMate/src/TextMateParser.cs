@@ -192,6 +192,8 @@ namespace Veldevik.Syntax.Parsers.TextMate
                 case CodeCompletionType.CompleteWord:
                 case CodeCompletionType.AutoCompleteBraces:
                 case CodeCompletionType.ListWord:
+                case CodeCompletionType.ListMembers:
+                case CodeCompletionType.ListMembersNoDot:
                 {
                     var repo = CompletionRepository as ITextMateRepository;
                     repo.CodeCompletion(e, text, position, validTokens);
@@ -722,12 +724,14 @@ namespace Veldevik.Syntax.Parsers.TextMate
                 if (!string.IsNullOrEmpty(rule.name))
                 {
                     ruleName = rule.name;
-                    return true;
+                    break;
                 }
             }
 
             // Scopes are checked in order. A comment, punctuation, string or preprocessor scope
-            // rejects the token. Otherwise the last scope becomes the rule name.
+            // rejects the token, also under a named rule. Otherwise, without a rule name, the last
+            // scope becomes the rule name.
+            string namedRule = ruleName;
             foreach (var scope in scopes)
             {
                 if (scope.Contains("comment"))
@@ -742,7 +746,8 @@ namespace Veldevik.Syntax.Parsers.TextMate
                 if (scope.Contains("preprocessor"))
                     return false;
 
-                ruleName = scope;
+                if (namedRule == string.Empty)
+                    ruleName = scope;
             }
 
             return !string.IsNullOrEmpty(ruleName);
@@ -825,8 +830,8 @@ namespace Veldevik.Syntax.Parsers.TextMate
 
             if (bracePairs.ContainsKey(ch))
             {
-                // The inserted text is a space, the caret marker and the matching closing char.
-                caretAndSelect = " " + SyntaxConsts.DefaultCaretAndSelectSymbol.ToString() + bracePairs[ch].ToString();
+                // The inserted text is the caret marker and the matching closing char.
+                caretAndSelect = SyntaxConsts.DefaultCaretAndSelectSymbol.ToString() + bracePairs[ch].ToString();
             }
 
             if (!string.IsNullOrEmpty(caretAndSelect))
@@ -987,7 +992,11 @@ namespace Veldevik.Syntax.Parsers.TextMate
 
         protected virtual void OnLanguageChanged()
         {
-            UpdateGrammarByLanguage();
+            // Without a language, the grammar comes from the file name again.
+            if (language == TextMateLanguage.None)
+                UpdateGrammar();
+            else
+                UpdateGrammarByLanguage();
         }
 
         /// <summary>
