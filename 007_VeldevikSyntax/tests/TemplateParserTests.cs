@@ -176,6 +176,13 @@ namespace Veldevik.Syntax.Tests
             Assert.Contains(p.ChildList, x => x.NodeType == (int)XmlNodeType.CloseTag);
             var errors = All(parser.SyntaxTree.Root).Where(x => x.HasErrors).Select(x => x.Name).ToArray();
             Assert.Equal(new[] { "span" }, errors);
+
+            var e = new CodeCompletionArgs { CompletionType = CodeCompletionType.CharsTyped, KeyChar = '<' };
+            parser.CodeCompletion(string.Empty, null, new Point(3, 1), false, e);
+            Assert.Contains((IListMembers)e.Provider, x => x.Name == "div");
+            e = new CodeCompletionArgs { CompletionType = CodeCompletionType.CompleteWord };
+            parser.CodeCompletion(string.Empty, null, new Point(5, 0), false, e);
+            Assert.Contains((IListMembers)e.Provider, x => x.Name == "class");
         }
     }
 }

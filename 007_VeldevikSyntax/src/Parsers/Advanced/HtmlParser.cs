@@ -33,6 +33,12 @@ namespace Veldevik.Syntax.Parsers.Advanced
 			"style", "table", "td", "textarea", "th", "title", "tr", "ul",
 		};
 
+		private static readonly string[] Attributes =
+		{
+			"alt", "class", "disabled", "height", "href", "id", "name", "onclick", "rel", "src", "style", "target", "title",
+			"type", "value", "width",
+		};
+
 		/// <summary>
 		/// Lexer procedure for '&lt;', '&gt;' and '/' (and the characters subclasses route to <see cref="LexTag"/>).
 		/// </summary>
@@ -160,7 +166,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
 		}
 
 		/// <summary>
-		/// Lists the HTML tags after a typed '&lt;' or when completion is invoked.
+		/// Lists the HTML tags after a typed '&lt;' or when completion is invoked, and the attributes inside a tag after its name.
 		/// </summary>
 		public override void CodeCompletion(string text, StringItemInfo[] textData, Point position, CodeCompletionArgs e)
 		{
@@ -171,9 +177,13 @@ namespace Veldevik.Syntax.Parsers.Advanced
 				return;
 			}
 
+			string s = Strings != null && position.Y < Strings.Count ? Strings[position.Y] : string.Empty;
+			s = s.Substring(0, Math.Min(position.X, s.Length));
+			int tag = s.LastIndexOf('<');
+			bool inTag = tag >= 0 && s.IndexOf('>', tag) < 0 && s.IndexOfAny(new char[] { ' ', '\t' }, tag) >= 0;
 			IListMembers members = new ListMembers();
-			foreach (string tag in Tags)
-				members.AddListMember().Name = tag;
+			foreach (string name in inTag ? Attributes : Tags)
+				members.AddListMember().Name = name;
 			e.CompletionType = type;
 			e.StartPosition = position;
 			e.EndPosition = position;
