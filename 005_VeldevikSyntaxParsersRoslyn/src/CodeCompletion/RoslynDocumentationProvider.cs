@@ -396,13 +396,13 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
                 {
                     if (!string.IsNullOrEmpty(locale))
                     {
-                        if (new DirectoryInfo(path + locale).Exists)
-                            systemPaths.Add(path + locale);
+                        if (new DirectoryInfo(Path.Combine(path, locale)).Exists)
+                            systemPaths.Add(Path.Combine(path, locale));
                         if (string.Compare(locale, "en", true) != 0)
                             // Allways add default english version for fallback
                         {
-                            if (new DirectoryInfo(path + "en").Exists)
-                                systemPaths.Add(path + "en");
+                            if (new DirectoryInfo(Path.Combine(path, "en")).Exists)
+                                systemPaths.Add(Path.Combine(path, "en"));
                         }
                     }
                     systemPaths.Add(path);
