@@ -25,5 +25,17 @@ namespace Veldevik.Common
         public static void Nop(Exception ex)
         {
         }
+
+        /// <summary>
+        /// Runs the action the given number of times.
+        /// </summary>
+        /// <returns>The total run time in milliseconds.</returns>
+        public static long RepeatActionAndGetTotalRunTime(int count, Action action)
+        {
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            for (int i = 0; i < count; i++)
+                action();
+            return watch.ElapsedMilliseconds;
+        }
     }
 }

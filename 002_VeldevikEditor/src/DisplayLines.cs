@@ -1,9 +1,14 @@
+using System;
+using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
+using Veldevik.Syntax;
 
 namespace Veldevik.Editor
 {
     /// <summary>
-    /// The lines of the editor as displayed: one display line for each text line.
+    /// The lines of the editor as displayed: one display line for each text line, but for the lines hidden
+    /// by collapsed outlining ranges (all but their first line).
     /// </summary>
     public class DisplayLines : IDisplayLines
     {
@@ -17,10 +22,74 @@ namespace Veldevik.Editor
             this.owner = owner;
         }
 
-        /// <inheritdoc/>
-        public int Count => owner.Source.Lines.Count;
+        /// <summary>
+        /// Gets or sets a value indicating whether the lines of collapsed ranges are shown all the same.
+        /// </summary>
+        public bool ShowHiddenText { get; set; }
 
         /// <inheritdoc/>
-        public Point PointToDisplayPoint(Point point) => point;
+        public int Count => owner.Source.Lines.Count - HiddenBefore(owner.Source.Lines.Count);
+
+        /// <inheritdoc/>
+        public Point PointToDisplayPoint(Point point) => new Point(point.X, LineToDisplay(point.Y));
+
+        /// <summary>
+        /// Gets a value indicating whether a collapsed range hides the line.
+        /// </summary>
+        public bool IsHidden(int line) => GetHiddenLines().Any(x => line >= x.First && line <= x.Last);
+
+        /// <summary>
+        /// Gets the display line of a text line (of the line that shows it, if it is hidden).
+        /// </summary>
+        public int LineToDisplay(int line) => line - HiddenBefore(line) - (IsHidden(line) ? 1 : 0);
+
+        /// <summary>
+        /// Gets the text line shown on a display line.
+        /// </summary>
+        public int DisplayToLine(int displayLine)
+        {
+            int line = displayLine;
+            foreach (var (first, last) in GetHiddenLines())
+            {
+                if (first > line)
+                    break;
+                line += last - first + 1;
+            }
+
+            return line;
+        }
+
+        /// <summary>
+        /// Gets the outermost collapsed range starting on the shown line, or null.
+        /// </summary>
+        public IOutlineRange GetCollapsedRange(int line)
+        {
+            return CollapsedRanges().Where(x => x.StartPoint.Y == line && !IsHidden(line)).OrderByDescending(x => x.EndPoint.Y).FirstOrDefault();
+        }
+
+        private IEnumerable<IOutlineRange> CollapsedRanges()
+        {
+            return ShowHiddenText ? Enumerable.Empty<IOutlineRange>()
+                : owner.Source.OutlineRanges.OfType<IOutlineRange>().Where(x => !x.Visible && x.EndPoint.Y > x.StartPoint.Y);
+        }
+
+        // The runs of hidden lines, in order and merged.
+        private List<(int First, int Last)> GetHiddenLines()
+        {
+            var result = new List<(int First, int Last)>();
+            foreach (var range in CollapsedRanges().OrderBy(x => x.StartPoint.Y))
+            {
+                int first = range.StartPoint.Y + 1, last = Math.Min(range.EndPoint.Y, owner.Source.Lines.Count - 1);
+                if (result.Count > 0 && first <= result[result.Count - 1].Last + 1)
+                    result[result.Count - 1] = (result[result.Count - 1].First, Math.Max(last, result[result.Count - 1].Last));
+                else if (first <= last)
+                    result.Add((first, last));
+            }
+
+            return result;
+        }
+
+        // The count of hidden lines before the line.
+        private int HiddenBefore(int line) => GetHiddenLines().Sum(x => Math.Max(0, Math.Min(x.Last, line - 1) - x.First + 1));
     }
 }

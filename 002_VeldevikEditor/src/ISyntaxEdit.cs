@@ -56,6 +56,16 @@ namespace Veldevik.Editor
         event EventHandler<SourceChangedEventArgs> SourceChanged;
 
         /// <summary>
+        /// Gets a value indicating whether the keys that run actions are recorded as a macro.
+        /// </summary>
+        bool MacroRecording { get; }
+
+        /// <summary>
+        /// Records a key binding that has run, while <see cref="MacroRecording"/> is set.
+        /// </summary>
+        void RecordKeyData(MacroKeyData data);
+
+        /// <summary>
         /// Repaints the editor.
         /// </summary>
         void Refresh();

@@ -12,15 +12,16 @@ namespace Veldevik.Editor
     /// <summary>
     /// The editor control: shows the lines of its <see cref="Source"/> coloured by the source's parser,
     /// with a gutter (line numbers, marks of changed lines), the caret, a selection and a vertical scroll bar
-    /// with <see cref="ScrollBarAnnotations"/>.
+    /// with <see cref="ScrollBarAnnotations"/>. Keys run the actions of its <see cref="KeyList"/>.
     /// </summary>
     [DesignerCategory("Code")]
-    public class SyntaxEdit : UnifiedControl, ISyntaxEdit, INotifier
+    public partial class SyntaxEdit : UnifiedControl, ISyntaxEdit, INotifier
     {
         private readonly EditScrollBar vScrollBar;
         private TextSource.TextSource source;
         private Point? selectionAnchor;
         private int charWidth;
+        private int keyState;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="SyntaxEdit"/> class.
@@ -38,6 +39,7 @@ namespace Veldevik.Editor
             Scrolling = new Scrolling(this, vScrollBar);
             Gutter = new Gutter(this);
             DisplayLines = new DisplayLines(this);
+            KeyList = KeyListCore.UseOptimizedKeyList ? new KeyListOptimized(this) : (KeyListCore)new KeyList(this);
             DefaultMenu = CreateDefaultMenu();
             Source = new TextSource.TextSource();
             ScrollBarAnnotations = new ScrollBarAnnotations();
@@ -97,8 +99,38 @@ namespace Veldevik.Editor
         /// </summary>
         public Gutter Gutter { get; }
 
+        /// <summary>
+        /// Gets the lines as displayed: the lines of collapsed outlining ranges are hidden.
+        /// </summary>
+        public DisplayLines DisplayLines { get; }
+
+        /// <summary>
+        /// Gets the key bindings whose actions the keys run.
+        /// </summary>
+        public KeyListCore KeyList { get; }
+
+        /// <summary>
+        /// Gets or sets a value indicating whether typed chars replace the chars after the caret.
+        /// </summary>
+        public bool Overwrite { get; set; }
+
+        /// <summary>
+        /// Gets or sets the count of spaces a tab stands for.
+        /// </summary>
+        public int TabSize { get; set; } = 4;
+
+        /// <summary>
+        /// Gets or sets a value indicating whether the tab key and formatting indent with spaces.
+        /// </summary>
+        public bool UseSpaces { get; set; }
+
         /// <inheritdoc/>
-        public IDisplayLines DisplayLines { get; }
+        public bool MacroRecording { get; set; }
+
+        /// <summary>
+        /// Gets the keys and chars recorded by the last macro recording.
+        /// </summary>
+        public IList<MacroKeyData> Macro { get; } = new List<MacroKeyData>();
 
         /// <inheritdoc/>
         public IList<ILineStyle> LineStyles { get; } = new List<ILineStyle>();
@@ -138,14 +170,49 @@ namespace Veldevik.Editor
             get
             {
                 var (start, end) = GetSelection();
+                if (SelectionType == SelectionType.Block && start != end)
+                {
+                    return string.Join(Environment.NewLine, Enumerable.Range(start.Y, end.Y - start.Y + 1)
+                        .Select(i => source.GetText(new Point(start.X, i), new Point(end.X, i))));
+                }
+
                 return source.GetText(start, end).Replace("\n", Environment.NewLine);
             }
         }
 
         /// <summary>
-        /// Gets the first line shown.
+        /// Gets or sets the kind of the selection.
         /// </summary>
-        public int TopLine => vScrollBar.Value;
+        public SelectionType SelectionType { get; set; }
+
+        /// <summary>
+        /// Gets the end of the selection that stays when the caret moves (the caret when nothing is selected).
+        /// </summary>
+        public Point SelectionAnchor => selectionAnchor ?? Position;
+
+        /// <summary>
+        /// Gets a value indicating whether text is selected.
+        /// </summary>
+        public bool HasSelection => SelectionAnchor != Position;
+
+        /// <summary>
+        /// Gets the first position of the selection (the top left corner of a block).
+        /// </summary>
+        public Point SelectionStart => GetSelection().Start;
+
+        /// <summary>
+        /// Gets the last position of the selection (the bottom right corner of a block).
+        /// </summary>
+        public Point SelectionEnd => GetSelection().End;
+
+        /// <summary>
+        /// Gets or sets the first display line shown.
+        /// </summary>
+        public int TopLine
+        {
+            get => vScrollBar.Value;
+            set => vScrollBar.Value = value;
+        }
 
         /// <summary>
         /// Gets the width of the gutter in pixels.
@@ -156,6 +223,8 @@ namespace Veldevik.Editor
         IScrolling ISyntaxEdit.Scrolling => Scrolling;
 
         IGutter ISyntaxEdit.Gutter => Gutter;
+
+        IDisplayLines ISyntaxEdit.DisplayLines => DisplayLines;
 
         TextSource.ITextSource ISyntaxEdit.Source => Source;
 
@@ -220,12 +289,90 @@ namespace Veldevik.Editor
         /// <summary>
         /// Undoes the last change.
         /// </summary>
-        public bool Undo() => source.Undo();
+        public bool Undo()
+        {
+            selectionAnchor = null;
+            return source.Undo();
+        }
 
         /// <summary>
         /// Redoes the last undone change.
         /// </summary>
-        public bool Redo() => source.Redo();
+        public bool Redo()
+        {
+            selectionAnchor = null;
+            return source.Redo();
+        }
+
+        /// <summary>
+        /// Selects the text from the anchor to the position, where the caret goes.
+        /// </summary>
+        public void Select(Point anchor, Point position, SelectionType type = SelectionType.Stream)
+        {
+            MoveCaret(anchor, false);
+            MoveCaret(position, true, type);
+        }
+
+        /// <summary>
+        /// Moves the caret, extending the selection from where the caret was, or clearing it.
+        /// </summary>
+        public void MoveCaret(Point position, bool select, SelectionType type = SelectionType.Stream)
+        {
+            if (select)
+            {
+                selectionAnchor ??= Position;
+                SelectionType = type;
+            }
+            else
+                selectionAnchor = null;
+            Position = position;
+            Invalidate();
+        }
+
+        /// <summary>
+        /// Deletes the selected text.
+        /// </summary>
+        /// <returns>true if text was selected.</returns>
+        public bool DeleteSelection()
+        {
+            var (start, end) = GetSelection();
+            selectionAnchor = null;
+            if (start == end)
+                return false;
+
+            if (SelectionType == SelectionType.Block)
+            {
+                for (int i = end.Y; i >= start.Y; i--)
+                    source.Replace(new Point(start.X, i), new Point(end.X, i), string.Empty);
+            }
+            else
+                source.Replace(start, end, string.Empty);
+            Position = start;
+            return true;
+        }
+
+        /// <inheritdoc/>
+        public void RecordKeyData(MacroKeyData data)
+        {
+            var handlers = KeyList.Handlers;
+            if (data.Action != handlers.ToggleMacroRecording && data.Action != handlers.PlayBackMacro)
+                Macro.Add(data);
+        }
+
+        /// <summary>
+        /// Shows the outlining ranges as they are now collapsed: the caret leaves hidden lines.
+        /// </summary>
+        public void UpdateOutlining()
+        {
+            int line = Position.Y;
+            while (DisplayLines.IsHidden(line))
+                line--;
+            if (line != Position.Y)
+                MoveCaret(new Point(Source.Lines[line].Length, line), false);
+            UpdateScrollBar();
+            ScrollToCaret();
+            Invalidate();
+        }
 
         /// <summary>
         /// Converts a point of the client area to a text position.
@@ -233,7 +380,7 @@ namespace Veldevik.Editor
         public Point PointToPosition(Point point)
         {
             return new Point(Math.Max(0, (point.X - GutterWidth + (CharWidth / 2)) / CharWidth),
-                TopLine + Math.Max(0, point.Y / LineHeight));
+                DisplayLines.DisplayToLine(Math.Min(TopLine + Math.Max(0, point.Y / LineHeight), DisplayLines.Count - 1)));
         }
 
         /// <summary>
@@ -274,13 +421,18 @@ namespace Veldevik.Editor
             var lexer = source.Lexer;
             int state = 0;
             StringItemInfo[] colors = null;
-            for (int i = 0; lexer != null && i < TopLine && i < lines.Count; i++)
-                state = lexer.ParseText(state, i, lines[i], ref colors);
-
             var (selStart, selEnd) = GetSelection();
-            for (int i = TopLine; i < lines.Count && i <= TopLine + LinesInHeight; i++)
+            var top = DisplayLines.DisplayToLine(TopLine);
+            for (int i = 0; lexer != null && i < top && i < lines.Count; i++)
+                state = lexer.ParseText(state, i, lines[i], ref colors);
+            for (int i = top; i < lines.Count && DisplayLines.LineToDisplay(i) <= TopLine + LinesInHeight; i++)
             {
-                int y = (i - TopLine) * LineHeight;
+                if (lexer != null)
+                    state = lexer.ParseText(state, i, lines[i], ref colors);
+                if (DisplayLines.IsHidden(i))
+                    continue;
+
+                int y = (DisplayLines.LineToDisplay(i) - TopLine) * LineHeight;
                 if (lineStates.TryGetValue(i, out var markColor))
                 {
                     using (var brush = new SolidBrush(markColor))
@@ -293,20 +445,26 @@ namespace Veldevik.Editor
 
                 if (i >= selStart.Y && i <= selEnd.Y && selStart != selEnd)
                 {
-                    int from = i == selStart.Y ? selStart.X : 0;
-                    int to = i == selEnd.Y ? selEnd.X : lines[i].Length + 1;
+                    bool block = SelectionType == SelectionType.Block;
+                    int from = block || i == selStart.Y ? selStart.X : 0;
+                    int to = block || i == selEnd.Y ? selEnd.X : lines[i].Length + 1;
                     graphics.FillRectangle(SystemBrushes.Highlight, gutterWidth + (from * CharWidth), y, (to - from) * CharWidth, LineHeight);
                 }
 
-                if (lexer != null)
-                    state = lexer.ParseText(state, i, lines[i], ref colors);
                 DrawLine(graphics, lines[i], lexer != null ? colors : null, gutterWidth, y);
+                var collapsed = DisplayLines.GetCollapsedRange(i);
+                if (collapsed != null)
+                {
+                    var box = new Rectangle(gutterWidth + ((lines[i].Length + 1) * CharWidth), y, (collapsed.OutlineText.Length * CharWidth) + 2, LineHeight - 1);
+                    graphics.DrawRectangle(SystemPens.GrayText, box);
+                    TextRenderer.DrawText(graphics, collapsed.OutlineText, Font, new Point(box.X + 1, y), SystemColors.GrayText, TextFormatFlags.NoPadding | TextFormatFlags.NoPrefix);
+                }
             }
 
-            if (Focused && Position.Y >= TopLine)
+            if (Focused && DisplayLines.LineToDisplay(Position.Y) >= TopLine)
             {
                 int x = gutterWidth + (Position.X * CharWidth);
-                int y = (Position.Y - TopLine) * LineHeight;
+                int y = (DisplayLines.LineToDisplay(Position.Y) - TopLine) * LineHeight;
                 graphics.DrawLine(SystemPens.WindowText, x, y, x, y + LineHeight - 1);
             }
         }
@@ -321,6 +479,8 @@ namespace Veldevik.Editor
                 case Keys.Up:
                 case Keys.Down:
                 case Keys.Tab:
+                case Keys.Escape:
+                case Keys.Enter:
                     return true;
                 default:
                     return base.IsInputKey(keyData);
@@ -331,57 +491,18 @@ namespace Veldevik.Editor
         protected override void OnKeyDown(KeyEventArgs e)
         {
             base.OnKeyDown(e);
-            if (e.Handled)
+            if (e.Handled || e.KeyCode == Keys.ShiftKey || e.KeyCode == Keys.ControlKey || e.KeyCode == Keys.Menu)
                 return;
 
-            var pos = Position;
-            var lines = source.Lines;
-            switch (e.KeyCode)
+            // A key that no binding of a chord's second state takes ends the chord.
+            int state = keyState;
+            if (KeyList.ExecuteKey(e.KeyData, ref keyState))
+                e.SuppressKeyPress = true;
+            else if (state != 0)
             {
-                case Keys.Left:
-                    pos = pos.X > 0 ? new Point(pos.X - 1, pos.Y) : pos.Y > 0 ? new Point(lines[pos.Y - 1].Length, pos.Y - 1) : pos;
-                    break;
-                case Keys.Right:
-                    pos = pos.X < lines[pos.Y].Length ? new Point(pos.X + 1, pos.Y) : pos.Y < lines.Count - 1 ? new Point(0, pos.Y + 1) : pos;
-                    break;
-                case Keys.Up:
-                    pos = new Point(pos.X, pos.Y - 1);
-                    break;
-                case Keys.Down:
-                    pos = new Point(pos.X, pos.Y + 1);
-                    break;
-                case Keys.PageUp:
-                    pos = new Point(pos.X, pos.Y - LinesInHeight);
-                    break;
-                case Keys.PageDown:
-                    pos = new Point(pos.X, pos.Y + LinesInHeight);
-                    break;
-                case Keys.Home:
-                    pos = e.Control ? Point.Empty : new Point(0, pos.Y);
-                    break;
-                case Keys.End:
-                    pos = e.Control ? new Point(int.MaxValue, int.MaxValue) : new Point(int.MaxValue, pos.Y);
-                    break;
-                case Keys.Back:
-                    if (!DeleteSelection())
-                        source.DeleteLeft();
-                    e.Handled = true;
-                    return;
-                case Keys.Delete:
-                    if (!DeleteSelection())
-                        source.DeleteRight();
-                    e.Handled = true;
-                    return;
-                case Keys.Enter:
-                    InsertText("\n");
-                    e.Handled = true;
-                    return;
-                default:
-                    return;
+                keyState = 0;
+                e.SuppressKeyPress = true;
             }
-
-            MoveCaret(pos, e.Shift);
-            e.Handled = true;
         }
 
         /// <inheritdoc/>
@@ -390,7 +511,9 @@ namespace Veldevik.Editor
             base.OnKeyPress(e);
             if (!e.Handled && (e.KeyChar >= ' ' || e.KeyChar == '\t'))
             {
-                InsertText(e.KeyChar.ToString());
+                if (MacroRecording)
+                    RecordKeyData(new MacroKeyData(Keys.None, null, InsertChar, e.KeyChar, 0, 0));
+                InsertChar(e.KeyChar);
                 e.Handled = true;
             }
         }
@@ -483,42 +606,30 @@ namespace Veldevik.Editor
         {
             var anchor = selectionAnchor ?? Position;
             var pos = Position;
+            if (SelectionType == SelectionType.Block && selectionAnchor != null)
+                return (new Point(Math.Min(anchor.X, pos.X), Math.Min(anchor.Y, pos.Y)), new Point(Math.Max(anchor.X, pos.X), Math.Max(anchor.Y, pos.Y)));
             return anchor.Y < pos.Y || (anchor.Y == pos.Y && anchor.X <= pos.X) ? (anchor, pos) : (pos, anchor);
         }
 
-        private bool DeleteSelection()
+        private void InsertChar(object ch)
         {
-            var (start, end) = GetSelection();
-            selectionAnchor = null;
-            if (start == end)
-                return false;
-
-            source.Replace(start, end, string.Empty);
-            Position = start;
-            return true;
-        }
-
-        private void MoveCaret(Point position, bool select)
-        {
-            if (select)
-                selectionAnchor ??= Position;
-            else
-                selectionAnchor = null;
-            Position = position;
-            Invalidate();
+            if (Overwrite && !HasSelection && Position.X < source.Lines[Position.Y].Length)
+                Select(Position, new Point(Position.X + 1, Position.Y));
+            InsertText(ch.ToString());
         }
 
         private void ScrollToCaret()
         {
-            if (Position.Y < TopLine)
-                vScrollBar.Value = Position.Y;
-            else if (Position.Y >= TopLine + LinesInHeight)
-                vScrollBar.Value = Position.Y - LinesInHeight + 1;
+            int line = DisplayLines.LineToDisplay(Position.Y);
+            if (line < TopLine)
+                vScrollBar.Value = line;
+            else if (line >= TopLine + LinesInHeight)
+                vScrollBar.Value = line - LinesInHeight + 1;
         }
 
         private void UpdateScrollBar()
         {
-            vScrollBar.SetRange(source.Lines.Count, LinesInHeight);
+            vScrollBar.SetRange(DisplayLines.Count, LinesInHeight);
         }
 
         private ContextMenuStrip CreateDefaultMenu()

@@ -301,8 +301,14 @@ namespace Veldevik.Editor.TextSource
                     syntaxErrors.Clear();
                     lexer?.GetSyntaxErrors(syntaxErrors);
                     Notify(NotifyState.TextParsed);
+                    if (lexer != null && (lexer.Options & SyntaxOptions.Outline) != 0)
+                        lexer.Outline();
                     break;
                 case OutliningEventArgs outlining:
+                    // A range that starts where a collapsed one started stays collapsed.
+                    var collapsed = new HashSet<Point>(OutlineRanges.OfType<IOutlineRange>().Where(x => !x.Visible).Select(x => x.StartPoint));
+                    foreach (var range in outlining.Ranges.OfType<IOutlineRange>().Where(x => collapsed.Contains(x.StartPoint)))
+                        range.Visible = false;
                     OutlineRanges = outlining.Ranges;
                     Notify(NotifyState.TextParsed);
                     break;
