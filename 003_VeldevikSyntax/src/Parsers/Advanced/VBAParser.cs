@@ -131,7 +131,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
 					if (valNode != null)
 						node.AddChild(valNode);
 					typePos = prevPosition;
-					ISyntaxAttribute attr = valNode.FindAttribute(NetNodeType.Type.ToString());
+					ISyntaxAttribute attr = valNode?.FindAttribute(NetNodeType.Type.ToString());
 					if (attr != null) type = attr.Value.ToString();
 				}
 				else

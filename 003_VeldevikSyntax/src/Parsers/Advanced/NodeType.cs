@@ -1,0 +1,88 @@
+namespace Veldevik.Syntax.Parsers.Advanced
+{
+	/// <summary>
+	/// Node types (<see cref="ISyntaxNode.NodeType"/>) of the trees built by the advanced parsers.
+	/// </summary>
+	public static class NodeType
+	{
+		/// <summary>
+		/// Attribute of a tag.
+		/// </summary>
+		public const int Attribute = 4;
+
+		/// <summary>
+		/// Parameter or argument list.
+		/// </summary>
+		public const int Params = 5;
+
+		/// <summary>
+		/// Function call in an expression.
+		/// </summary>
+		public const int Function = 11;
+
+		/// <summary>
+		/// Initializer of a declaration ('=' and its value).
+		/// </summary>
+		public const int Initialization = 12;
+
+		/// <summary>
+		/// Compilation unit (the root).
+		/// </summary>
+		public const int Unit = 13;
+
+		/// <summary>
+		/// Variable declaration.
+		/// </summary>
+		public const int Variable = 14;
+
+		/// <summary>
+		/// Constant declaration.
+		/// </summary>
+		public const int Constant = 15;
+
+		/// <summary>
+		/// Parameter declaration.
+		/// </summary>
+		public const int Parameter = 16;
+
+		/// <summary>
+		/// Sub declaration.
+		/// </summary>
+		public const int Sub = 17;
+
+		/// <summary>
+		/// Function declaration.
+		/// </summary>
+		public const int FunctionDeclaration = 18;
+
+		/// <summary>
+		/// Property declaration.
+		/// </summary>
+		public const int Property = 19;
+
+		/// <summary>
+		/// Class declaration.
+		/// </summary>
+		public const int Class = 20;
+
+		/// <summary>
+		/// Name, or member access, in an expression.
+		/// </summary>
+		public const int Identifier = 21;
+
+		/// <summary>
+		/// Literal in an expression.
+		/// </summary>
+		public const int Literal = 22;
+
+		/// <summary>
+		/// Unary or binary operator in an expression; its operands are its children.
+		/// </summary>
+		public const int Operator = 23;
+
+		/// <summary>
+		/// Object creation (New) in an expression.
+		/// </summary>
+		public const int New = 24;
+	}
+}
