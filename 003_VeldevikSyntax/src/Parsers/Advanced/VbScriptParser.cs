@@ -690,7 +690,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
 		{
 			Point pos = TokenPosition;
 			ISyntaxAttributes attrs = new SyntaxAttributes();
-			((ICollection<ISyntaxAttribute>)attrs).Add(new SyntaxAttribute(pos, NetNodeType.Modifier.ToString(), TokenString));
+			attrs.Add(new SyntaxAttribute(pos, NetNodeType.Modifier.ToString(), TokenString));
 			switch ((VbScriptLexerToken)PeekToken())
 			{
 				case VbScriptLexerToken.Const:
@@ -703,7 +703,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
 					MoveNext();
 					if (Token == (int)VbScriptLexerToken.Default)
 					{
-						((ICollection<ISyntaxAttribute>)attrs).Add(new SyntaxAttribute(TokenPosition, NetNodeType.Modifier.ToString(), TokenString));
+						attrs.Add(new SyntaxAttribute(TokenPosition, NetNodeType.Modifier.ToString(), TokenString));
 						MoveNext();
 					}
 
@@ -942,7 +942,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
 				if (Token == (int)VbScriptLexerToken.ByVal || Token == (int)VbScriptLexerToken.ByRef)
 				{
 					attrs = new SyntaxAttributes();
-					((ICollection<ISyntaxAttribute>)attrs).Add(new SyntaxAttribute(pos, NetNodeType.Modifier.ToString(), TokenString));
+					attrs.Add(new SyntaxAttribute(pos, NetNodeType.Modifier.ToString(), TokenString));
 					MoveNext();
 				}
 
@@ -1563,9 +1563,21 @@ namespace Veldevik.Syntax.Parsers.Advanced
 					MoveNext();
 					break;
 				case VbScriptLexerToken.Dot:
-					// A member of the object of the enclosing With; the member access follows.
+					// A member of the object of the enclosing With.
 					if (withLevel > 0)
-						node = new SyntaxNode(TokenPosition, string.Empty, NodeType.Identifier);
+					{
+						Point pos = TokenPosition;
+						MoveNext();
+						if (lineBreak || !IsIdentifierToken(Token) && !IsReswordToken(Token))
+						{
+							SyntaxError((int)VbScriptLexerToken.Identifier);
+							return false;
+						}
+
+						node = new SyntaxNode(pos, "." + TokenString, NodeType.Identifier);
+						MoveNext();
+					}
+
 					break;
 				case VbScriptLexerToken.Number:
 					node = ParseLiteral(GetNumberType(TokenString), ref post);
