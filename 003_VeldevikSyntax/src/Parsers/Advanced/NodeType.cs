@@ -84,5 +84,50 @@ namespace Veldevik.Syntax.Parsers.Advanced
 		/// Object creation (New) in an expression.
 		/// </summary>
 		public const int New = 24;
+
+		/// <summary>
+		/// List of the usings (imports) of a block; its children are <see cref="Using"/> nodes.
+		/// </summary>
+		public const int Usings = 2;
+
+		/// <summary>
+		/// Imported namespace.
+		/// </summary>
+		public const int Using = 3;
+
+		/// <summary>
+		/// End tag of an element.
+		/// </summary>
+		public const int CloseTag = 6;
+
+		/// <summary>
+		/// Text between tags.
+		/// </summary>
+		public const int Text = 7;
+
+		/// <summary>
+		/// Namespace declaration.
+		/// </summary>
+		public const int Namespace = 25;
+
+		/// <summary>
+		/// Structure declaration.
+		/// </summary>
+		public const int Struct = 26;
+
+		/// <summary>
+		/// Interface declaration.
+		/// </summary>
+		public const int Interface = 27;
+
+		/// <summary>
+		/// Enumeration declaration.
+		/// </summary>
+		public const int Enum = 28;
+
+		/// <summary>
+		/// Module declaration.
+		/// </summary>
+		public const int Module = 29;
 	}
 }
