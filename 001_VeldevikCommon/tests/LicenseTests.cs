@@ -139,15 +139,15 @@ namespace Veldevik.Common.Tests
             Assert.Equal("Invalid License Key", provider.Last.InvalidReasonRunTime);
         }
 
+        /// <summary>
+        /// Where WMI or the system drive is missing (Mono) the parts are empty, and the id is still a SHA-1 hash.
+        /// InstallationLocationDetectorTests follows the installation location.
+        /// </summary>
         [Fact]
-        public void HardwareIdAndInstallationLocationRunOnThisMachine()
+        public void HardwareIdRunsOnThisMachine()
         {
             string id = new NetLicenseProvider().CreateDesignTimeLicense(typeof(Licensed), null).GetHardwareId();
             Assert.Equal(20, Convert.FromBase64String(id).Length);
-
-            var location = InstallationLocationDetector.GetInstallationLocationForCurrentVersion();
-            Assert.True(location.IsFailure);
-            Assert.Equal("Unable to find existing installation location.", location.Error);
         }
     }
 }
