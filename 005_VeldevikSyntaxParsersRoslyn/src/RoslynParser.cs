@@ -612,7 +612,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn
                 int start = first >= 0 ? Math.Max(resolver.GetLineSpanStart(first), 0) : 0;
                 int end = last < text.Lines.Count ? Math.Min(resolver.GetLineSpanEnd(last), text.Length) : text.Length;
                 var span = new TextSpan(start, end - start);
-                var spans = await Classifier.GetClassifiedSpansAsync(document, span, cancellationToken).ConfigureAwait(false);
+                var spans = await ClassificationOptionsHelper.GetClassifiedSpansAsync(document, span, cancellationToken).ConfigureAwait(false);
                 if (spans == null)
                     return null;
                 TokenList tokens = GetTokens(spans, resolver, Math.Max(first, 0), Math.Min(last, text.Lines.Count) + 1);

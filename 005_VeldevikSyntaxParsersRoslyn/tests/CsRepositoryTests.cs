@@ -64,6 +64,8 @@ namespace Veldevik.Syntax.Parsers.Roslyn.Tests
             Assert.True(e.NeedShow);
             var member = ((IListMembers)e.Provider).Single(x => x.Name == "WriteLine");
             Assert.Contains("Console.WriteLine", member.Description);
+            Assert.Equal(ParserConsts.MethodIndex, member.ImageIndex);
+            Assert.Equal(16, ((AlphaImageList)parser.CompletionRepository.Images).Images.Count);
 
             e = Complete(parser, CodeCompletionType.CharsTyped, 'r', 18, 9);
             var members = (IListMembers)e.Provider;

@@ -43,6 +43,8 @@ namespace Veldevik.Syntax.Parsers.Roslyn.Tests
             var other = solution.AddProject("Other", null);
             solution.RegisterCodeText("other.cs", "namespace Other { public class O { } }", other);
             solution.RegisterProjectReferences(new[] { "Other" });
+            solution.RegisterNamespaces(new[] { "System.Text" });
+            solution.RegisterNamespaces(new[] { "System" }, other);
             solution.RegisterNamespaces(new[] { "System.Collections.Generic" });
             Assert.Empty(Errors(parser));
 

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Xml;
@@ -11,8 +10,6 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
     /// </summary>
     public class DocumentationComment
     {
-        private readonly Dictionary<string, string> parameters = new Dictionary<string, string>();
-
         /// <summary>
         /// Gets an empty documentation comment.
         /// </summary>
@@ -22,21 +19,6 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
         /// Gets the text of the summary element.
         /// </summary>
         public string SummaryText { get; private set; } = string.Empty;
-
-        /// <summary>
-        /// Gets the text of the returns element.
-        /// </summary>
-        public string ReturnsText { get; private set; } = string.Empty;
-
-        /// <summary>
-        /// Gets the text of the remarks element.
-        /// </summary>
-        public string RemarksText { get; private set; } = string.Empty;
-
-        /// <summary>
-        /// Gets the names of the documented parameters.
-        /// </summary>
-        public IEnumerable<string> ParameterNames => parameters.Keys;
 
         /// <summary>
         /// Parses a documentation comment given as XML text, with or without an enclosing element.
@@ -55,30 +37,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
                 return Empty;
             }
 
-            var result = new DocumentationComment
-            {
-                SummaryText = GetText(root.Descendants("summary").FirstOrDefault()),
-                ReturnsText = GetText(root.Descendants("returns").FirstOrDefault()),
-                RemarksText = GetText(root.Descendants("remarks").FirstOrDefault()),
-            };
-            foreach (var element in root.Descendants("param"))
-            {
-                string name = (string)element.Attribute("name");
-                if (!string.IsNullOrEmpty(name) && !result.parameters.ContainsKey(name))
-                    result.parameters.Add(name, GetText(element));
-            }
-
-            return result;
-        }
-
-        /// <summary>
-        /// Gets the text that documents the specified parameter.
-        /// </summary>
-        /// <param name="parameterName">The parameter name.</param>
-        /// <returns>The text, or an empty string.</returns>
-        public string GetParameterText(string parameterName)
-        {
-            return parameterName != null && parameters.TryGetValue(parameterName, out var text) ? text : string.Empty;
+            return new DocumentationComment { SummaryText = GetText(root.Descendants("summary").FirstOrDefault()) };
         }
 
         private static string GetText(XElement element)

@@ -38,6 +38,10 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
 
         private readonly ICodeRefactoringServiceProvider codeRefactoringProvider = new CodeRefactoringServiceProvider();
 
+        private IDisposable internalImages;
+
+        private IDisposable internalImagesHighDpi;
+
         /// <summary>
         /// Initializes a new instance of the <see cref="RoslynRepository"/> class.
         /// </summary>
@@ -49,17 +53,19 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
         {
             this.owner = owner;
             solution = roslynSolution;
+            LoadImages();
         }
+
+        /// <inheritdoc/>
+        public override IDisposable Images => internalImages;
+
+        /// <inheritdoc/>
+        public override IDisposable ImagesHighDpi => internalImagesHighDpi;
 
         /// <summary>
         /// Gets the parser that owns this repository.
         /// </summary>
         public SyntaxParser Owner => owner as SyntaxParser;
-
-        /// <summary>
-        /// Gets the solution that holds the document.
-        /// </summary>
-        public IRoslynSolution RoslynSolution => solution;
 
         /// <inheritdoc/>
         public string ProjectName { get; set; }
@@ -115,6 +121,20 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
             if (DocumentId != null)
                 solution?.RemoveDocument(DocumentId);
             DocumentId = null;
+        }
+
+        /// <summary>
+        /// Loads the image strips that the <see cref="ParserConsts"/> image indexes point into.
+        /// </summary>
+        protected override void LoadImages()
+        {
+            if (LoadImagesFunc is null)
+                return;
+            var assembly = typeof(RoslynRepository).Assembly;
+            internalImages = LoadImagesFunc(assembly,
+                $"Veldevik.Syntax.Parsers.Roslyn.Images.RoslynImagesAlpha{ImagesResourceNameSuffix}.png");
+            internalImagesHighDpi = LoadImagesFunc(assembly,
+                $"Veldevik.Syntax.Parsers.Roslyn.Images.RoslynImagesAlphaHighDpi{ImagesResourceNameSuffix}.png");
         }
 
         /// <summary>
