@@ -8,20 +8,17 @@ namespace Veldevik.Common
     /// </summary>
     public abstract class DisposableObj : IDisposable
     {
-        /// <summary>
-        /// Gets a boolean value that indicates whether the object has been disposed.
-        /// </summary>
-        public bool IsDisposed { get; private set; }
+        private bool disposed;
 
         /// <summary>
         /// Releases the managed resources of this object; later calls do nothing.
         /// </summary>
         public void Dispose()
         {
-            if (IsDisposed)
+            if (disposed)
                 return;
 
-            IsDisposed = true;
+            disposed = true;
             DisposeManaged();
             GC.SuppressFinalize(this);
         }

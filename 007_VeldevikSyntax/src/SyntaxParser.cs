@@ -153,7 +153,7 @@ namespace Veldevik.Syntax
         /// <summary>
         /// Tells the notifiers that the styles changed, so all lines are coloured again.
         /// </summary>
-        public void Update() => Notify(new SyntaxParserEventArgs(false, true, 0, int.MaxValue));
+        public virtual void Update() => Notify(new SyntaxParserEventArgs(false, true, 0, int.MaxValue));
 
         /// <summary>
         /// Clears the syntax tree, the folded ranges and the look-ahead and goes to the start of the text.

@@ -69,13 +69,15 @@ namespace Veldevik.Syntax.Tests
             var parser = Parse(
                 "Dim x As",
                 "Dim y As New",
-                "Dim z As Long = 5");
+                "Dim z As Long = 5",
+                "Const k = \"a\" & 1");
             var errors = Errors(parser);
             Assert.Equal(new[] { new Point(8, 0), new Point(12, 1) }, errors.Select(e => e.Position));
             var nodes = parser.SyntaxTree.Root.ChildList.ToList();
-            Assert.Equal(new[] { "x", "y", "z" }, nodes.Select(n => n.Name));
+            Assert.Equal(new[] { "x", "y", "z", "k" }, nodes.Select(n => n.Name));
             Assert.Equal("Long", Attr(nodes[2], NetNodeType.Type));
             Assert.Equal("5", nodes[2].FindNode(NodeType.Literal).Name);
+            Assert.Equal("String", Attr(nodes[3], NetNodeType.Type));   // the type of the initializer
         }
 
         [Fact]

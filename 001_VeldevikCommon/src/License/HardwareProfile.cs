@@ -35,7 +35,7 @@ namespace Veldevik.Common.License
                 try
                 {
                     ManagementObjectSearcher searcher =
-                        new ManagementObjectSearcher("SELECT * FROM Win32_Processor");
+                        new ManagementObjectSearcher("SELECT * FROM Win32_baseboard");
                     ManagementObjectCollection collection = searcher.Get();
 
                     foreach (ManagementObject obj in collection)

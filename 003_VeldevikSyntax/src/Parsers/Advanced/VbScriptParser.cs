@@ -29,36 +29,6 @@ namespace Veldevik.Syntax.Parsers.Advanced
 		protected Point prevPosition;
 
 		/// <summary>
-		/// Lexer procedure for spaces and characters no other procedure takes.
-		/// </summary>
-		protected LexerProc lexWhitespaceProc;
-
-		/// <summary>
-		/// Lexer procedure for symbols.
-		/// </summary>
-		protected LexerProc lexSymbolProc;
-
-		/// <summary>
-		/// Lexer procedure for identifiers and reserved words.
-		/// </summary>
-		protected LexerProc lexIdentifierProc;
-
-		/// <summary>
-		/// Lexer procedure for numbers.
-		/// </summary>
-		protected LexerProc lexNumberProc;
-
-		/// <summary>
-		/// Lexer procedure for strings.
-		/// </summary>
-		protected LexerProc lexStringProc;
-
-		/// <summary>
-		/// Lexer procedure for comments.
-		/// </summary>
-		protected LexerProc lexCommentProc;
-
-		/// <summary>
 		/// True when the current token does not continue the statement of the previous one: it starts
 		/// a new line that is not a continuation, or the end of text is reached.
 		/// </summary>
@@ -92,20 +62,13 @@ namespace Veldevik.Syntax.Parsers.Advanced
 			reswords.Clear();
 			InitReswords();
 
-			lexWhitespaceProc = new LexerProc(LexWhitespace);
-			lexSymbolProc = new LexerProc(LexSymbol);
-			lexIdentifierProc = new LexerProc(LexIdentifier);
-			lexNumberProc = new LexerProc(LexNumber);
-			lexStringProc = new LexerProc(LexString);
-			lexCommentProc = new LexerProc(LexComment);
-
-			RegisterLexerProc(0, lexWhitespaceProc);
-			RegisterLexerProc(0, '!', (char)255, lexSymbolProc);
-			RegisterLexerProc(0, 'a', 'z', lexIdentifierProc);
-			RegisterLexerProc(0, 'A', 'Z', lexIdentifierProc);
-			RegisterLexerProc(0, '0', '9', lexNumberProc);
-			RegisterLexerProc(0, '"', lexStringProc);
-			RegisterLexerProc(0, '\'', lexCommentProc);
+			RegisterLexerProc(0, LexWhitespace);
+			RegisterLexerProc(0, '!', (char)255, LexSymbol);
+			RegisterLexerProc(0, 'a', 'z', LexIdentifier);
+			RegisterLexerProc(0, 'A', 'Z', LexIdentifier);
+			RegisterLexerProc(0, '0', '9', LexNumber);
+			RegisterLexerProc(0, '"', LexString);
+			RegisterLexerProc(0, '\'', LexComment);
 		}
 
 		/// <summary>

@@ -45,36 +45,6 @@ namespace Veldevik.Syntax.Parsers.Advanced
 		protected LexerProc lexTagProc;
 
 		/// <summary>
-		/// Lexer procedure for text between tags.
-		/// </summary>
-		protected LexerProc lexTextProc;
-
-		/// <summary>
-		/// Lexer procedure for white space.
-		/// </summary>
-		protected LexerProc lexWhitespaceProc;
-
-		/// <summary>
-		/// Lexer procedure for tag and attribute names.
-		/// </summary>
-		protected LexerProc lexIdentifierProc;
-
-		/// <summary>
-		/// Lexer procedure for other characters in a tag.
-		/// </summary>
-		protected LexerProc lexSymbolProc;
-
-		/// <summary>
-		/// Lexer procedure for quoted attribute values.
-		/// </summary>
-		protected LexerProc lexStringProc;
-
-		/// <summary>
-		/// Lexer procedure for the body of a comment.
-		/// </summary>
-		protected LexerProc lexCommentEndProc;
-
-		/// <summary>
 		/// The end of the token before the current one.
 		/// </summary>
 		protected Point prevPosition;
@@ -114,11 +84,11 @@ namespace Veldevik.Syntax.Parsers.Advanced
 		/// <summary>
 		/// Builds the styles again (after a colour changed) and tells the notifiers to colour the text again.
 		/// </summary>
-		public new void Update()
+		public override void Update()
 		{
 			Scheme.Styles.Clear();
 			InitStyles();
-			Notify(new SyntaxParserEventArgs(false, true, 0, int.MaxValue));
+			base.Update();
 		}
 
 		/// <inheritdoc/>
@@ -377,30 +347,24 @@ namespace Veldevik.Syntax.Parsers.Advanced
 		protected override void InitLexer()
 		{
 			lexTagProc = new LexerProc(LexTag);
-			lexTextProc = new LexerProc(LexText);
-			lexWhitespaceProc = new LexerProc(LexWhitespace);
-			lexIdentifierProc = new LexerProc(LexIdentifier);
-			lexSymbolProc = new LexerProc(LexSymbol);
-			lexStringProc = new LexerProc(LexString);
-			lexCommentEndProc = new LexerProc(LexCommentEnd);
 
-			RegisterLexerProc((int)HtmlLexerState.Body, lexTextProc);
-			RegisterLexerProc((int)HtmlLexerState.Body, new char[] { ' ', '\t' }, lexWhitespaceProc);
+			RegisterLexerProc((int)HtmlLexerState.Body, LexText);
+			RegisterLexerProc((int)HtmlLexerState.Body, new char[] { ' ', '\t' }, LexWhitespace);
 			RegisterLexerProc((int)HtmlLexerState.Body, new char[] { '<', '/' }, lexTagProc);
 			foreach (int state in new int[] { (int)HtmlLexerState.Tag, (int)HtmlLexerState.TagAttrs })
 			{
-				RegisterLexerProc(state, lexSymbolProc);
-				RegisterLexerProc(state, new char[] { ' ', '\t' }, lexWhitespaceProc);
-				RegisterLexerProc(state, 'a', 'z', lexIdentifierProc);
-				RegisterLexerProc(state, 'A', 'Z', lexIdentifierProc);
-				RegisterLexerProc(state, '0', '9', lexIdentifierProc);
-				RegisterLexerProc(state, '_', lexIdentifierProc);
+				RegisterLexerProc(state, LexSymbol);
+				RegisterLexerProc(state, new char[] { ' ', '\t' }, LexWhitespace);
+				RegisterLexerProc(state, 'a', 'z', LexIdentifier);
+				RegisterLexerProc(state, 'A', 'Z', LexIdentifier);
+				RegisterLexerProc(state, '0', '9', LexIdentifier);
+				RegisterLexerProc(state, '_', LexIdentifier);
 				RegisterLexerProc(state, new char[] { '<', '>', '/' }, lexTagProc);
-				RegisterLexerProc(state, new char[] { '"', '\'' }, lexStringProc);
+				RegisterLexerProc(state, new char[] { '"', '\'' }, LexString);
 			}
 
-			RegisterLexerProc((int)HtmlCommonLexerState.TagAttrsQuot, lexStringProc);
-			RegisterLexerProc((int)HtmlLexerState.Comment, lexCommentEndProc);
+			RegisterLexerProc((int)HtmlCommonLexerState.TagAttrsQuot, LexString);
+			RegisterLexerProc((int)HtmlLexerState.Comment, LexCommentEnd);
 		}
 
 		/// <inheritdoc/>
