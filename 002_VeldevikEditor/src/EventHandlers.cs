@@ -780,19 +780,25 @@ namespace Veldevik.Editor
                 : line.TrimStart().StartsWith(prefix) ? line.Remove(line.Length - line.TrimStart().Length, prefix.Length) : line);
         }
 
-        // Formats the document or the selection with the parser's SmartFormat, applying its changes from the last one back.
+        // Formats the document or the selection with the parser's SmartFormat; its changes, which do not overlap,
+        // are made as one change from the first to the last, so that one undo takes them back.
         private void Format(bool selection)
         {
             var lexer = Source.Lexer;
             var start = selection ? owner.SelectionStart : Point.Empty;
             var end = selection ? owner.SelectionEnd : FileEnd();
             var operations = new TextUndoList();
-            if (lexer == null || !lexer.SmartFormat(ref start, ref end, owner.UseSpaces, owner.TabSize, true, operations))
+            if (lexer == null || !lexer.SmartFormat(ref start, ref end, owner.UseSpaces, owner.TabSize, true, operations) || operations.Count == 0)
                 return;
 
             var pos = Pos;
-            foreach (var operation in operations.OrderByDescending(x => x.Start.Y).ThenByDescending(x => x.Start.X).ToList())
-                Source.Replace(operation.Start, operation.End, operation.Text);
+            var first = operations.Select(x => x.Start).OrderBy(x => x.Y).ThenBy(x => x.X).First();
+            var last = operations.Select(x => x.End).OrderBy(x => x.Y).ThenBy(x => x.X).Last();
+            int Offset(Point point) => Lines.Skip(first.Y).Take(point.Y - first.Y).Sum(x => x.Length + 1) + point.X - first.X;
+            var text = Source.GetText(first, last);
+            foreach (var operation in operations.OrderByDescending(x => Offset(x.Start)))
+                text = text.Remove(Offset(operation.Start), Offset(operation.End) - Offset(operation.Start)).Insert(Offset(operation.Start), operation.Text.Replace("\r\n", "\n"));
+            Source.Replace(first, last, text);
             if (selection)
                 owner.Select(start, end);
             else

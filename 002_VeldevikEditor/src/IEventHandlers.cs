@@ -1,8 +1,8 @@
 namespace Veldevik.Editor
 {
     /// <summary>
-    /// Represents the actions that a key list binds to keys; setting one before the keys are registered
-    /// (<see cref="KeyListCore.InitKeysAll"/>) replaces the editor's own action.
+    /// Represents the actions that a key list binds to keys; an action set here is bound by the next
+    /// <see cref="KeyListCore.InitKeysAll"/> in place of the editor's own.
     /// </summary>
     public interface IEventHandlers
     {

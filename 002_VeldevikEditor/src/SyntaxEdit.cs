@@ -183,7 +183,7 @@ namespace Veldevik.Editor
         /// <summary>
         /// Gets or sets the kind of the selection.
         /// </summary>
-        public SelectionType SelectionType { get; set; }
+        public SelectionType SelectionType { get; private set; }
 
         /// <summary>
         /// Gets the end of the selection that stays when the caret moves (the caret when nothing is selected).

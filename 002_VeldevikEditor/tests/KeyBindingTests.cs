@@ -167,6 +167,26 @@ namespace Veldevik.Editor.Tests
         }
 
         [Fact]
+        public void OptimizedKeyListFindsTheSameBindingsInEveryState()
+        {
+            using var edit = new SyntaxEdit();
+            var optimized = new KeyListOptimized(edit);
+            Assert.Equal(167, edit.KeyList.EventData.Length);
+            Assert.Equal(167, optimized.EventData.Length);
+            object Binding(IKeyList list, Keys keys, int state)
+            {
+                var data = list.GetKeyData(keys, state);
+                return (data?.Action?.Method ?? data?.ActionEx?.Method, data?.Param, data?.LeaveState);
+            }
+
+            foreach (var data in edit.KeyList.EventData)
+            {
+                foreach (var state in KeyListCore.AllKeyStates)
+                    Assert.Equal(Binding(edit.KeyList, data.Keys, state), Binding(optimized, data.Keys, state));
+            }
+        }
+
+        [Fact]
         public void RecordedMacroPlaysBackTheSameEdits()
         {
             using var form = new Form();
