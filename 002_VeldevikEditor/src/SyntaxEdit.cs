@@ -423,12 +423,20 @@ namespace Veldevik.Editor
             StringItemInfo[] colors = null;
             var (selStart, selEnd) = GetSelection();
             var top = DisplayLines.DisplayToLine(TopLine);
+
+            // Parsers (Roslyn, TextMate) expect an array as long as the line and leave the chars they don't colour as they are.
+            int Parse(int line)
+            {
+                colors = new StringItemInfo[lines[line].Length];
+                return lexer.ParseText(state, line, lines[line], ref colors);
+            }
+
             for (int i = 0; lexer != null && i < top && i < lines.Count; i++)
-                state = lexer.ParseText(state, i, lines[i], ref colors);
+                state = Parse(i);
             for (int i = top; i < lines.Count && DisplayLines.LineToDisplay(i) <= TopLine + LinesInHeight; i++)
             {
                 if (lexer != null)
-                    state = lexer.ParseText(state, i, lines[i], ref colors);
+                    state = Parse(i);
                 if (DisplayLines.IsHidden(i))
                     continue;
 

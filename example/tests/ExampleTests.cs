@@ -1,0 +1,50 @@
+using System;
+using System.IO;
+using System.Linq;
+using Veldevik.Syntax.Parsers.Advanced;
+using Veldevik.Syntax.Parsers.TextMate;
+using Xunit;
+
+namespace Veldevik.Example.Tests
+{
+    public class ExampleTests
+    {
+        [Fact]
+        public void ShowsTheFileWithTheParserOfItsExtension()
+        {
+            var cases = new (string Ext, Type Parser)[]
+            {
+                (".cs", typeof(Syntax.Parsers.Roslyn.CsParser)), (".vb", typeof(Syntax.Parsers.Roslyn.VbParser)),
+                (".css", typeof(CssParser)), (".tt", typeof(T4Parser)), (".aspx", typeof(ASPNETParser)),
+                (".bas", typeof(VBAParser)), (".py", typeof(TextMateParser)),
+            };
+            string dir = Path.Combine(Path.GetTempPath(), "example-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            try
+            {
+                foreach (var (ext, parser) in cases)
+                {
+                    string file = Path.Combine(dir, "a" + ext);
+                    File.WriteAllText(file, "first line\nsecond " + ext);
+                    using (var form = new ExampleForm(file))
+                    {
+                        form.Show();
+                        Assert.Equal(new[] { "first line", "second " + ext }, form.Edit.Source.Lines.ToArray());
+                        Assert.IsType(parser, form.Edit.Source.Lexer);
+                    }
+                }
+
+                using (var form = new ExampleForm(Path.Combine(dir, "missing.txt")))
+                {
+                    Assert.Contains("not found", form.Text);
+                    Assert.Contains("class Greeter", form.Edit.Text);
+                    Assert.IsType<Syntax.Parsers.Roslyn.CsParser>(form.Edit.Source.Lexer);
+                }
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+    }
+}
