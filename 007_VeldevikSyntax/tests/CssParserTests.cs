@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+using Veldevik.Common;
 using Veldevik.Syntax;
 using Veldevik.Syntax.Parsers.Advanced;
 using Xunit;
@@ -40,7 +41,11 @@ namespace Veldevik.Syntax.Tests
             var inner = rules[0].ChildList.Single(x => x.NodeType == CssParserTag.ObjectDeclaration);
             Assert.Equal("50%", inner.ChildList.Single(x => x.NodeType == CssParserTag.Property).ChildList.Single().Name);
             Assert.Equal(new Point(1, 4), rules[0].Range.EndPoint);
-            Assert.Contains(root.ChildList, x => x.NodeType == CssParserTag.Comment && x.Range.EndPoint.Y == 1);
+            // The header comment and the rule fold; the comment starts collapsed.
+            var outline = new List<IRange>();
+            parser.Outline(outline);
+            Assert.Equal(new[] { (0, 1, false), (1, 4, true) },
+                outline.Cast<OutlineRange>().Select(x => (x.StartPoint.Y, x.EndPoint.Y, x.Visible)));
 
             var errors = new List<ISyntaxError>();
             parser.GetSyntaxErrors(errors);
