@@ -13,13 +13,8 @@ namespace Veldevik.Syntax.Parsers.Advanced
 	/// Parses Visual Basic code into a tree of its declarations (imports, namespaces, types and members, with their
 	/// ranges and block scopes) and completes members after a dot by reflection over the registered assemblies (<see cref="VbRepository"/>).
 	/// </summary>
-	public class VbParser : SyntaxParser
+	public class VbParser : NetParser
 	{
-		/// <summary>
-		/// The default lexer state.
-		/// </summary>
-		protected const int LS_DEFAULT = 0;
-
 		private static readonly HashSet<string> Reswords = new HashSet<string>(("addhandler addressof alias and andalso as boolean byref byte " +
 			"byval call case catch cbool cchar cdate cdbl cint class clng cobj const continue cshort csng cstr ctype date decimal declare default " +
 			"delegate dim directcast do double each else elseif end enum erase error event exit false finally for friend function get gettype " +
@@ -39,46 +34,6 @@ namespace Veldevik.Syntax.Parsers.Advanced
 			{ "structure", NodeType.Struct }, { "interface", NodeType.Interface }, { "enum", NodeType.Enum },
 		};
 
-		/// <summary>
-		/// Lexer procedure for white space.
-		/// </summary>
-		protected LexerProc lexWhitespaceProc;
-
-		/// <summary>
-		/// Lexer procedure for symbols.
-		/// </summary>
-		protected LexerProc lexSymbolProc;
-
-		/// <summary>
-		/// Lexer procedure for identifiers and reserved words.
-		/// </summary>
-		protected LexerProc lexIdentifierProc;
-
-		/// <summary>
-		/// Lexer procedure for numbers (also '.' and '&amp;', which are symbols unless a number follows).
-		/// </summary>
-		protected LexerProc lexNumberProc;
-
-		/// <summary>
-		/// Lexer procedure for strings.
-		/// </summary>
-		protected LexerProc lexStringProc;
-
-		/// <summary>
-		/// Lexer procedure for comments (' and REM).
-		/// </summary>
-		protected LexerProc lexCommentProc;
-
-		/// <summary>
-		/// Lexer procedure for preprocessor lines.
-		/// </summary>
-		protected LexerProc lexDefineProc;
-
-		/// <summary>
-		/// The end of the token before the current one.
-		/// </summary>
-		protected Point prevPosition;
-
 		/// <inheritdoc/>
 		public override void ReparseText()
 		{
@@ -86,25 +41,6 @@ namespace Veldevik.Syntax.Parsers.Advanced
 			MoveNext();
 			ParseMembers(null);
 			base.ReparseText();
-		}
-
-		/// <summary>
-		/// Parses the text again and gets the innermost declaration at the position.
-		/// </summary>
-		/// <returns><c>true</c>.</returns>
-		public virtual bool ReparseBlock(ref Point position, string text, out ISyntaxNode node, CodeCompletionType completionType)
-		{
-			ReparseText();
-			node = GetNodeAt(position) ?? SyntaxTree.Root;
-			return true;
-		}
-
-		/// <summary>
-		/// Registers the assemblies loaded in the application domain with the repository.
-		/// </summary>
-		public void RegisterAllAssemblies()
-		{
-			(CompletionRepository as NetRepository)?.RegisterAllAssemblies();
 		}
 
 		/// <inheritdoc/>
@@ -150,30 +86,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
 		}
 
 		/// <inheritdoc/>
-		public override void ResetOptions()
-		{
-			Options = SyntaxOptions.Outline | SyntaxOptions.CodeCompletion | SyntaxOptions.SyntaxErrors | SyntaxOptions.CreateDefaultItems;
-		}
-
-		/// <inheritdoc/>
-		public override void ResetCodeCompletionChars()
-		{
-			CodeCompletionChars = new char[] { '.' };
-		}
-
-		/// <inheritdoc/>
 		public override string GetSingleLineComment() => "'";
-
-		/// <summary>
-		/// Lists the members of what stands before the dot at the position, or the types and keywords in scope.
-		/// </summary>
-		public override void CodeCompletion(string text, StringItemInfo[] textData, Point position, CodeCompletionArgs e)
-		{
-			if (!(CompletionRepository is NetRepository repository) || position.Y >= Strings.Count)
-				return;
-			ReparseBlock(ref position, text, out ISyntaxNode node, e.CompletionType);
-			repository.CodeCompletion(Strings[position.Y], position, node, GetCompletionType(e), e);
-		}
 
 		/// <summary>
 		/// Registers the assembly of the Visual Basic global modules (Strings, Interaction, ...) when it can be loaded.
@@ -181,25 +94,6 @@ namespace Veldevik.Syntax.Parsers.Advanced
 		protected virtual void InitGlobalModules(IReflectionRepository repository)
 		{
 			(repository as NetRepository)?.RegisterAssembly("Microsoft.VisualBasic");
-		}
-
-		/// <summary>
-		/// Reads the next token that is not white space or a comment.
-		/// </summary>
-		protected virtual int MoveNext()
-		{
-			prevPosition = CurrentPosition;
-			int token = NextToken();
-			while (!Eof && !IsValidToken(token))
-				token = NextToken();
-			return token;
-		}
-
-		/// <inheritdoc/>
-		protected override bool IsValidToken(int token)
-		{
-			return token != (int)NetLexerToken.Whitespace && token != (int)NetLexerToken.Comment &&
-				token != (int)NetLexerToken.XmlComment && token != (int)NetLexerToken.Directive;
 		}
 
 		/// <inheritdoc/>
@@ -223,30 +117,6 @@ namespace Veldevik.Syntax.Parsers.Advanced
 			RegisterLexerProc(LS_DEFAULT, '"', lexStringProc);
 			RegisterLexerProc(LS_DEFAULT, new char[] { '\'', 'r', 'R' }, lexCommentProc);
 			RegisterLexerProc(LS_DEFAULT, '#', lexDefineProc);
-		}
-
-		/// <inheritdoc/>
-		protected override int GetLexerStyle(int token)
-		{
-			return CsParser.NetStyle(token);
-		}
-
-		/// <summary>
-		/// Lexes white space.
-		/// </summary>
-		protected virtual int LexWhitespace()
-		{
-			LexSpace();
-			return (int)NetLexerToken.Whitespace;
-		}
-
-		/// <summary>
-		/// Lexes a symbol.
-		/// </summary>
-		protected virtual int LexSymbol()
-		{
-			currentPos++;
-			return (int)NetLexerToken.Symbol;
 		}
 
 		/// <summary>
@@ -313,14 +183,6 @@ namespace Veldevik.Syntax.Parsers.Advanced
 			return (int)NetLexerToken.Comment;
 		}
 
-		/// <summary>
-		/// Lexes a preprocessor line.
-		/// </summary>
-		protected virtual int LexDefine()
-		{
-			currentPos = source.Length;
-			return (int)NetLexerToken.Directive;
-		}
 
 		private string Word => Token == (int)NetLexerToken.Resword || Token == (int)NetLexerToken.Identifier ? TokenString.ToLowerInvariant() : null;
 
