@@ -98,7 +98,7 @@ namespace Veldevik.Syntax.CodeCompletion
         }
 
         /// <summary>
-        /// Loads the image strips through <see cref="LoadImagesFunc"/>.
+        /// Loads the image strips through <see cref="LoadImagesFunc"/> in the repositories that have some; the base has none.
         /// </summary>
         protected virtual void LoadImages()
         {
