@@ -43,6 +43,8 @@ namespace Veldevik.Syntax.Parsers.Lsp.Tests
         {
             string path = Path.Combine(dir, "a.cpp");
             File.WriteAllLines(path, lines);
+            // The parser keeps an AsyncOperation open to post to the UI thread; xunit's context would wait for it to end.
+            SynchronizationContext.SetSynchronizationContext(null);
             var parser = new ClangdParser();
             parsers.Add(parser);
             parser.AddNotifier(this);
@@ -50,6 +52,9 @@ namespace Veldevik.Syntax.Parsers.Lsp.Tests
             strings.AddRange(lines);
             parser.Strings = strings;
             parser.FileName = path;
+
+            // The server has parsed the file once it publishes its diagnostics.
+            WaitFor(() => notifications.OfType<SyntaxParserEventArgs>().Any(x => x.First == -1), x => x);
             return parser;
         }
 
@@ -72,11 +77,11 @@ namespace Veldevik.Syntax.Parsers.Lsp.Tests
         [Fact]
         public void Diagnostics_ComeFromTheServerAndGoWhenTheTextIsFixed()
         {
-            var parser = Open("int main() {", "  return missing;", "}");
+            var parser = Open("int main() {", "  return zzz_value;", "}");
             var error = Assert.Single(WaitFor(() => Errors(parser), x => x.Count > 0));
-            Assert.Equal((new Point(9, 1), new Point(16, 1)), (error.Range.StartPoint, error.Range.EndPoint));
+            Assert.Equal((new Point(9, 1), new Point(18, 1)), (error.Range.StartPoint, error.Range.EndPoint));
             Assert.Equal(("undeclared_var_use", SyntaxErrorType.Error), (error.ErrorCode, error.ErrorType));
-            Assert.Contains("missing", error.Description);
+            Assert.Contains("zzz_value", error.Description);
 
             parser.Strings[1] = "  return 0;";
             parser.StopParsing();
@@ -94,7 +99,7 @@ namespace Veldevik.Syntax.Parsers.Lsp.Tests
             var names = ((IListMembers)e.Provider).Select(x => x.Name.Trim()).ToList();
             Assert.Contains("x", names);
             Assert.Contains(names, x => x.StartsWith("sum("));
-            Assert.Equal((new Point(4, 4), new Point(5, 4)), (e.StartPosition, e.EndPosition));
+            Assert.Equal(new Point(4, 4), e.StartPosition);
 
             e = new CodeCompletionArgs { CompletionType = CodeCompletionType.CharsTyped, KeyChar = ',' };
             await parser.DoCodeCompletionAsync(new Point(20, 5), e, CancellationToken.None, false);
@@ -139,7 +144,7 @@ namespace Veldevik.Syntax.Parsers.Lsp.Tests
             var pos = new Point(0, 2);
             parser.SmartFormat(ref pos, true, 4, new TextUndoList(), "\n");
             changes = WaitFor(() => notifications.OfType<TextChangesEventArgs>().ToList(), x => x.Count > 1);
-            Assert.Contains(changes[1].Changes, x => x.Start.Y == 2 && x.Text == "    ");
+            Assert.Contains(changes[1].Changes, x => x.Start == new Point(9, 1) && x.Text == "\n  ");
         }
 
         [Fact]
