@@ -50,9 +50,10 @@ namespace Veldevik.Syntax.Parsers.TextMate.Tests
             Assert.Equal(ColorHelper.HexToColor("#CE9178"), py[17].ForeColor);
             Assert.Equal(ColorHelper.HexToColor("#6A9955"), py[22].ForeColor);
 
-            parser.ThemeName = ThemeName.Light;
+            // Mapped by name: Monokai, not the OneDark that stands at its number in TextMateSharp.
+            parser.ThemeName = ThemeName.Monokai;
             state = 0;
-            Assert.Equal(ColorHelper.HexToColor("#0000FF"), Colour(parser, ref state, "class A { }")[0].ForeColor);
+            Assert.Equal(ColorHelper.HexToColor("#66D9EF"), Colour(parser, ref state, "class A { }")[0].ForeColor);
         }
 
         [Fact]
