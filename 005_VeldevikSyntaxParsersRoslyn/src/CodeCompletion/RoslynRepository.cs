@@ -38,6 +38,10 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
 
         private readonly ICodeRefactoringServiceProvider codeRefactoringProvider = new CodeRefactoringServiceProvider();
 
+        private IDisposable internalImages;
+
+        private IDisposable internalImagesHighDpi;
+
         /// <summary>
         /// Initializes a new instance of the <see cref="RoslynRepository"/> class.
         /// </summary>
@@ -49,17 +53,19 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
         {
             this.owner = owner;
             solution = roslynSolution;
+            LoadImages();
         }
+
+        /// <inheritdoc/>
+        public override IDisposable Images => internalImages;
+
+        /// <inheritdoc/>
+        public override IDisposable ImagesHighDpi => internalImagesHighDpi;
 
         /// <summary>
         /// Gets the parser that owns this repository.
         /// </summary>
         public SyntaxParser Owner => owner as SyntaxParser;
-
-        /// <summary>
-        /// Gets the solution that holds the document.
-        /// </summary>
-        public IRoslynSolution RoslynSolution => solution;
 
         /// <inheritdoc/>
         public string ProjectName { get; set; }
@@ -115,6 +121,20 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
             if (DocumentId != null)
                 solution?.RemoveDocument(DocumentId);
             DocumentId = null;
+        }
+
+        /// <summary>
+        /// Loads the image strips that the <see cref="ParserConsts"/> image indexes point into.
+        /// </summary>
+        protected override void LoadImages()
+        {
+            if (LoadImagesFunc is null)
+                return;
+            var assembly = typeof(RoslynRepository).Assembly;
+            internalImages = LoadImagesFunc(assembly,
+                $"Veldevik.Syntax.Parsers.Roslyn.Images.RoslynImagesAlpha{ImagesResourceNameSuffix}.png");
+            internalImagesHighDpi = LoadImagesFunc(assembly,
+                $"Veldevik.Syntax.Parsers.Roslyn.Images.RoslynImagesAlphaHighDpi{ImagesResourceNameSuffix}.png");
         }
 
         /// <summary>
@@ -679,7 +699,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
                 return false;
             if (IsBlockSyntax(node) && node.Parent != null && !IsBlockSyntax(node.Parent))
                 node = node.Parent;
-            var span = TextSpan.FromBounds(text.Lines.GetLineFromPosition(node.SpanStart).Start, token.Span.End);
+            var span = TextSpan.FromBounds(node.GetFirstToken().GetPreviousToken().Span.End, token.Span.End);
             var end = position;
             return FormatSpan(document, text, tree, span, useSpaces, spacesInTab, operations, ref position, ref end);
         }
@@ -862,8 +882,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
         {
             var preChanges = PreProcessFormatChanges(document, tree, text, span);
             var formatted = CreateFormattedDocument(document, tree.GetRoot(), span, useSpaces, spacesInTab);
-            var newText = formatted.GetTextAsync().Result;
-            var changes = newText.GetTextChanges(text).ToList();
+            var changes = formatted.GetTextChangesAsync(document).Result.ToList();
             if (preChanges != null)
             {
                 foreach (var change in preChanges)
