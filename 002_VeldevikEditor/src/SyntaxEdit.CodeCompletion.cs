@@ -215,7 +215,7 @@ namespace Veldevik.Editor
         }
 
         private Point CodeCompletionPoint(Point position) =>
-            new Point(GutterWidth + (position.X * CharWidth), (position.Y - TopLine) * LineHeight);
+            new Point(GutterWidth + (position.X * CharWidth), (DisplayLines.LineToDisplay(position.Y) - TopLine) * LineHeight);
 
         private static string GetParameterInfoText(IListMembers list, int selIndex)
         {
@@ -279,7 +279,7 @@ namespace Veldevik.Editor
                     return;
             }
 
-            e.Handled = true;
+            e.SuppressKeyPress = true;
         }
 
         // Follows the typing while the list is shown: filters it by the typed part of the word, and hides it

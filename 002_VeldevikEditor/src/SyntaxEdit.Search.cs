@@ -208,9 +208,7 @@ namespace Veldevik.Editor
             var found = forward
                 ? results.FirstOrDefault(x => ComparePositions(x.StartPoint, from) >= 0) ?? results[0]
                 : results.LastOrDefault(x => ComparePositions(x.StartPoint, from) < 0) ?? results[results.Count - 1];
-            selectionAnchor = found.StartPoint;
-            Position = found.EndPoint;
-            Invalidate();
+            Select(found.StartPoint, found.EndPoint);
             return true;
         }
 
@@ -272,12 +270,12 @@ namespace Veldevik.Editor
                 if (SearchText.Length > 0)
                     SearchText = SearchText.Substring(0, SearchText.Length - 1);
                 IncrementalSearchFind();
-                e.Handled = true;
+                e.SuppressKeyPress = true;
             }
             else if (key == Keys.Escape || key == Keys.Enter)
             {
                 StopIncrementalSearch();
-                e.Handled = true;
+                e.SuppressKeyPress = true;
             }
             else if (key == Keys.ShiftKey || key == Keys.ControlKey || key == Keys.Menu || (key == Keys.I && e.Control && !e.Alt))
                 return;
