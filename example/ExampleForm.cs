@@ -33,19 +33,17 @@ namespace Veldevik.Example
             ClientSize = new Size(800, 600);
             Edit = new SyntaxEdit { Dock = DockStyle.Fill };
             Controls.Add(Edit);
-            if (fileName != null && File.Exists(fileName))
-            {
-                Edit.Source.LoadFile(fileName);
-                Text = Path.GetFullPath(fileName) + " - Veldevik example";
-            }
-            else
-            {
-                Edit.Source.FileName = SampleName;
-                Edit.Text = Sample;
-                Text = (fileName == null ? SampleName : "File not found: " + fileName + " - showing " + SampleName) + " - Veldevik example";
-            }
+            bool found = fileName != null && File.Exists(fileName);
+            Text = (found ? Path.GetFullPath(fileName) : fileName == null ? SampleName
+                : "File not found: " + fileName + " - showing " + SampleName) + " - Veldevik example";
 
+            // The parser comes first, so that it gets the text with its file name (a language server opens it then).
+            Edit.Source.FileName = found ? fileName : SampleName;
             Edit.Source.Lexer = CreateParser(Edit.Source.FileName);
+            if (found)
+                Edit.Source.LoadFile(fileName);
+            else
+                Edit.Text = Sample;
         }
 
         /// <summary>
@@ -76,6 +74,8 @@ namespace Veldevik.Example
                 case ".tt": parser = new T4Parser(); break;
                 case ".aspx": parser = new ASPNETParser(); break;
                 case ".bas": parser = new VBAParser(); break;
+                case ".cpp":
+                case ".h": parser = new ClangdParser { ThemeName = nameof(ThemeName.LightPlus) }; break;
                 default: parser = new TextMateParser { FileName = fileName, ThemeName = ThemeName.LightPlus }; break;
             }
 

@@ -16,7 +16,7 @@ namespace Veldevik.Example.Tests
             {
                 (".cs", typeof(Syntax.Parsers.Roslyn.CsParser)), (".vb", typeof(Syntax.Parsers.Roslyn.VbParser)),
                 (".css", typeof(CssParser)), (".tt", typeof(T4Parser)), (".aspx", typeof(ASPNETParser)),
-                (".bas", typeof(VBAParser)), (".py", typeof(TextMateParser)),
+                (".bas", typeof(VBAParser)), (".cpp", typeof(ClangdParser)), (".py", typeof(TextMateParser)),
             };
             string dir = Path.Combine(Path.GetTempPath(), "example-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);

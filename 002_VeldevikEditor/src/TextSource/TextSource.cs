@@ -277,6 +277,7 @@ namespace Veldevik.Editor.TextSource
         {
             FileName = fileName;
             Text = File.ReadAllText(fileName);
+            lexer?.Prepare(FileName, lines, null, false, PrepareReason.Load);
         }
 
         /// <summary>
