@@ -13,6 +13,17 @@ namespace Veldevik.Editor.Tests
         private class TestEdit : SyntaxEdit
         {
             public void Press(Keys keys) => OnKeyDown(new KeyEventArgs(keys));
+
+            public void Type(string text)
+            {
+                foreach (var ch in text)
+                {
+                    var e = new KeyEventArgs((Keys)char.ToUpper(ch));
+                    OnKeyDown(e);
+                    if (!e.SuppressKeyPress)
+                        OnKeyPress(new KeyPressEventArgs(ch));
+                }
+            }
         }
 
         private static (TestEdit Edit, Form Form) Show(string text)
@@ -53,6 +64,16 @@ namespace Veldevik.Editor.Tests
                 gotoLine.LineNumber = 3;
                 gotoLine.AcceptButton.PerformClick();
                 Assert.Equal(new Point(0, 2), edit.Position);
+
+                // Incremental search: typed chars extend the search instead of the text, Ctrl+I finds the next match.
+                edit.Press(Keys.I | Keys.Control);
+                edit.Type("on");
+                Assert.Equal(new Point(2, 0), edit.Position);
+                edit.Press(Keys.I | Keys.Control);
+                Assert.Equal(new Point(4, 1), edit.Position);
+                edit.Press(Keys.Escape);
+                Assert.False(edit.IncrementalSearch);
+                Assert.Equal("one two\n2 one\nthree", edit.Source.Text.Replace("\r", string.Empty));
             }
         }
 
