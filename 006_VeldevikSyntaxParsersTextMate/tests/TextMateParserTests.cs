@@ -93,8 +93,9 @@ namespace Veldevik.Syntax.Parsers.TextMate.Tests
         [Fact]
         public void AutoCloseAndWordCompletion()
         {
-            var parser = Parse(new TextMateParser { FileName = "a.js" },
-                "let total_count = 1; // hidden words", "const s = 'quoted text';", "call(", "x = tot_c");
+            // Monokai names its rules: a word in a string or comment stays out under a named rule too.
+            var parser = Parse(new TextMateParser { FileName = "a.js", ThemeName = ThemeName.Monokai },
+                "let total_count = 1; // hidden words", "const s = 'quoted';", "call(", "x = tot_c");
 
             var e = new CodeCompletionArgs { CompletionType = CodeCompletionType.CharsTyped, KeyChar = '(' };
             parser.CodeCompletion(parser.Strings[2], null, new Point(5, 2), e);
