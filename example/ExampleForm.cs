@@ -38,10 +38,10 @@ namespace Veldevik.Example
                 : "File not found: " + fileName + " - showing " + SampleName) + " - Veldevik example";
 
             // The parser comes first, so that it gets the text with its file name (a language server opens it then).
-            Edit.Source.FileName = found ? fileName : SampleName;
+            Edit.Source.FileName = found ? Path.GetFullPath(fileName) : SampleName;
             Edit.Source.Lexer = CreateParser(Edit.Source.FileName);
             if (found)
-                Edit.Source.LoadFile(fileName);
+                Edit.Source.LoadFile(Edit.Source.FileName);
             else
                 Edit.Text = Sample;
         }
