@@ -74,6 +74,7 @@ namespace Veldevik.Syntax.Parsers.Lsp
                     await ListMembersAsync(position, e, document, cancellationToken);
                     break;
                 case CodeCompletionType.QuickInfo:
+                case CodeCompletionType.TipInfo:
                     await QuickInfoAsync(position, e, document, cancellationToken);
                     break;
             }

@@ -89,27 +89,32 @@ namespace Veldevik.Syntax.Parsers.Lsp.Tests
             Assert.Empty(WaitFor(() => Errors(parser), x => x.Count == 0));
         }
 
+        private CodeCompletionArgs Complete(LspParser parser, Point position, CodeCompletionArgs e)
+        {
+            // As an editor asks; the answer comes as a notification.
+            parser.CodeCompletion(parser.Strings[position.Y], null, position, e);
+            return WaitFor(() => notifications.Contains(e) ? e : null, x => x is not null)!;
+        }
+
         [Fact]
-        public async Task Completion_ParameterInfoAndHover()
+        public void Completion_ParameterInfoAndHover()
         {
             var parser = Open(Program);
 
-            var e = new CodeCompletionArgs { CompletionType = CodeCompletionType.CharsTyped, KeyChar = '.' };
-            await parser.DoCodeCompletionAsync(new Point(4, 4), e, CancellationToken.None, false);
+            var e = Complete(parser, new Point(4, 4), new CodeCompletionArgs { CompletionType = CodeCompletionType.CharsTyped, KeyChar = '.' });
             var names = ((IListMembers)e.Provider).Select(x => x.Name.Trim()).ToList();
             Assert.Contains("x", names);
             Assert.Contains(names, x => x.StartsWith("sum("));
             Assert.Equal(new Point(4, 4), e.StartPosition);
 
-            e = new CodeCompletionArgs { CompletionType = CodeCompletionType.CharsTyped, KeyChar = ',' };
-            await parser.DoCodeCompletionAsync(new Point(20, 5), e, CancellationToken.None, false);
+            e = Complete(parser, new Point(20, 5), new CodeCompletionArgs { CompletionType = CodeCompletionType.CharsTyped, KeyChar = ',' });
             var signature = (ListMember)Assert.Single((IListMembers)e.Provider);
             Assert.True(e.ToolTip);
             Assert.Equal((2, 1), (signature.Parameters.Count, signature.CurrentParamIndex));
             Assert.Contains("sum", signature.Name);
 
-            e = new CodeCompletionArgs { CompletionType = CodeCompletionType.QuickInfo };
-            await parser.DoCodeCompletionAsync(new Point(19, 0), e, CancellationToken.None, false);
+            // Quick info as the editor asks for it (TipInfo).
+            e = Complete(parser, new Point(19, 0), new CodeCompletionArgs { CompletionType = CodeCompletionType.TipInfo });
             var info = (QuickInfo)e.Provider;
             Assert.StartsWith("field x", info.Text);
             Assert.Equal(4, info.ImageIndex);
