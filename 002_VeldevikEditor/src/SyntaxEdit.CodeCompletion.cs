@@ -23,6 +23,7 @@ namespace Veldevik.Editor
         private Point codeCompletionStart;
         private Dictionary<IListMember, ICodeActionItem> codeActions;
         private CodeCompletionFollower codeCompletionFollower;
+        private bool codeCompletionToolTipShown;
 
         /// <summary>
         /// Gets the completion list shown at the caret.
@@ -36,8 +37,6 @@ namespace Veldevik.Editor
                     codeCompletionBox = new CodeCompletionBox();
                     codeCompletionBox.Accepted += (s, e) => AcceptCodeCompletion();
                     Controls.Add(codeCompletionBox);
-                    KeyDown += CodeCompletionKeyDown;
-                    codeCompletionFollower = new CodeCompletionFollower(this);
                 }
 
                 return codeCompletionBox;
@@ -52,7 +51,7 @@ namespace Veldevik.Editor
         /// <returns>true if something was shown or inserted.</returns>
         public bool CodeCompletion(CodeCompletionType type)
         {
-            CloseCodeCompletion();
+            HookCodeCompletion();
             codeActions = null;
             var lexer = source.Lexer;
             if (lexer == null)
@@ -67,6 +66,7 @@ namespace Veldevik.Editor
                 EndPosition = end,
                 DisplayPosition = Position,
             };
+
             // Off the UI thread's synchronization context, so that a parser that waits for its own tasks can't block on it.
             var line = source.Lines[Position.Y];
             var position = Position;
@@ -95,7 +95,7 @@ namespace Veldevik.Editor
         /// </summary>
         public async void ShowCodeActions()
         {
-            CloseCodeCompletion();
+            HookCodeCompletion();
             var lexer = source.Lexer;
             if (lexer == null)
                 return;
@@ -130,6 +130,7 @@ namespace Veldevik.Editor
         public void CloseCodeCompletion()
         {
             codeCompletionToolTip?.Hide(this);
+            codeCompletionToolTipShown = false;
             if (codeCompletionBox != null && codeCompletionBox.Visible)
             {
                 codeCompletionBox.Visible = false;
@@ -180,6 +181,17 @@ namespace Veldevik.Editor
             Invalidate();
         }
 
+        // Closes what is shown; the first time, starts following the keys and the text.
+        private void HookCodeCompletion()
+        {
+            CloseCodeCompletion();
+            if (codeCompletionFollower == null)
+            {
+                codeCompletionFollower = new CodeCompletionFollower(this);
+                KeyDown += CodeCompletionKeyDown;
+            }
+        }
+
         private bool ShowCodeCompletionList(IListMembers list, int selIndex, Point start, bool completeWord)
         {
             if (list is ListMembers members && members.NeedSort)
@@ -209,6 +221,7 @@ namespace Veldevik.Editor
                 return false;
 
             codeCompletionToolTip ??= new ToolTip();
+            codeCompletionToolTipShown = true;
             var caret = CodeCompletionPoint(Position);
             codeCompletionToolTip.Show(text, this, caret.X, caret.Y + LineHeight);
             return true;
@@ -255,7 +268,13 @@ namespace Veldevik.Editor
 
         private void CodeCompletionKeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Handled || !codeCompletionBox.Visible)
+            if (!e.Handled && e.KeyData == Keys.Escape && codeCompletionToolTipShown)
+            {
+                CloseCodeCompletion();
+                e.SuppressKeyPress = true;
+            }
+
+            if (e.Handled || codeCompletionBox == null || !codeCompletionBox.Visible)
                 return;
 
             switch (e.KeyData)
