@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Threading;
-using System.Threading.Tasks;
 using System.Windows.Forms;
 using Veldevik.Common;
 using Veldevik.Editor.CodeCompletion;
@@ -24,6 +23,7 @@ namespace Veldevik.Editor
         private Dictionary<IListMember, ICodeActionItem> codeActions;
         private CodeCompletionFollower codeCompletionFollower;
         private bool codeCompletionToolTipShown;
+        private (CodeCompletionArgs Args, CodeCompletionType Type) codeCompletionRequest;
 
         /// <summary>
         /// Gets the completion list shown at the caret.
@@ -47,8 +47,9 @@ namespace Veldevik.Editor
         /// Asks the parser of <see cref="Source"/> for code completion at the caret and shows what it gives:
         /// a list of members or snippets in <see cref="CodeCompletionBox"/>, parameter info or quick info in a tool tip.
         /// With <see cref="CodeCompletionType.CompleteWord"/> a single member that starts with the word is inserted at once.
+        /// A parser that answers in the background sends its filled args through <see cref="Source"/> later.
         /// </summary>
-        /// <returns>true if something was shown or inserted.</returns>
+        /// <returns>true if the parser has answered at once with something to show.</returns>
         public bool CodeCompletion(CodeCompletionType type)
         {
             HookCodeCompletion();
@@ -65,15 +66,23 @@ namespace Veldevik.Editor
                 StartPosition = start,
                 EndPosition = end,
                 DisplayPosition = Position,
+                AllowAsync = true,
+                Notify = true,
             };
 
-            // Off the UI thread's synchronization context, so that a parser that waits for its own tasks can't block on it.
-            var line = source.Lines[Position.Y];
-            var position = Position;
-            Task.Run(() => lexer.CodeCompletion(line, null, position, false, args)).Wait();
-            if (!args.NeedShow || args.Provider == null)
+            codeCompletionRequest = (args, type);
+            lexer.CodeCompletion(source.Lines[Position.Y], null, Position, true, args);
+            return ShowCodeCompletion(args);
+        }
+
+        // Shows the answer of the parser to the last request; an answer to an older one, or to a closed one, is dropped.
+        private bool ShowCodeCompletion(CodeCompletionArgs args)
+        {
+            var type = codeCompletionRequest.Type;
+            if (codeCompletionRequest.Args != args || !args.NeedShow || args.Provider == null)
                 return false;
 
+            codeCompletionRequest = default;
             switch (args.Provider)
             {
                 case QuickInfo quickInfo:
@@ -83,7 +92,7 @@ namespace Veldevik.Editor
                 case IListMembers list:
                     return ShowCodeCompletionList(list, args.SelIndex, args.StartPosition, type == CodeCompletionType.CompleteWord);
                 case ICodeSnippetsProvider snippets:
-                    return ShowCodeCompletionList(GetSnippetMembers(snippets), -1, start, type == CodeCompletionType.CompleteWord);
+                    return ShowCodeCompletionList(GetSnippetMembers(snippets), -1, WordBoundsAt(Position).Start, type == CodeCompletionType.CompleteWord);
                 default:
                     return false;
             }
@@ -129,6 +138,7 @@ namespace Veldevik.Editor
         /// </summary>
         public void CloseCodeCompletion()
         {
+            codeCompletionRequest = default;
             codeCompletionToolTip?.Hide(this);
             codeCompletionToolTipShown = false;
             if (codeCompletionBox != null && codeCompletionBox.Visible)

@@ -86,7 +86,11 @@ namespace Veldevik.Editor
         public override string Text
         {
             get => source.Text;
-            set => source.Text = value;
+            set
+            {
+                selectionAnchor = null;
+                source.Text = value;
+            }
         }
 
         /// <summary>
@@ -392,6 +396,12 @@ namespace Veldevik.Editor
             if (IsHandleCreated && InvokeRequired)
             {
                 BeginInvoke(new Action(() => Notification(sender, e)));
+                return;
+            }
+
+            if (e is CodeCompletionArgs args)
+            {
+                ShowCodeCompletion(args);
                 return;
             }
 

@@ -74,6 +74,8 @@ namespace Veldevik.Editor.Tests
             Assert.Equal("second", edit.SelectedText);
             edit.Press(Keys.Control | Keys.A);
             Assert.Equal(edit.Text, edit.SelectedText);
+            edit.Text = "new";
+            Assert.False(edit.HasSelection);
         }
 
         [Fact]

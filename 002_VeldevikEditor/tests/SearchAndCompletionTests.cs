@@ -88,6 +88,15 @@ namespace Veldevik.Editor.Tests
                 edit.Position = new Point(25, 4);
                 edit.Press(Keys.J | Keys.Control);
                 var box = edit.CodeCompletionBox;
+
+                // The parser answers in the background, through the text source.
+                var watch = System.Diagnostics.Stopwatch.StartNew();
+                while (!box.Visible && watch.ElapsedMilliseconds < 20000)
+                {
+                    Application.DoEvents();
+                    System.Threading.Thread.Sleep(10);
+                }
+
                 Assert.True(box.Visible);
                 Assert.True(box.Top > 4 * edit.Font.Height && box.Left > 8 * 23);
                 Assert.All(box.Items, x => Assert.StartsWith("Wr", x.Name));

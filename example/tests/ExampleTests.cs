@@ -1,6 +1,9 @@
 using System;
+using System.Diagnostics;
+using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Windows.Forms;
 using Veldevik.Syntax.Parsers.Advanced;
 using Veldevik.Syntax.Parsers.TextMate;
 using Xunit;
@@ -9,6 +12,18 @@ namespace Veldevik.Example.Tests
 {
     public class ExampleTests
     {
+        private static bool WaitFor(Func<bool> done)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!done() && watch.ElapsedMilliseconds < 20000)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(10);
+            }
+
+            return done();
+        }
+
         [Fact]
         public void ShowsTheFileWithTheParserOfItsExtension()
         {
@@ -31,6 +46,14 @@ namespace Veldevik.Example.Tests
                         form.Show();
                         Assert.Equal(new[] { "first line", "second " + ext }, form.Edit.Source.Lines.ToArray());
                         Assert.IsType(parser, form.Edit.Source.Lexer);
+                        if (parser == typeof(ClangdParser))
+                        {
+                            // The server's errors reach the editor's source, and so does an edit the server: they go once the text is fixed.
+                            var source = form.Edit.Source;
+                            Assert.True(WaitFor(() => source.SyntaxErrors.Any()));
+                            source.Replace(Point.Empty, new Point(int.MaxValue, int.MaxValue), "int main() { return 0; }");
+                            Assert.True(WaitFor(() => !source.SyntaxErrors.Any()));
+                        }
                     }
                 }
 

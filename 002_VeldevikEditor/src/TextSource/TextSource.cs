@@ -122,11 +122,6 @@ namespace Veldevik.Editor.TextSource
         /// </summary>
         public bool CanUndo => undoList.Count > 0;
 
-        /// <summary>
-        /// Gets a value indicating whether there is an undone change to redo.
-        /// </summary>
-        public bool CanRedo => redoList.Count > 0;
-
         /// <inheritdoc/>
         public IEnumerable<IBookMark> BookMarks => bookMarks;
 
@@ -287,6 +282,7 @@ namespace Veldevik.Editor.TextSource
         {
             File.WriteAllText(fileName, Text);
             FileName = fileName;
+            lexer?.Prepare(FileName, lines, null, false, PrepareReason.Save);
             lineStates = lineStates.Select(x => x == LineUnsaved ? LineSaved : x).ToList();
             Notify(NotifyState.ModifiedChanged);
         }
@@ -312,6 +308,10 @@ namespace Veldevik.Editor.TextSource
                         range.Visible = false;
                     OutlineRanges = outlining.Ranges;
                     Notify(NotifyState.TextParsed);
+                    break;
+                case CodeCompletionArgs _:
+                    // An answer to code completion goes on to the editor.
+                    notifyHandler?.Invoke(this, e);
                     break;
                 case TextChangesEventArgs changes:
                     redoList.Clear();
@@ -409,7 +409,11 @@ namespace Veldevik.Editor.TextSource
         private void Reparse()
         {
             if (lexer != null)
+            {
+                // A parser that works on its own copy of the text (a thread, a language server) drops what it was doing and takes the new text.
+                lexer.StopParsing();
                 lexer.ReparseText();
+            }
             else
             {
                 syntaxErrors.Clear();
