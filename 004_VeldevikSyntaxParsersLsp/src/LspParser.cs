@@ -1293,13 +1293,13 @@ namespace Veldevik.Syntax.Parsers.Lsp
             if (client is null)
                 return null;
 
-            if (!opened || document?.FileName != fileName)
+            if (!opened || document?.FileName != fileName || document.Client != client)
             {
                 opened = true;
                 version = 0;
 
                 // The document opened before on this server (this file before a reopen, or the file before a
-                // rename) is closed first.
+                // rename) is closed first; on another server (a new workspace) it is opened anew.
                 if (document is not null && document.Client == client)
                     document.Client.TextDocument.DidCloseTextDocument(new() { TextDocument = document.FileName });
 

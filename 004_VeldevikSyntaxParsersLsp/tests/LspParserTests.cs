@@ -136,6 +136,16 @@ namespace Veldevik.Syntax.Parsers.Lsp.Tests
         }
 
         [Fact]
+        public void AnotherScope_OpensTheDocumentOnItsServer()
+        {
+            var parser = Open(Program);
+            var first = parser.Workspace;
+            parser.WorkspaceScope = new LspWorkspaceScope();
+            Assert.NotSame(first, parser.Workspace);
+            Assert.NotNull(parser.FindDeclarationAsync(new Point(9, 4)).Result);
+        }
+
+        [Fact]
         public void Formatting_ChangesTheTextThroughTheParser()
         {
             var parser = Open("int f(){return 1;}", "int g() {", "return 2;", "}");
