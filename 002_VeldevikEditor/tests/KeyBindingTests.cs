@@ -95,8 +95,7 @@ namespace Veldevik.Editor.Tests
             Assert.Equal("\tALPHA beta|\tgamma|\tx|\tzeta ", Text());
             edit.Press(Keys.Shift | Keys.Tab, Keys.Control | Keys.Shift | Keys.L, Keys.Alt | Keys.Up);
             Assert.Equal("ALPHA beta|x|gamma", Text());
-            while (edit.Source.CanUndo)
-                edit.Press(Keys.Control | Keys.Z);
+            edit.Press(Enumerable.Repeat<object>(Keys.Control | Keys.Z, 20).ToArray());
             Assert.Equal("alpha beta|gamma", Text());
             edit.Press(Keys.Control | Keys.Y);
             Assert.Equal("ALPHA beta|gamma", Text());

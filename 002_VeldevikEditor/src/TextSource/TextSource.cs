@@ -117,11 +117,6 @@ namespace Veldevik.Editor.TextSource
         /// </summary>
         public bool Modified => lineStates.Contains(LineUnsaved);
 
-        /// <summary>
-        /// Gets a value indicating whether there is a change to undo.
-        /// </summary>
-        public bool CanUndo => undoList.Count > 0;
-
         /// <inheritdoc/>
         public IEnumerable<IBookMark> BookMarks => bookMarks;
 
