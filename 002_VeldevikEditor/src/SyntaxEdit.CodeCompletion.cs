@@ -49,8 +49,10 @@ namespace Veldevik.Editor
         /// With <see cref="CodeCompletionType.CompleteWord"/> a single member that starts with the word is inserted at once.
         /// A parser that answers in the background sends its filled args through <see cref="Source"/> later.
         /// </summary>
+        /// <param name="type">The completion asked for; <see cref="CodeCompletionType.CharsTyped"/> lets the parser choose by <paramref name="keyChar"/>.</param>
+        /// <param name="keyChar">The char typed, for <see cref="CodeCompletionType.CharsTyped"/>.</param>
         /// <returns>true if the parser has answered at once with something to show.</returns>
-        public bool CodeCompletion(CodeCompletionType type)
+        public bool CodeCompletion(CodeCompletionType type, char keyChar = '\0')
         {
             HookCodeCompletion();
             codeActions = null;
@@ -62,6 +64,7 @@ namespace Veldevik.Editor
             var args = new CodeCompletionArgs
             {
                 CompletionType = type,
+                KeyChar = keyChar,
                 CompletionName = source.GetText(start, Position),
                 StartPosition = start,
                 EndPosition = end,
@@ -93,6 +96,12 @@ namespace Veldevik.Editor
                     return ShowCodeCompletionList(list, args.SelIndex, args.StartPosition, type == CodeCompletionType.CompleteWord);
                 case ICodeSnippetsProvider snippets:
                     return ShowCodeCompletionList(GetSnippetMembers(snippets), -1, WordBoundsAt(Position).Start, type == CodeCompletionType.CompleteWord);
+                case BraceInfo brace:
+                    // The closing brace goes after the caret, which stays where the brace text marks it.
+                    var at = Position;
+                    InsertText(brace.Brace.Replace(SyntaxConsts.DefaultCaretAndSelectSymbol.ToString(), string.Empty));
+                    Position = new Point(at.X + Math.Max(0, brace.Brace.IndexOf(SyntaxConsts.DefaultCaretAndSelectSymbol)), at.Y);
+                    return true;
                 default:
                     return false;
             }
@@ -189,6 +198,14 @@ namespace Veldevik.Editor
 
             Position = after;
             Invalidate();
+        }
+
+        // A typed char that the parser takes for a completion char starts completion, unless the list shown follows the typing.
+        private void CodeCompletionCharTyped(char ch)
+        {
+            int interval = 0;
+            if (source.Lexer != null && codeCompletionBox?.Visible != true && source.Lexer.IsCodeCompletionChar(ch, 0, ref interval))
+                CodeCompletion(CodeCompletionType.CharsTyped, ch);
         }
 
         // Closes what is shown; the first time, starts following the keys and the text.

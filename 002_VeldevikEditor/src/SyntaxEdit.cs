@@ -533,6 +533,7 @@ namespace Veldevik.Editor
                     RecordKeyData(new MacroKeyData(Keys.None, null, InsertChar, e.KeyChar, 0, 0));
                 InsertChar(e.KeyChar);
                 e.Handled = true;
+                CodeCompletionCharTyped(e.KeyChar);
             }
         }
 

@@ -14,6 +14,8 @@ namespace Veldevik.Editor.Tests
         {
             public void Press(Keys keys) => OnKeyDown(new KeyEventArgs(keys));
 
+            public void Press(char ch) => OnKeyPress(new KeyPressEventArgs(ch));
+
             public void Type(string text)
             {
                 foreach (var ch in text)
@@ -90,20 +92,31 @@ namespace Veldevik.Editor.Tests
                 var box = edit.CodeCompletionBox;
 
                 // The parser answers in the background, through the text source.
-                var watch = System.Diagnostics.Stopwatch.StartNew();
-                while (!box.Visible && watch.ElapsedMilliseconds < 20000)
+                bool Shown()
                 {
-                    Application.DoEvents();
-                    System.Threading.Thread.Sleep(10);
+                    var watch = System.Diagnostics.Stopwatch.StartNew();
+                    while (!box.Visible && watch.ElapsedMilliseconds < 20000)
+                    {
+                        Application.DoEvents();
+                        System.Threading.Thread.Sleep(10);
+                    }
+
+                    return box.Visible;
                 }
 
-                Assert.True(box.Visible);
+                Assert.True(Shown());
                 Assert.True(box.Top > 4 * edit.Font.Height && box.Left > 8 * 23);
                 Assert.All(box.Items, x => Assert.StartsWith("Wr", x.Name));
                 box.SelectedIndex = box.Items.Select(x => x.Name).ToList().IndexOf("WriteLine");
                 edit.Press(Keys.Enter);
                 Assert.False(box.Visible);
                 Assert.Equal("        System.Console.WriteLine", edit.Source.Lines[4]);
+
+                // A typed completion char of the parser ('.') opens the list too.
+                edit.Position = edit.Source.Replace(new Point(22, 4), new Point(32, 4), string.Empty);
+                edit.Press('.');
+                Assert.True(Shown());
+                Assert.Contains(box.Items, x => x.Name == "WriteLine");
             }
         }
     }

@@ -98,6 +98,7 @@ namespace Veldevik.Syntax.Parsers.Lsp
             => new LspListMember(members, r.Kind)
             {
                 Name = GetListMemberName(r),
+                DisplayText = r.Label,
                 ImageIndex = ((int)r.Kind) - 1,
                 InsertText = GetListMemberInsertText(r),
                 Selected = r.Preselect,
@@ -106,7 +107,7 @@ namespace Veldevik.Syntax.Parsers.Lsp
 
         protected virtual bool IsCompletionItemIncludedInListMembers(CompletionItem value) => true;
 
-        protected virtual string GetListMemberName(CompletionItem value) => value.Label;
+        protected virtual string GetListMemberName(CompletionItem value) => value.FilterText ?? value.Label;
 
         protected virtual string? GetListMemberInsertText(CompletionItem item)
         {

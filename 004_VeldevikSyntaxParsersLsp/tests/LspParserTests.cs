@@ -102,9 +102,10 @@ namespace Veldevik.Syntax.Parsers.Lsp.Tests
             var parser = Open(Program);
 
             var e = Complete(parser, new Point(4, 4), new CodeCompletionArgs { CompletionType = CodeCompletionType.CharsTyped, KeyChar = '.' });
-            var names = ((IListMembers)e.Provider).Select(x => x.Name.Trim()).ToList();
-            Assert.Contains("x", names);
-            Assert.Contains(names, x => x.StartsWith("sum("));
+            // A member is named by the protocol's filter text (clangd's labels begin with a space) and shows its label.
+            var members = ((IListMembers)e.Provider).Cast<ListMember>().ToList();
+            Assert.Contains(members, x => (x.Name, x.InsertText) == ("x", "x"));
+            Assert.Contains(members, x => x.Name == "sum" && x.DisplayText.Trim().StartsWith("sum("));
             Assert.Equal(new Point(4, 4), e.StartPosition);
 
             e = Complete(parser, new Point(20, 5), new CodeCompletionArgs { CompletionType = CodeCompletionType.CharsTyped, KeyChar = ',' });
@@ -166,6 +167,7 @@ namespace Veldevik.Syntax.Parsers.Lsp.Tests
         public void Folding_FallsBackToTheParserAndTheTokenizerColours()
         {
             var parser = Open(Program);
+            parser.Options |= SyntaxOptions.Outline;
             parser.Outline();
             Assert.NotNull(WaitFor(() => notifications.OfType<OutliningEventArgs>().FirstOrDefault(), x => x is not null));
 

@@ -421,11 +421,12 @@ namespace Veldevik.Syntax
         }
 
         /// <summary>
-        /// Sends the outlining ranges to the notifiers.
+        /// Sends the outlining ranges to the notifiers when <see cref="Options"/> include <see cref="SyntaxOptions.Outline"/>.
         /// </summary>
         public virtual void Outline()
         {
-            OutlineCore();
+            if ((Options & SyntaxOptions.Outline) != 0)
+                OutlineCore();
         }
 
         /// <summary>

@@ -48,9 +48,10 @@ namespace Veldevik.Example.Tests
                         Assert.IsType(parser, form.Edit.Source.Lexer);
                         if (parser == typeof(ClangdParser))
                         {
-                            // The server's errors reach the editor's source, and so does an edit the server: they go once the text is fixed.
+                            // The server's errors reach the editor's source; an edit reaches the server, with the parser's default options too: the errors go once the text is fixed.
                             var source = form.Edit.Source;
                             Assert.True(WaitFor(() => source.SyntaxErrors.Any()));
+                            source.Lexer.ResetOptions();
                             source.Replace(Point.Empty, new Point(int.MaxValue, int.MaxValue), "int main() { return 0; }");
                             Assert.True(WaitFor(() => !source.SyntaxErrors.Any()));
                         }

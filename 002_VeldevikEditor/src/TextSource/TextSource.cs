@@ -293,8 +293,8 @@ namespace Veldevik.Editor.TextSource
                     syntaxErrors.Clear();
                     lexer?.GetSyntaxErrors(syntaxErrors);
                     Notify(NotifyState.TextParsed);
-                    if (lexer != null && (lexer.Options & SyntaxOptions.Outline) != 0)
-                        lexer.Outline();
+                    // The editor always asks for outlining; the parser's options decide what it gives (a language server takes the edits here).
+                    lexer?.Outline();
                     break;
                 case OutliningEventArgs outlining:
                     // A range that starts where a collapsed one started stays collapsed.
