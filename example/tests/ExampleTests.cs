@@ -46,6 +46,8 @@ namespace Veldevik.Example.Tests
                         form.Show();
                         Assert.Equal(new[] { "first line", "second " + ext }, form.Edit.Source.Lines.ToArray());
                         Assert.IsType(parser, form.Edit.Source.Lexer);
+                        if (ext == ".cs")
+                            Assert.True(WaitFor(() => form.Edit.Source.SyntaxErrors.Any()), "Roslyn finds the errors");
                         if (parser == typeof(ClangdParser))
                         {
                             // The server's errors reach the editor's source; an edit reaches the server, with the parser's default options too: the errors go once the text is fixed.
