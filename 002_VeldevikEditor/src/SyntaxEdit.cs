@@ -142,7 +142,7 @@ namespace Veldevik.Editor
         /// <summary>
         /// Gets or sets the colors of syntax errors; null gives the defaults.
         /// </summary>
-        public ISyntaxPaint SyntaxPaint { get; set; }
+        public ISyntaxPaint SyntaxPaint { get; set; } = new SyntaxPaint();
 
         /// <summary>
         /// Gets the annotations painted over the vertical scroll bar.

@@ -76,7 +76,9 @@ namespace Veldevik.Editor.Tests
         [Fact]
         public void ScrollBarShowsAnnotationsOfTheSource()
         {
-            var (edit, form) = Show(new SyntaxEdit());
+            var created = new SyntaxEdit();
+            ((SyntaxPaint)created.SyntaxPaint).SyntaxErrorsForeColor = Color.Purple;
+            var (edit, form) = Show(created);
             using (form)
             {
                 var bar = edit.Scrolling.VScrollBar;
@@ -84,6 +86,8 @@ namespace Veldevik.Editor.Tests
                 edit.Text = string.Join("\n", Enumerable.Range(0, 40).Select(i => i == 30 ? "b { color red; }" : "a { color: red; }"));
                 edit.Source.Replace(new Point(0, 5), new Point(0, 5), "/**/");
                 edit.Source.ToggleBookMark(20, 1);
+                edit.LineStyles.Add(new LineStyle { ForeColor = Color.Orange });
+                edit.Source.LineStyles.Add(new BookMark(25, 0, 0));
                 edit.Position = new Point(0, 10);
                 Assert.Contains(edit.Source.SyntaxErrors, e => e.Position.Y == 30);
 
@@ -97,7 +101,8 @@ namespace Veldevik.Editor.Tests
                     Assert.Equal(EditConsts.DefaultAnnotationCursorPositionColor.ToArgb(), At(bmp, 1, 10).ToArgb());
                     Assert.Equal(EditConsts.DefaultLineModificatorChangedColor.ToArgb(), At(bmp, 1, 5).ToArgb());
                     Assert.Equal(EditConsts.DefaultAnnotationBookmarkColor.ToArgb(), At(bmp, bar.Width / 2, 20).ToArgb());
-                    Assert.Equal(SyntaxConsts.DefaultSyntaxErrorsForeColor.ToArgb(), At(bmp, bar.Width - 2, 30).ToArgb());
+                    Assert.Equal(Color.Purple.ToArgb(), At(bmp, bar.Width - 2, 30).ToArgb());
+                    Assert.Equal(Color.Orange.ToArgb(), At(bmp, bar.Width / 2, 25).ToArgb());
                     Assert.NotEqual(EditConsts.DefaultAnnotationBookmarkColor.ToArgb(), At(bmp, third + 2, 21 + (int)(2 / perLine)).ToArgb());
                 }
 
@@ -111,7 +116,7 @@ namespace Veldevik.Editor.Tests
                 {
                     Assert.Equal(EditConsts.DefaultAnnotationBookmarkColor.ToArgb(), At(bmp, bar.Width / 2, 3).ToArgb());
                     Assert.NotEqual(EditConsts.DefaultAnnotationBookmarkColor.ToArgb(), At(bmp, bar.Width / 2, 20).ToArgb());
-                    Assert.NotEqual(SyntaxConsts.DefaultSyntaxErrorsForeColor.ToArgb(), At(bmp, bar.Width - 2, 30).ToArgb());
+                    Assert.NotEqual(Color.Purple.ToArgb(), At(bmp, bar.Width - 2, 30).ToArgb());
                 }
             }
         }
