@@ -160,35 +160,41 @@ namespace Veldevik.Editor
 
         /// <summary>
         /// Inserts the selected item of <see cref="CodeCompletionBox"/> in place of the typed word (or applies
-        /// the selected code action) and hides the list.
+        /// the selected code action) and hides the list. The provider's <see cref="IListMembers.ClosePopup"/> handlers
+        /// may change what is inserted and where (<see cref="ClosingEventArgs"/>).
         /// </summary>
-        public void AcceptCodeCompletion()
+        /// <param name="keyChar">The typed char that accepts the item, or '\0'.</param>
+        /// <returns>true if <paramref name="keyChar"/> is not to be typed.</returns>
+        public bool AcceptCodeCompletion(char keyChar = '\0')
         {
             var box = CodeCompletionBox;
             var provider = box.Provider;
             var item = box.SelectedItem;
             if (!box.Visible || item == null)
-                return;
+                return false;
 
             box.Visible = false;
             source.RemoveNotifier(codeCompletionFollower);
             provider.SelIndex = provider.IndexOf(item);
-            var closing = new ClosingEventArgs(provider, true, '\0');
+            var closing = new ClosingEventArgs(provider, true, keyChar);
             provider.OnClosePopup(closing);
             if (!closing.Accepted)
-                return;
+                return false;
 
             if (codeActions != null && codeActions.TryGetValue(item, out var action))
             {
                 (action.CustomData as IApplicableCodeAction)?.ApplyAsync();
-                return;
+                return false;
             }
 
-            var text = (closing.InsertText ?? closing.Text ?? string.Empty).Replace("\r\n", "\n");
+            // With UseTextAndInsertText the word becomes Text, and InsertText goes in at InsertPosition (after the word).
+            var text = ((closing.UseTextAndInsertText ? closing.Text : closing.InsertText ?? closing.Text) ?? string.Empty).Replace("\r\n", "\n");
             int caret = text.IndexOf(SyntaxConsts.DefaultCaretSymbol);
             var start = codeCompletionStart;
             var end = Position.Y == start.Y ? WordBoundsAt(Position).End : Position;
             selectionAnchor = null;
+            var last = closing.UseTextAndInsertText && closing.InsertText != null
+                ? source.Replace(closing.InsertPosition, closing.InsertPosition, closing.InsertText.Replace("\r\n", "\n")) : Point.Empty;
             var after = source.Replace(start, new Point(Math.Max(end.X, start.X), start.Y), caret >= 0 ? text.Remove(caret, 1) : text);
             if (caret >= 0)
             {
@@ -196,8 +202,16 @@ namespace Veldevik.Editor
                 after = before.Length == 1 ? new Point(start.X + caret, start.Y) : new Point(before[before.Length - 1].Length, start.Y + before.Length - 1);
             }
 
+            if (closing.NeedSmartFormat)
+            {
+                Select(start, ComparePositions(last, after) > 0 ? last : after);
+                KeyList.Handlers.FormatSelectionEvent();
+                selectionAnchor = null;
+            }
+
             Position = after;
             Invalidate();
+            return closing.SkipKeyChar;
         }
 
         // A typed char that the parser takes for a completion char starts completion, unless the list shown follows the typing.

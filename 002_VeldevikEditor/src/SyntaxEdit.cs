@@ -531,7 +531,8 @@ namespace Veldevik.Editor
             {
                 if (MacroRecording)
                     RecordKeyData(new MacroKeyData(Keys.None, null, InsertChar, e.KeyChar, 0, 0));
-                InsertChar(e.KeyChar);
+                if (codeCompletionBox?.Visible != true || IsWordChar(e.KeyChar) || !AcceptCodeCompletion(e.KeyChar))
+                    InsertChar(e.KeyChar);
                 e.Handled = true;
                 CodeCompletionCharTyped(e.KeyChar);
             }

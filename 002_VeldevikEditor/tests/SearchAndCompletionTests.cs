@@ -1,6 +1,8 @@
 using System.Drawing;
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using System.Xml.Schema;
 using Veldevik.Editor.Dialogs;
 using Veldevik.Syntax.Parsers.Roslyn;
 using Veldevik.Syntax.Parsers.Roslyn.CodeCompletion;
@@ -117,6 +119,17 @@ namespace Veldevik.Editor.Tests
                 edit.Press('.');
                 Assert.True(Shown());
                 Assert.Contains(box.Items, x => x.Name == "WriteLine");
+
+                // A typed char accepts the item; the XML repository's closing handler keeps '>' from being typed twice.
+                var xml = new Veldevik.Syntax.Parsers.Advanced.XmlParserWithSchema { Schema = XmlSchema.Read(new StringReader("<xs:schema xmlns:xs='http://www.w3.org/2001/XMLSchema'><xs:element name='root'/></xs:schema>"), null) };
+                xml.SyntaxTree.Root.NodeType = (int)Veldevik.Syntax.XmlNodeType.Text; // the document, as no parse fills the tree
+                edit.Source.Lexer = xml;
+                edit.Text = "<";
+                edit.Position = new Point(1, 0);
+                edit.Press(Keys.J | Keys.Control);
+                Assert.True(Shown());
+                edit.Type("ro>");
+                Assert.Equal("<root></root>", edit.Source.Lines[0]);
             }
         }
     }
