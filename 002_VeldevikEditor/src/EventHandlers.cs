@@ -65,7 +65,7 @@ namespace Veldevik.Editor
             ScrollLineUpEvent = () => ScrollLine(-1);
             ScrollLineDownEvent = () => ScrollLine(1);
 
-            NewLineEvent = () => this.owner.InsertText("\n");
+            NewLineEvent = NewLine;
             NewLineAboveEvent = () => InsertLine(Pos.Y, new Point(0, Pos.Y));
             NewLineBelowEvent = () => InsertLine(Pos.Y + 1, new Point(Lines[Pos.Y].Length, Pos.Y));
             DeleteLeftEvent = () => Delete(Source.DeleteLeft);
@@ -621,6 +621,37 @@ namespace Veldevik.Editor
             owner.MoveCaret(Pos, false);
             Source.Replace(at, at, "\n");
             Move(new Point(0, caretLine));
+            SmartIndent(caretLine);
+        }
+
+        // Breaks the line, or puts in the code that the parser completes the construct with on Enter (a continued
+        // documentation comment, VB's End of a block); each new line gets the parser's indentation and the caret
+        // goes to the end of the first of them.
+        private void NewLine()
+        {
+            owner.DeleteSelection();
+            int line = Pos.Y;
+            string code = null;
+            if (Source.Lexer?.ProcessAutoComplete(Lines[line], Pos, out code) != true || code?.Contains("\n") != true)
+                code = "\n";
+            var parts = code.Replace("\r\n", "\n").Split('\n');
+            owner.InsertText(code);
+            Move(new Point(parts[1].Length, line + 1));
+            for (int i = 1; i < parts.Length; i++)
+                SmartIndent(line + i);
+        }
+
+        // Gives the line the parser's indentation in place of its leading white space, keeping the caret on its char.
+        private void SmartIndent(int line)
+        {
+            var indent = Source.Lexer?.GetSmartIndentString(line, true, owner.UseSpaces, owner.TabSize);
+            int lead = Lines[line].Length - Lines[line].TrimStart().Length;
+            if (indent == null || indent == Lines[line].Substring(0, lead))
+                return;
+            var pos = Pos;
+            Source.Replace(new Point(0, line), new Point(lead, line), indent);
+            if (pos.Y == line)
+                Move(new Point(Math.Max(pos.X - lead, 0) + indent.Length, line));
         }
 
         private void Delete(Action delete)
@@ -780,8 +811,7 @@ namespace Veldevik.Editor
                 : line.TrimStart().StartsWith(prefix) ? line.Remove(line.Length - line.TrimStart().Length, prefix.Length) : line);
         }
 
-        // Formats the document or the selection with the parser's SmartFormat; its changes, which do not overlap,
-        // are made as one change from the first to the last, so that one undo takes them back.
+        // Formats the document or the selection with the parser's SmartFormat; its changes are one undoable change.
         private void Format(bool selection)
         {
             var lexer = Source.Lexer;
@@ -792,13 +822,7 @@ namespace Veldevik.Editor
                 return;
 
             var pos = Pos;
-            var first = operations.Select(x => x.Start).OrderBy(x => x.Y).ThenBy(x => x.X).First();
-            var last = operations.Select(x => x.End).OrderBy(x => x.Y).ThenBy(x => x.X).Last();
-            int Offset(Point point) => Lines.Skip(first.Y).Take(point.Y - first.Y).Sum(x => x.Length + 1) + point.X - first.X;
-            var text = Source.GetText(first, last);
-            foreach (var operation in operations.OrderByDescending(x => Offset(x.Start)))
-                text = text.Remove(Offset(operation.Start), Offset(operation.End) - Offset(operation.Start)).Insert(Offset(operation.Start), operation.Text.Replace("\r\n", "\n"));
-            Source.Replace(first, last, text);
+            owner.ApplyTextChanges(operations);
             if (selection)
                 owner.Select(start, end);
             else

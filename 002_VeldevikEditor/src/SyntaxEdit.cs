@@ -636,6 +636,29 @@ namespace Veldevik.Editor
             if (Overwrite && !HasSelection && Position.X < source.Lines[Position.Y].Length)
                 Select(Position, new Point(Position.X + 1, Position.Y));
             InsertText(ch.ToString());
+
+            // A char of the parser's SmartFormatChars formats what it ends (e.g. '}' re-indents its line).
+            var pos = Position;
+            var operations = new TextUndoList();
+            if (source.Lexer?.SmartFormatChars?.Contains((char)ch) == true && source.Lexer.SmartFormat(ref pos, UseSpaces, TabSize, operations, ch.ToString()) && operations.Count > 0)
+            {
+                ApplyTextChanges(operations);
+                Position = pos;
+            }
+        }
+
+        /// <summary>
+        /// Makes a parser's text changes, which do not overlap, as one change from the first to the last, so that one undo takes them back.
+        /// </summary>
+        internal void ApplyTextChanges(TextUndoList operations)
+        {
+            var first = operations.Select(x => x.Start).OrderBy(x => x.Y).ThenBy(x => x.X).First();
+            var last = operations.Select(x => x.End).OrderBy(x => x.Y).ThenBy(x => x.X).Last();
+            int Offset(Point point) => source.Lines.Skip(first.Y).Take(point.Y - first.Y).Sum(x => x.Length + 1) + point.X - first.X;
+            var text = source.GetText(first, last);
+            foreach (var operation in operations.OrderByDescending(x => Offset(x.Start)))
+                text = text.Remove(Offset(operation.Start), Offset(operation.End) - Offset(operation.Start)).Insert(Offset(operation.Start), operation.Text.Replace("\r\n", "\n"));
+            source.Replace(first, last, text);
         }
 
         private void ScrollToCaret()

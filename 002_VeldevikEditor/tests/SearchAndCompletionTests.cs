@@ -82,6 +82,29 @@ namespace Veldevik.Editor.Tests
         }
 
         [Fact]
+        public void EnterIndentsTheNewLineAndATypedBraceReindentsItsLine()
+        {
+            var (edit, form) = Show(string.Empty);
+            using (form)
+            {
+                edit.Source.Lexer = new CsParser(new CsSolution());
+                edit.UseSpaces = true;
+                edit.Text = "class C\n{\n    void M()\n    {\n}";
+                edit.Position = new Point(5, 3);
+                edit.Press(Keys.Enter);
+                Assert.Equal("        ", edit.Source.Lines[4]);
+                Assert.Equal(new Point(8, 4), edit.Position);
+
+                // '}' is one of the parser's SmartFormatChars: its line gets the block's indent, which one undo takes back.
+                edit.Press('}');
+                Assert.Equal("    }", edit.Source.Lines[4]);
+                Assert.Equal(new Point(5, 4), edit.Position);
+                edit.Undo();
+                Assert.Equal("        }", edit.Source.Lines[4]);
+            }
+        }
+
+        [Fact]
         public void CompletionListShowsAtTheCaretAndInsertsTheChosenItem()
         {
             var (edit, form) = Show(string.Empty);
