@@ -590,6 +590,7 @@ namespace Veldevik.Syntax
                 return;
             var open = new Stack<(int Indent, int Line)>();
             int last = -1;
+            int lastIndent = 0;
             FoldedRanges.BeginUpdate();
             try
             {
@@ -605,9 +606,10 @@ namespace Veldevik.Syntax
                             new Point(Strings[last].Length, last), open.Count + 1));
                     }
 
-                    if (last >= 0 && i < Strings.Count && indent > IndexOfNonWhitespaceChar(Strings[last]))
-                        open.Push((IndexOfNonWhitespaceChar(Strings[last]), last));
+                    if (last >= 0 && i < Strings.Count && indent > lastIndent)
+                        open.Push((lastIndent, last));
                     last = Math.Min(i, Strings.Count - 1);
+                    lastIndent = indent;
                 }
             }
             finally
