@@ -1,4 +1,5 @@
 using System.Drawing;
+using System.Linq;
 
 using Veldevik.Syntax.CodeCompletion;
 using Veldevik.Syntax.Lexer;
@@ -144,6 +145,24 @@ namespace Veldevik.Syntax.Parsers.Advanced
 				default:
 					return 0;
 			}
+		}
+
+		/// <summary>
+		/// Adds an imported namespace ending at the previous token to the current node's Usings node, which it creates when missing.
+		/// </summary>
+		protected void AddUsing(Point pos, string name)
+		{
+			ISyntaxNode usings = SyntaxTree.Current.ChildList.LastOrDefault(x => x.NodeType == NodeType.Usings);
+			if (usings == null)
+			{
+				usings = new SyntaxNode(pos, string.Empty, NodeType.Usings);
+				SyntaxTree.Current.AddChild(usings);
+			}
+
+			ISyntaxNode node = new SyntaxNode(pos, name, NodeType.Using);
+			usings.AddChild(node);
+			node.Range.EndPoint = prevPosition;
+			usings.Range.EndPoint = prevPosition;
 		}
 
 		/// <summary>

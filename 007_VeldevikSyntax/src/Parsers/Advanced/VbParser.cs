@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Linq;
 
 using Veldevik.Common;
 using Veldevik.Syntax.CodeCompletion;
@@ -301,13 +300,6 @@ namespace Veldevik.Syntax.Parsers.Advanced
 
 		private void ParseImports(Point pos, int line)
 		{
-			ISyntaxNode usings = SyntaxTree.Current.ChildList.LastOrDefault(x => x.NodeType == NodeType.Usings);
-			if (usings == null)
-			{
-				usings = new SyntaxNode(pos, string.Empty, NodeType.Usings);
-				SyntaxTree.Current.AddChild(usings);
-			}
-
 			string name = string.Empty;
 			while (!Eof && TokenPosition.Y == line)
 			{
@@ -315,10 +307,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
 				MoveNext();
 			}
 
-			ISyntaxNode node = new SyntaxNode(pos, name, NodeType.Using);
-			usings.AddChild(node);
-			node.Range.EndPoint = prevPosition;
-			usings.Range.EndPoint = prevPosition;
+			AddUsing(pos, name);
 		}
 
 		private void ParseBody(string kind)
