@@ -447,16 +447,17 @@ namespace Veldevik.Syntax.CodeCompletion
 		{
 			var comparison = CaseSensitive ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase;
 			var names = new HashSet<string>();
-			foreach (INetNamespace ns in GetNamespaces())
+			foreach (string child in GetNamespaces().Where(x => x.Name.StartsWith(name + ".", comparison)).Select(x => x.Name.Substring(name.Length + 1).Split('.')[0]))
 			{
-				if (ns.Name.StartsWith(name + ".", comparison) && names.Add(ns.Name.Substring(name.Length + 1).Split('.')[0]))
-					AddMember(members, ns.Name.Substring(name.Length + 1).Split('.')[0], (int)MemberType.Namespace);
+				if (names.Add(child))
+					AddMember(members, child, (int)MemberType.Namespace);
 			}
 
 			foreach (Type type in assemblies.SelectMany(NetTypes.GetTypes).Where(x => string.Equals(x.Namespace, name, comparison) && !x.IsNested))
 			{
-				if (names.Add(NetTypes.GetName(type)))
-					AddMember(members, NetTypes.GetName(type), (int)(type.IsEnum ? MemberType.Enum : type.IsInterface ? MemberType.Interface :
+				string typeName = NetTypes.GetName(type);
+				if (names.Add(typeName))
+					AddMember(members, typeName, (int)(type.IsEnum ? MemberType.Enum : type.IsInterface ? MemberType.Interface :
 						type.IsValueType ? MemberType.Struct : MemberType.Class));
 			}
 		}
