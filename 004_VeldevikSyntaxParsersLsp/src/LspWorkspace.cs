@@ -145,8 +145,9 @@ namespace Veldevik.Syntax.Parsers.Lsp
         public LspDocument? TryGetDocumentByFileName(string fileName)
         {
             LspParser? parser;
+            string fullPath = Path.GetFullPath(fileName);
             lock (sync)
-                parser = parsers.FirstOrDefault(x => IsFile(x, Path.GetFullPath(fileName)));
+                parser = parsers.FirstOrDefault(x => IsFile(x, fullPath));
             return parser?.Document;
         }
 
