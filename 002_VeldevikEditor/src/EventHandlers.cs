@@ -490,8 +490,6 @@ namespace Veldevik.Editor
         /// </summary>
         partial void InitCodeCompletionHandlers();
 
-        private static bool IsWordChar(char ch) => char.IsLetterOrDigit(ch) || ch == '_';
-
         private static bool Contains(IRange outer, IRange inner) => inner.StartPoint.Y >= outer.StartPoint.Y && inner.EndPoint.Y <= outer.EndPoint.Y;
 
         private void Move(Point position, bool select = false) => owner.MoveCaret(position, select, SelectionType.Stream);
@@ -540,9 +538,9 @@ namespace Veldevik.Editor
                 return CharLeft();
             while (x > 0 && char.IsWhiteSpace(line[x - 1]))
                 x--;
-            if (x > 0 && IsWordChar(line[x - 1]))
+            if (x > 0 && SyntaxEdit.IsWordChar(line[x - 1]))
             {
-                while (x > 0 && IsWordChar(line[x - 1]))
+                while (x > 0 && SyntaxEdit.IsWordChar(line[x - 1]))
                     x--;
             }
             else if (x > 0)
@@ -556,9 +554,9 @@ namespace Veldevik.Editor
             int x = Pos.X;
             if (x == line.Length)
                 return CharRight();
-            if (IsWordChar(line[x]))
+            if (SyntaxEdit.IsWordChar(line[x]))
             {
-                while (x < line.Length && IsWordChar(line[x]))
+                while (x < line.Length && SyntaxEdit.IsWordChar(line[x]))
                     x++;
             }
             else if (!char.IsWhiteSpace(line[x]))
@@ -607,13 +605,8 @@ namespace Veldevik.Editor
 
         private void SelectWord()
         {
-            var line = Lines[Pos.Y];
-            int start = Pos.X, end = Pos.X;
-            while (start > 0 && IsWordChar(line[start - 1]))
-                start--;
-            while (end < line.Length && IsWordChar(line[end]))
-                end++;
-            owner.Select(new Point(start, Pos.Y), new Point(end, Pos.Y));
+            var (start, end) = owner.WordBoundsAt(Pos);
+            owner.Select(start, end);
         }
 
         private void InsertLine(int caretLine, Point at)
@@ -699,18 +692,18 @@ namespace Veldevik.Editor
         {
             var line = Lines[Pos.Y];
             int end = Pos.X;
-            while (end < line.Length && IsWordChar(line[end]))
+            while (end < line.Length && SyntaxEdit.IsWordChar(line[end]))
                 end++;
-            while (end == Pos.X && end > 0 && !IsWordChar(line[end - 1]))
+            while (end == Pos.X && end > 0 && !SyntaxEdit.IsWordChar(line[end - 1]))
                 end--;
             int start = end;
-            while (start > 0 && IsWordChar(line[start - 1]))
+            while (start > 0 && SyntaxEdit.IsWordChar(line[start - 1]))
                 start--;
             int next = end;
-            while (next < line.Length && !IsWordChar(line[next]))
+            while (next < line.Length && !SyntaxEdit.IsWordChar(line[next]))
                 next++;
             int nextEnd = next;
-            while (nextEnd < line.Length && IsWordChar(line[nextEnd]))
+            while (nextEnd < line.Length && SyntaxEdit.IsWordChar(line[nextEnd]))
                 nextEnd++;
             if (start == end || next == nextEnd)
                 return;

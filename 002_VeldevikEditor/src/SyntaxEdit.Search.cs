@@ -236,7 +236,10 @@ namespace Veldevik.Editor
 
         private static int ComparePositions(Point a, Point b) => a.Y != b.Y ? a.Y.CompareTo(b.Y) : a.X.CompareTo(b.X);
 
-        private (Point Start, Point End) WordBoundsAt(Point position)
+        /// <summary>
+        /// Gets the start and end of the word at the position (both at the position when no word char is beside it).
+        /// </summary>
+        internal (Point Start, Point End) WordBoundsAt(Point position)
         {
             var line = source.Lines[position.Y];
             int start = Math.Min(position.X, line.Length);
@@ -248,7 +251,10 @@ namespace Veldevik.Editor
             return (new Point(start, position.Y), new Point(end, position.Y));
         }
 
-        private static bool IsWordChar(char ch) => char.IsLetterOrDigit(ch) || ch == '_';
+        /// <summary>
+        /// Gets a value indicating whether the char is part of a word: a letter, a digit or '_'.
+        /// </summary>
+        internal static bool IsWordChar(char ch) => char.IsLetterOrDigit(ch) || ch == '_';
 
         private void IncrementalSearchFind()
         {
