@@ -41,7 +41,7 @@ namespace Veldevik.Editor
         /// <summary>
         /// Gets the display line of a text line (of the line that shows it, if it is hidden).
         /// </summary>
-        public int LineToDisplay(int line) => line - HiddenBefore(line) - (IsHidden(line) ? 1 : 0);
+        public int LineToDisplay(int line) => line - HiddenBefore(line + 1);
 
         /// <summary>
         /// Gets the text line shown on a display line.
@@ -64,7 +64,7 @@ namespace Veldevik.Editor
         /// </summary>
         public IOutlineRange GetCollapsedRange(int line)
         {
-            return CollapsedRanges().Where(x => x.StartPoint.Y == line && !IsHidden(line)).OrderByDescending(x => x.EndPoint.Y).FirstOrDefault();
+            return IsHidden(line) ? null : CollapsedRanges().Where(x => x.StartPoint.Y == line).OrderByDescending(x => x.EndPoint.Y).FirstOrDefault();
         }
 
         private IEnumerable<IOutlineRange> CollapsedRanges()

@@ -443,14 +443,14 @@ namespace Veldevik.Editor
 
             for (int i = 0; lexer != null && i < top && i < lines.Count; i++)
                 state = Parse(i);
-            for (int i = top; i < lines.Count && DisplayLines.LineToDisplay(i) <= TopLine + LinesInHeight; i++)
+            for (int i = top, row; i < lines.Count && (row = DisplayLines.LineToDisplay(i) - TopLine) <= LinesInHeight; i++)
             {
                 if (lexer != null)
                     state = Parse(i);
                 if (DisplayLines.IsHidden(i))
                     continue;
 
-                int y = (DisplayLines.LineToDisplay(i) - TopLine) * LineHeight;
+                int y = row * LineHeight;
                 if (lineStates.TryGetValue(i, out var markColor))
                 {
                     using (var brush = new SolidBrush(markColor))
