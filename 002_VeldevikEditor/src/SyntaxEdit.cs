@@ -628,7 +628,7 @@ namespace Veldevik.Editor
             var pos = Position;
             if (SelectionType == SelectionType.Block && selectionAnchor != null)
                 return (new Point(Math.Min(anchor.X, pos.X), Math.Min(anchor.Y, pos.Y)), new Point(Math.Max(anchor.X, pos.X), Math.Max(anchor.Y, pos.Y)));
-            return anchor.Y < pos.Y || (anchor.Y == pos.Y && anchor.X <= pos.X) ? (anchor, pos) : (pos, anchor);
+            return ComparePositions(anchor, pos) <= 0 ? (anchor, pos) : (pos, anchor);
         }
 
         private void InsertChar(object ch)
