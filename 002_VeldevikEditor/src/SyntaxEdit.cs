@@ -443,14 +443,14 @@ namespace Veldevik.Editor
 
             for (int i = 0; lexer != null && i < top && i < lines.Count; i++)
                 state = Parse(i);
-            for (int i = top; i < lines.Count && DisplayLines.LineToDisplay(i) <= TopLine + LinesInHeight; i++)
+            for (int i = top, row; i < lines.Count && (row = DisplayLines.LineToDisplay(i) - TopLine) <= LinesInHeight; i++)
             {
                 if (lexer != null)
                     state = Parse(i);
                 if (DisplayLines.IsHidden(i))
                     continue;
 
-                int y = (DisplayLines.LineToDisplay(i) - TopLine) * LineHeight;
+                int y = row * LineHeight;
                 if (lineStates.TryGetValue(i, out var markColor))
                 {
                     using (var brush = new SolidBrush(markColor))
@@ -628,7 +628,7 @@ namespace Veldevik.Editor
             var pos = Position;
             if (SelectionType == SelectionType.Block && selectionAnchor != null)
                 return (new Point(Math.Min(anchor.X, pos.X), Math.Min(anchor.Y, pos.Y)), new Point(Math.Max(anchor.X, pos.X), Math.Max(anchor.Y, pos.Y)));
-            return anchor.Y < pos.Y || (anchor.Y == pos.Y && anchor.X <= pos.X) ? (anchor, pos) : (pos, anchor);
+            return ComparePositions(anchor, pos) <= 0 ? (anchor, pos) : (pos, anchor);
         }
 
         private void InsertChar(object ch)
