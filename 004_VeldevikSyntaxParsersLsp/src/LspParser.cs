@@ -424,6 +424,12 @@ namespace Veldevik.Syntax.Parsers.Lsp
         }
 
         /// <inheritdoc/>
+        public override bool IsCodeCompletionChar(char ch, byte style, ref int interval)
+        {
+            return GetCompletionType(ch) != CodeCompletionType.None;
+        }
+
+        /// <inheritdoc/>
         public override async Task<SymbolLocation?> FindDeclarationAsync(
             Point position,
             bool includeNonSource = false,
@@ -640,6 +646,14 @@ namespace Veldevik.Syntax.Parsers.Lsp
             var ranges = await OutlineAsync(cancellationToken);
             if (ranges is not null)
                 Notify(new OutliningEventArgs(ranges));
+        }
+
+        /// <inheritdoc/>
+        public override int Outline(IList<IRange> ranges)
+        {
+            // Reached when the server offers no folding ranges: the tokenizer folds the language's blocks.
+            tokenizer?.ReparseIfNeeded();
+            return tokenizer is not null ? tokenizer.Outline(ranges) : base.Outline(ranges);
         }
 
         /// <inheritdoc/>
@@ -1109,6 +1123,8 @@ namespace Veldevik.Syntax.Parsers.Lsp
                 edits,
                 cancellationToken);
 
+            // Each edit refers to the text before them all: the last goes first.
+            edits.Reverse();
             TextUndoList operations = new();
             foreach (var edit in edits)
             {
@@ -1147,6 +1163,8 @@ namespace Veldevik.Syntax.Parsers.Lsp
                 edits,
                 cancellationToken);
 
+            // Each edit refers to the text before them all: the last goes first.
+            edits.Reverse();
             TextUndoList operations = new();
             foreach (var edit in edits)
             {

@@ -8,6 +8,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Veldevik.Common;
+using Veldevik.Editor.TextSource;
 using Veldevik.Syntax.CodeCompletion;
 using Xunit;
 
@@ -91,7 +92,9 @@ namespace Veldevik.Syntax.Parsers.Lsp.Tests
 
         private CodeCompletionArgs Complete(LspParser parser, Point position, CodeCompletionArgs e)
         {
-            // As an editor asks; the answer comes as a notification.
+            // As an editor asks: for a typed char only if the parser takes it to start completion; the answer comes as a notification.
+            int interval = 0;
+            Assert.True(e.CompletionType != CodeCompletionType.CharsTyped || parser.IsCodeCompletionChar(e.KeyChar, 0, ref interval));
             parser.CodeCompletion(parser.Strings[position.Y], null, position, e);
             return WaitFor(() => notifications.Contains(e) ? e : null, x => x is not null)!;
         }
@@ -150,17 +153,21 @@ namespace Veldevik.Syntax.Parsers.Lsp.Tests
         public void Formatting_ChangesTheTextThroughTheParser()
         {
             var parser = Open("int f(){return 1;}", "int g() {", "return 2;", "}");
-            Point start = new(0, 0), end = new(18, 0);
-            parser.SmartFormat(ref start, ref end, true, 4, false, new TextUndoList());
-            var changes = WaitFor(() => notifications.OfType<TextChangesEventArgs>().ToList(), x => x.Count > 0);
-            Assert.NotEmpty(Assert.Single(changes).Changes);
-
             parser.FormatOnServer = true;
             parser.SmartFormatChars = new[] { '\n' };
             var pos = new Point(0, 2);
             parser.SmartFormat(ref pos, true, 4, new TextUndoList(), "\n");
-            changes = WaitFor(() => notifications.OfType<TextChangesEventArgs>().ToList(), x => x.Count > 1);
-            Assert.Contains(changes[1].Changes, x => x.Start == new Point(9, 1) && x.Text == "\n  ");
+            var changes = WaitFor(() => notifications.OfType<TextChangesEventArgs>().ToList(), x => x.Count > 0);
+            Assert.Contains(Assert.Single(changes).Changes, x => x.Start == new Point(9, 1) && x.Text == "\n  ");
+
+            // The editor's text takes the server's edits, each made on the text before them all.
+            var source = new TextSource { FileName = parser.FileName, Text = parser.Strings!.Text };
+            source.Lexer = parser;
+            source.AddNotifier(this);
+            Point start = new(0, 0), end = new(1, 3);
+            parser.SmartFormat(ref start, ref end, true, 4, false, new TextUndoList());
+            WaitFor(() => notifications.OfType<Editor.NotifyEventArgs>().Any(x => (x.State & NotifyState.Edit) != 0), x => x);
+            Assert.Equal("int f() { return 1; }\nint g() { return 2; }", source.Text);
         }
 
         [Fact]
@@ -169,7 +176,9 @@ namespace Veldevik.Syntax.Parsers.Lsp.Tests
             var parser = Open(Program);
             parser.Options |= SyntaxOptions.Outline;
             parser.Outline();
-            Assert.NotNull(WaitFor(() => notifications.OfType<OutliningEventArgs>().FirstOrDefault(), x => x is not null));
+            // clangd offers no folding ranges: the tokenizer folds the language's blocks.
+            var range = Assert.Single(WaitFor(() => notifications.OfType<OutliningEventArgs>().FirstOrDefault(), x => x is not null)!.Ranges);
+            Assert.Equal((2, 5), (range.StartPoint.Y, range.EndPoint.Y));
 
             var data = new StringItemInfo[Program[2].Length];
             parser.ParseText(0, 2, Program[2], ref data);

@@ -958,6 +958,7 @@ namespace Veldevik.Syntax.Parsers.TextMate
 
             languageDefinition.LoadGrammar(extension);
             UpdateCodeCompletionChars();
+            SmartFormatChars = languageDefinition.Brackets?.ToCloseBrackets();
         }
 
         /// <summary>
@@ -975,6 +976,7 @@ namespace Veldevik.Syntax.Parsers.TextMate
 
             languageDefinition.LoadGrammar(extension);
             UpdateCodeCompletionChars();
+            SmartFormatChars = languageDefinition.Brackets?.ToCloseBrackets();
         }
 
         protected virtual void OnFileNameChanged()

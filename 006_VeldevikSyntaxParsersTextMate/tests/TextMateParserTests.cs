@@ -81,7 +81,7 @@ namespace Veldevik.Syntax.Parsers.TextMate.Tests
             Assert.Equal("      ", parser.GetSmartIndentString(1, true, true, 4));
             Assert.Equal("  \t", parser.GetSmartIndentString(1, true, false, 4));
 
-            parser.SmartFormatChars = parser.LanguageDefinition.Brackets.ToCloseBrackets();
+            // The language's closing brackets re-indent their line.
             var pos = new Point(7, 2);
             var operations = new TextUndoList();
             Assert.True(parser.SmartFormat(ref pos, true, 4, operations, "}"));
