@@ -145,7 +145,6 @@ namespace Veldevik.Editor.Tests
 
                 // A typed char accepts the item; the XML repository's closing handler keeps '>' from being typed twice.
                 var xml = new Veldevik.Syntax.Parsers.Advanced.XmlParserWithSchema { Schema = XmlSchema.Read(new StringReader("<xs:schema xmlns:xs='http://www.w3.org/2001/XMLSchema'><xs:element name='root'/></xs:schema>"), null) };
-                xml.SyntaxTree.Root.NodeType = (int)Veldevik.Syntax.XmlNodeType.Text; // the document, as no parse fills the tree
                 edit.Source.Lexer = xml;
                 edit.Text = "<";
                 edit.Position = new Point(1, 0);

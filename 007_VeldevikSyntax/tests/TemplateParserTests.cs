@@ -12,7 +12,7 @@ namespace Veldevik.Syntax.Tests
 {
     public class TemplateParserTests
     {
-        private static T Parse<T>(T parser, params string[] lines) where T : SyntaxParser
+        internal static T Parse<T>(T parser, params string[] lines) where T : SyntaxParser
         {
             parser.Strings = new StringList();
             foreach (var line in lines)
@@ -139,7 +139,7 @@ namespace Veldevik.Syntax.Tests
                 "<script runat=\"server\">",
                 "  void Page_Load(object sender, EventArgs e) { }",
                 "</script>",
-                "<% Response.Write(1); %>",
+                "<% if (a > b) Response.Write(1); %>",
                 "</html>");
             var root = parser.SyntaxTree.Root;
             var html = root.ChildList.Single(x => x.Name == "html");
@@ -147,12 +147,12 @@ namespace Veldevik.Syntax.Tests
             var block = Assert.Single(script.ChildList, x => x.NodeType == 8);
             var method = Assert.Single(block.ChildList, x => x.NodeType == NodeType.FunctionDeclaration);
             Assert.Equal(("Page_Load", new Point(2, 3)), (method.Name, method.Position));
-            Assert.Contains(html.ChildList, x => x.NodeType == 2 && x.Position == new Point(0, 5));
+            Assert.Equal(new Point(35, 5), html.ChildList.Single(x => x.NodeType == 2 && x.Position == new Point(0, 5)).Range.EndPoint);
             Assert.Empty(All(root).SelectMany(x => x.ErrorList));
 
             int state = 0;
-            var styles = Styles(parser, ref state, "<% x %>");
-            Assert.Equal((5, 5, 5, 5), (styles[0], styles[1], styles[5], styles[6]));
+            var styles = Styles(parser, ref state, "<% a > b %>");
+            Assert.Equal((5, 5, 5, 5), (styles[0], styles[1], styles[9], styles[10]));
             Assert.Equal(0, state);
         }
 

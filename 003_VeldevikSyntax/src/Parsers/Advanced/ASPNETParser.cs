@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Veldevik.Common;
 using Veldevik.Syntax;
@@ -9,11 +10,28 @@ namespace Veldevik.Syntax.Parsers.Advanced
     /// </summary>
     public class ASPNETParser : HtmlTemplateParser
 	{
+        /// <summary>
+        /// Lexer state of the code of a "&lt;%" block, which only "%&gt;" ends.
+        /// </summary>
+        private const int CodeState = 4;
+
         protected override void InitLexer()
         {
             base.InitLexer();
             RegisterLexerProc(1, new char[] { '%' }, lexTagProc);
             RegisterLexerProc(2, new char[] { '%' }, lexTagProc);
+            RegisterLexerProc(CodeState, LexCode);
+            RegisterLexerProc(CodeState, '%', lexTagProc);
+        }
+
+        /// <summary>
+        /// Lexes the code of a "&lt;%" block up to its "%&gt;", so a '&gt;' in it does not end the block.
+        /// </summary>
+        protected virtual int LexCode()
+        {
+            int end = source.IndexOf("%>", currentPos, StringComparison.Ordinal);
+            currentPos = end < 0 ? source.Length : end;
+            return (int)HtmlLexerToken.Symbol;
         }
 
         protected override int LexTag()
@@ -52,12 +70,15 @@ namespace Veldevik.Syntax.Parsers.Advanced
 	            			var value = source.Substring(pos + 1).Trim();
 	                        if (value.StartsWith("@"))
 	                            CheckTemplate();
+	                        else
+	                            State = CodeState;
 	                        currentPos++;
 	                        result = (int)XmlParserToken.OpenTag;
 	                    }
 	                    else
 	                    {
 	                        currentPos++;
+	                        State = CodeState;
 	                        result = (int)XmlParserToken.ASPCloseTag;
 	                    }
 	            	}

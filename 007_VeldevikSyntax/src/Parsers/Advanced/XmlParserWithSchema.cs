@@ -7,9 +7,11 @@ namespace Veldevik.Syntax.Parsers.Advanced
 {
     /// <summary>
     /// Completes XML from a compiled schema through <see cref="XmlRepository"/>, at the node of the syntax tree under the caret.
+    /// The tree is the one <see cref="HtmlParser"/> builds, with the document as root (<see cref="XmlNodeType.Text"/>) and the '&gt;'
+    /// of each open tag marked by an <see cref="XmlLexerToken.ElementName"/> attribute on its element.
     /// Its resources (XmlParserWithSchema.resources) hold the XML code snippets, one string "CodeSnippets.&lt;language&gt;" each.
     /// </summary>
-    public class XmlParserWithSchema : SyntaxParser
+    public class XmlParserWithSchema : HtmlParser
     {
         /// <summary>
         /// Gets the repository that completes from <see cref="Schema"/>.
@@ -42,9 +44,32 @@ namespace Veldevik.Syntax.Parsers.Advanced
 
         public override bool ShouldSerializeOptions() => Options != SyntaxConsts.DefaultXmlWithSchemaOptions;
 
+        public override void ReparseText()
+        {
+            SyntaxTree.Root.NodeType = (int)XmlNodeType.Text;
+            base.ReparseText();
+        }
+
+        /// <summary>
+        /// Lists the code snippets, or what the schema allows at the position; a tag with no name yet completes in its parent.
+        /// </summary>
         public override void CodeCompletion(string text, StringItemInfo[] textData, Point position, CodeCompletionArgs e)
         {
-            Repository.CodeCompletion(text, position, e, GetNodeAt(position) ?? SyntaxTree.Root);
+            if (e.CompletionType == CodeCompletionType.CodeSnippets)
+            {
+                base.CodeCompletion(text, textData, position, e);
+                return;
+            }
+
+            var node = GetNodeAt(position) ?? SyntaxTree.Root;
+            Repository.CodeCompletion(text, position, e, node.NodeType == (int)XmlNodeType.Element && node.Name == string.Empty ? node.Parent : node);
+        }
+
+        protected override bool ParseBody()
+        {
+            if (Token == (int)HtmlLexerToken.Greater && SyntaxTree.Current.NodeType == (int)XmlNodeType.Element)
+                SyntaxTree.Current.AddAttribute(new SyntaxAttribute(TokenPosition, XmlLexerToken.ElementName.ToString(), null));
+            return base.ParseBody();
         }
     }
 }
