@@ -269,7 +269,7 @@ namespace Veldevik.Editor
         }
 
         private Point CodeCompletionPoint(Point position) =>
-            new Point(GutterWidth + (position.X * CharWidth), (DisplayLines.LineToDisplay(position.Y) - TopLine) * LineHeight);
+            new Point(GutterWidth + (CharToColumn(source.Lines[position.Y], position.X) * CharWidth), (DisplayLines.LineToDisplay(position.Y) - TopLine) * LineHeight);
 
         private static string GetParameterInfoText(IListMembers list, int selIndex)
         {

@@ -383,8 +383,13 @@ namespace Veldevik.Editor
         /// </summary>
         public Point PointToPosition(Point point)
         {
-            return new Point(Math.Max(0, (point.X - GutterWidth + (CharWidth / 2)) / CharWidth),
-                DisplayLines.DisplayToLine(Math.Min(TopLine + Math.Max(0, point.Y / LineHeight), DisplayLines.Count - 1)));
+            int line = DisplayLines.DisplayToLine(Math.Min(TopLine + Math.Max(0, point.Y / LineHeight), DisplayLines.Count - 1));
+            int column = Math.Max(0, (point.X - GutterWidth + (CharWidth / 2)) / CharWidth), index = 0;
+
+            // The caret goes before the first char whose middle is past the column.
+            while (CharToColumn(source.Lines[line], index) + CharToColumn(source.Lines[line], index + 1) <= 2 * column)
+                index++;
+            return new Point(index, line);
         }
 
         /// <summary>
@@ -464,8 +469,8 @@ namespace Veldevik.Editor
                 if (i >= selStart.Y && i <= selEnd.Y && selStart != selEnd)
                 {
                     bool block = SelectionType == SelectionType.Block;
-                    int from = block || i == selStart.Y ? selStart.X : 0;
-                    int to = block || i == selEnd.Y ? selEnd.X : lines[i].Length + 1;
+                    int from = CharToColumn(lines[i], block || i == selStart.Y ? selStart.X : 0);
+                    int to = CharToColumn(lines[i], block || i == selEnd.Y ? selEnd.X : lines[i].Length + 1);
                     graphics.FillRectangle(SystemBrushes.Highlight, gutterWidth + (from * CharWidth), y, (to - from) * CharWidth, LineHeight);
                 }
 
@@ -473,7 +478,7 @@ namespace Veldevik.Editor
                 var collapsed = DisplayLines.GetCollapsedRange(i);
                 if (collapsed != null)
                 {
-                    var box = new Rectangle(gutterWidth + ((lines[i].Length + 1) * CharWidth), y, (collapsed.OutlineText.Length * CharWidth) + 2, LineHeight - 1);
+                    var box = new Rectangle(gutterWidth + (CharToColumn(lines[i], lines[i].Length + 1) * CharWidth), y, (collapsed.OutlineText.Length * CharWidth) + 2, LineHeight - 1);
                     graphics.DrawRectangle(SystemPens.GrayText, box);
                     TextRenderer.DrawText(graphics, collapsed.OutlineText, Font, new Point(box.X + 1, y), SystemColors.GrayText, TextFormatFlags.NoPadding | TextFormatFlags.NoPrefix);
                 }
@@ -481,7 +486,7 @@ namespace Veldevik.Editor
 
             if (Focused && DisplayLines.LineToDisplay(Position.Y) >= TopLine)
             {
-                int x = gutterWidth + (Position.X * CharWidth);
+                int x = gutterWidth + (CharToColumn(lines[Position.Y], Position.X) * CharWidth);
                 int y = (DisplayLines.LineToDisplay(Position.Y) - TopLine) * LineHeight;
                 graphics.DrawLine(SystemPens.WindowText, x, y, x, y + LineHeight - 1);
             }
@@ -610,7 +615,7 @@ namespace Veldevik.Editor
             for (int start = 0, end; start < text.Length; start = end)
             {
                 end = start + 1;
-                while (end < text.Length && (colors == null || colors[end].Data == colors[start].Data))
+                while (end < text.Length && text[start] != '\t' && text[end] != '\t' && (colors == null || colors[end].Data == colors[start].Data))
                     end++;
 
                 var color = ForeColor;
@@ -618,8 +623,20 @@ namespace Veldevik.Editor
                 if (styles != null && style >= 0 && style < styles.Count && !styles[style].ForeColor.IsEmpty)
                     color = styles[style].ForeColor;
                 TextRenderer.DrawText(graphics, text.Substring(start, end - start).Replace('\t', ' '), Font,
-                    new Point(left + (start * CharWidth), y), color, TextFormatFlags.NoPadding | TextFormatFlags.NoPrefix);
+                    new Point(left + (CharToColumn(text, start) * CharWidth), y), color, TextFormatFlags.NoPadding | TextFormatFlags.NoPrefix);
             }
+        }
+
+        /// <summary>
+        /// Gets the column at which the char of the line with the index is shown: a tab reaches the next multiple of
+        /// <see cref="TabSize"/>, every other char and every index past the end of the line takes one column.
+        /// </summary>
+        private int CharToColumn(string line, int index)
+        {
+            int column = 0;
+            for (int i = 0; i < index; i++)
+                column = i < line.Length && line[i] == '\t' ? ((column / TabSize) + 1) * TabSize : column + 1;
+            return column;
         }
 
         private (Point Start, Point End) GetSelection()

@@ -122,6 +122,27 @@ namespace Veldevik.Editor.Tests
         }
 
         [Fact]
+        public void ATabReachesTheNextTabStopForTheCaretAndTheHitTest()
+        {
+            var (edit, form) = Show(new SyntaxEdit { Text = "\t\n    " });
+            using (form)
+            {
+                // The caret is the only dark pixel of a line of white space.
+                edit.Focus();
+                int Caret(Point position)
+                {
+                    edit.Position = position;
+                    using var bmp = Draw(edit);
+                    return Enumerable.Range(edit.GutterWidth, 100).First(x => bmp.GetPixel(x, (position.Y * edit.Font.Height) + 2).GetBrightness() < 0.5);
+                }
+
+                int x = Caret(new Point(1, 0));
+                Assert.Equal(x, Caret(new Point(4, 1)));
+                Assert.Equal(new Point(1, 0), edit.PointToPosition(new Point(x, 2)));
+            }
+        }
+
+        [Fact]
         public void GlobalEditorInitializerSetsMenuAndLineNumbersWhileBound()
         {
             try
