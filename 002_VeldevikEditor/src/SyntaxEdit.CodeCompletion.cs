@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+using System.Net;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 using Veldevik.Common;
@@ -264,8 +266,18 @@ namespace Veldevik.Editor
             codeCompletionToolTip ??= new ToolTip();
             codeCompletionToolTipShown = true;
             var caret = CodeCompletionPoint(Position);
-            codeCompletionToolTip.Show(text, this, caret.X, caret.Y + LineHeight);
+            codeCompletionToolTip.Show(HtmlToText(text), this, caret.X, caret.Y + LineHeight);
             return true;
+        }
+
+        // A language server answers in HTML (tags, <br/>, &lt;...), shown as text: a line break for each <br/> and paragraph,
+        // no tags, entities decoded. Text without these is plain text and stays as it is.
+        private static string HtmlToText(string text)
+        {
+            if (!Regex.IsMatch(text, @"<br\s*/?>|</[a-z]\w*>|&(lt|gt|amp|quot|#\d+);", RegexOptions.IgnoreCase))
+                return text;
+            text = Regex.Replace(text, @"<br\s*/?>|</p>", "\n", RegexOptions.IgnoreCase);
+            return WebUtility.HtmlDecode(Regex.Replace(text, "<[^>]*>", string.Empty)).Trim();
         }
 
         private Point CodeCompletionPoint(Point position) =>

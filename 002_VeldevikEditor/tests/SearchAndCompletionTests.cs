@@ -1,9 +1,12 @@
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using System.Xml.Schema;
 using Veldevik.Editor.Dialogs;
+using Veldevik.Syntax;
+using Veldevik.Syntax.CodeCompletion;
 using Veldevik.Syntax.Parsers.Roslyn;
 using Veldevik.Syntax.Parsers.Roslyn.CodeCompletion;
 using Xunit;
@@ -27,6 +30,18 @@ namespace Veldevik.Editor.Tests
                     if (!e.SuppressKeyPress)
                         OnKeyPress(new KeyPressEventArgs(ch));
                 }
+            }
+        }
+
+        // Answers quick info with its text, as LspRepository does in HTML.
+        private class QuickInfoParser : SyntaxParser
+        {
+            public string Text;
+
+            public override void CodeCompletion(string text, StringItemInfo[] textData, Point position, CodeCompletionArgs e)
+            {
+                e.Provider = new QuickInfo(-1) { Text = Text };
+                e.NeedShow = true;
             }
         }
 
@@ -101,6 +116,30 @@ namespace Veldevik.Editor.Tests
                 Assert.Equal(new Point(5, 4), edit.Position);
                 edit.Undo();
                 Assert.Equal("        }", edit.Source.Lines[4]);
+            }
+        }
+
+        [Fact]
+        public void QuickInfoInHtmlShowsAsText()
+        {
+            var (edit, form) = Show("x");
+            using (form)
+            {
+                var parser = new QuickInfoParser();
+                edit.Source.Lexer = parser;
+                string Tip(string answer)
+                {
+                    parser.Text = answer;
+                    edit.Press(Keys.K | Keys.Control);
+                    edit.Press(Keys.I | Keys.Control);
+                    // The text of the window in which Mono's ToolTip shows it.
+                    var tip = typeof(SyntaxEdit).GetField("codeCompletionToolTip", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(edit);
+                    return ((Control)typeof(ToolTip).GetField("tooltip_window", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(tip)).Text;
+                }
+
+                Assert.Equal("field x\n\nType: List<int> & more", Tip("field x<br/><br/>Type: List&lt;int&gt; &amp; more"));
+                Assert.Equal("field x\n\nType: int", Tip("<p>field <code>x</code></p>\n<p>Type: int</p>\n"));
+                Assert.Equal("List<T> a & b", Tip("List<T> a & b"));
             }
         }
 
