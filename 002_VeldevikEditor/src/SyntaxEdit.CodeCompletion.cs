@@ -102,6 +102,15 @@ namespace Veldevik.Editor
                     InsertText(brace.Brace.Replace(SyntaxConsts.DefaultCaretAndSelectSymbol.ToString(), string.Empty));
                     Position = new Point(at.X + Math.Max(0, brace.Brace.IndexOf(SyntaxConsts.DefaultCaretAndSelectSymbol)), at.Y);
                     return true;
+                case CommentInfo comment:
+                    // The template replaces the typed comment start; its lines take the line's indent, the caret goes to its '|'.
+                    var indent = source.Lines[args.StartPosition.Y].Substring(0, args.StartPosition.X);
+                    var template = comment.Text.Replace("\r\n", "\n").Replace("\n", "\n" + indent);
+                    int caret = template.IndexOf(SyntaxConsts.DefaultCaretSymbol);
+                    var lines = template.Substring(0, caret).Split('\n');
+                    source.Replace(args.StartPosition, args.EndPosition, template.Remove(caret, 1));
+                    Position = new Point(lines.Length == 1 ? args.StartPosition.X + caret : lines[lines.Length - 1].Length, args.StartPosition.Y + lines.Length - 1);
+                    return true;
                 default:
                     return false;
             }

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Xml.Schema;
 using Veldevik.Editor.Dialogs;
+using Veldevik.Syntax;
 using Veldevik.Syntax.Parsers.Roslyn;
 using Veldevik.Syntax.Parsers.Roslyn.CodeCompletion;
 using Xunit;
@@ -38,6 +39,19 @@ namespace Veldevik.Editor.Tests
             form.Show();
             edit.Text = text;
             return (edit, form);
+        }
+
+        // The parser answers in the background, through the text source.
+        private static bool WaitFor(System.Func<bool> done)
+        {
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            while (!done() && watch.ElapsedMilliseconds < 20000)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(10);
+            }
+
+            return done();
         }
 
         [Fact]
@@ -104,6 +118,88 @@ namespace Veldevik.Editor.Tests
             }
         }
 
+        // Keeps what an async void method throws to its context, which WinForms under Mono drops.
+        private class ErrorContext : System.Threading.SynchronizationContext
+        {
+            public readonly System.Threading.SynchronizationContext Inner = Current;
+            public System.Exception Error;
+
+            public override void Post(System.Threading.SendOrPostCallback d, object state) =>
+                Inner.Post(x => { try { d(x); } catch (System.Exception e) { Error = e; } }, state);
+        }
+
+        [Fact]
+        public void TypingCancelsTheParseQuietly()
+        {
+            var (edit, form) = Show(string.Empty);
+            using (form)
+            {
+                var context = new ErrorContext();
+                System.Threading.SynchronizationContext.SetSynchronizationContext(context);
+                edit.Source.Lexer = new CsParser(new CsSolution());
+                edit.Text = "class C\n{\n    void M()\n    {\n        \n    }\n}";
+                edit.Position = new Point(8, 4);
+                foreach (var ch in "int a = 1; a++; System.Console.WriteLine(a);")
+                {
+                    edit.Press(ch);
+                    Application.DoEvents();
+                }
+
+                var watch = System.Diagnostics.Stopwatch.StartNew();
+                WaitFor(() => watch.ElapsedMilliseconds > 2000);
+                System.Threading.SynchronizationContext.SetSynchronizationContext(context.Inner);
+                Assert.Null(context.Error);
+            }
+        }
+
+        [Fact]
+        public void TypedBraceCommentStartAndEventAssignmentAreCompleted()
+        {
+            var (edit, form) = Show(string.Empty);
+            using (form)
+            {
+                edit.Source.Lexer = new CsParser(new CsSolution()) { Options = ParserConsts.DefaultSyntaxOptions | SyntaxOptions.ExtendedCodeCompletion };
+                edit.UseSpaces = true;
+                edit.Text = "using System;\nclass C\n{\n    event EventHandler Click;\n    \n    public void M(int a)\n    {\n        Click +\n    }\n    void N()\n}";
+                edit.Position = new Point(12, 9);
+                edit.Press('{');
+                Assert.True(WaitFor(() => edit.Source.Lines[9] == "    void N(){ }"));
+                Assert.Equal(new Point(14, 9), edit.Position);
+
+                edit.Position = new Point(4, 4);
+                edit.Type("///");
+                Assert.True(WaitFor(() => edit.Source.Lines[7] == "    /// <param name=\"a\"></param>"));
+                Assert.Equal(new[] { "    /// <summary>", "    /// ", "    /// </summary>" }, edit.Source.Lines.Skip(4).Take(3));
+                Assert.Equal(new Point(8, 5), edit.Position);
+
+                // After '+= ' the handler is offered (the typed space does not take it); Tab inserts it.
+                edit.Position = new Point(15, 10);
+                edit.Type("= ");
+                Assert.True(WaitFor(() => edit.CodeCompletionBox.Visible));
+                Assert.Equal("C_Click;", edit.CodeCompletionBox.SelectedItem.Name);
+                Assert.Equal("        Click += ", edit.Source.Lines[10]);
+                edit.Press(Keys.Tab);
+                Assert.Equal("        Click += C_Click;", edit.Source.Lines[10]);
+                Assert.Equal("    private void C_Click(object sender, EventArgs e)", edit.Source.Lines[13]);
+            }
+        }
+
+        [Fact]
+        public void FormatSelectionFormatsEachSelectedLine()
+        {
+            var (edit, form) = Show(string.Empty);
+            using (form)
+            {
+                edit.Source.Lexer = new CsParser(new CsSolution());
+                edit.UseSpaces = true;
+                edit.Text = "class C\n{\n    void M()\n    {\nint   a=1;\n  int b=2;\n    }\n}";
+                edit.Select(new Point(0, 4), new Point(10, 5));
+                edit.Press(Keys.K | Keys.Control);
+                edit.Press(Keys.F | Keys.Control);
+                Assert.Equal(new[] { "        int a = 1;", "        int b = 2;" }, edit.Source.Lines.Skip(4).Take(2));
+            }
+        }
+
         [Fact]
         public void CompletionListShowsAtTheCaretAndInsertsTheChosenItem()
         {
@@ -115,19 +211,7 @@ namespace Veldevik.Editor.Tests
                 edit.Position = new Point(25, 4);
                 edit.Press(Keys.J | Keys.Control);
                 var box = edit.CodeCompletionBox;
-
-                // The parser answers in the background, through the text source.
-                bool Shown()
-                {
-                    var watch = System.Diagnostics.Stopwatch.StartNew();
-                    while (!box.Visible && watch.ElapsedMilliseconds < 20000)
-                    {
-                        Application.DoEvents();
-                        System.Threading.Thread.Sleep(10);
-                    }
-
-                    return box.Visible;
-                }
+                bool Shown() => WaitFor(() => box.Visible);
 
                 Assert.True(Shown());
                 Assert.True(box.Top > 4 * edit.Font.Height && box.Left > 8 * 23);

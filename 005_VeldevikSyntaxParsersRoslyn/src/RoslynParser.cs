@@ -1928,9 +1928,9 @@ namespace Veldevik.Syntax.Parsers.Roslyn
                     OnTextParsed();
                 }
             }
-            catch (OperationCanceledException)
+            catch (Exception ex) when (ex is OperationCanceledException || ex.InnerException is OperationCanceledException)
             {
-                // do not raise event handlers on cancel
+                // do not raise event handlers on cancel (the classifier, called through reflection, wraps it)
             }
         }
 

@@ -490,14 +490,17 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
             switch (e.CompletionType)
             {
             case CodeCompletionType.XmlCommentBegin:
+            case CodeCompletionType.XmlComment:
                 if (CompleteComment(position, e))
                     return;
                 break;
             case CodeCompletionType.OpenPair:
+            case CodeCompletionType.ExtendedListMembers:
                 if (CompleteBrace(position, e))
                     return;
                 break;
             case CodeCompletionType.ListMember:
+            case CodeCompletionType.ListMembersNonDot:
                 if (CompleteSpecialListMembers(position, e))
                     return;
                 break;
@@ -702,7 +705,6 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
                         list.SelIndex = 0;
                         list.UseHtmlFormatting = false;
                         e.Provider = list;
-                        e.ToolTip = true;
                         return true;
                     }
                 }
@@ -1299,6 +1301,8 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
         /// <param name="e"><see cref="ClosingEventArgs"/> arguments.</param>
         private void SpecialMembers_ClosePopup(object sender, ClosingEventArgs e)
         {
+            // Only a key (TAB) inserts the handler; a typed char goes on typing.
+            e.Accepted &= e.KeyChar == '\0';
             if (!(e.Accepted && e.Provider != null) || e.Provider.SelectedItem == null)
                 return;
             var item = e.Provider.SelectedItem as RoslynSpecialListMember;

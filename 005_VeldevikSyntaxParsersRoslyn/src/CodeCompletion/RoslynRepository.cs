@@ -714,7 +714,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
             int endPos = Math.Max(GetPosFromPosition(text, end), startPos);
             if (extended)
             {
-                startPos = text.Lines.GetLineFromPosition(startPos).Start;
+                startPos = Math.Max(text.Lines.GetLineFromPosition(startPos).Start - 1, 0);
                 endPos = text.Lines.GetLineFromPosition(endPos).End;
             }
 
