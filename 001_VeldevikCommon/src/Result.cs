@@ -13,8 +13,6 @@ namespace Veldevik.Common
 
         public bool IsSuccess { get; }
 
-        public bool IsFailure => !IsSuccess;
-
         public string Error { get; }
 
         public static Result<T> Ok<T>(T value) => new Result<T>(true, value, null);

@@ -10,7 +10,7 @@ namespace Veldevik.Common.Tests
         {
             var result = InstallationLocationDetector.GetInstallationLocationForCurrentVersion();
 
-            Assert.True(result.IsFailure);
+            Assert.False(result.IsSuccess);
             Assert.Equal("Unable to find existing installation location.", result.Error);
         }
     }

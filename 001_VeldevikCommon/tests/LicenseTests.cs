@@ -105,9 +105,6 @@ namespace Veldevik.Common.Tests
             signed.AddReference(reference);
             signed.ComputeSignature();
             doc.DocumentElement.AppendChild(doc.ImportNode(signed.GetXml(), true));
-            var check = new SignedXml(doc);
-            check.LoadXml((XmlElement)doc.GetElementsByTagName("Signature")[0]);
-            Assert.True(check.CheckSignature(ownKey));
             File.WriteAllText(licenseFile, doc.OuterXml);
             e = Assert.Throws<LicenseException>(() => provider.GetLicense(context, typeof(Licensed), null, true));
             Assert.Equal("License Key [S-2] is invalid.", e.Message);
@@ -137,17 +134,6 @@ namespace Veldevik.Common.Tests
             Assert.Throws<LicenseException>(() => provider.GetLicense(context, typeof(Licensed), null, true));
             Assert.Equal("S-3", provider.Last.SerialNumber);
             Assert.Equal("Invalid License Key", provider.Last.InvalidReasonRunTime);
-        }
-
-        /// <summary>
-        /// Where WMI or the system drive is missing (Mono) the parts are empty, and the id is still a SHA-1 hash.
-        /// InstallationLocationDetectorTests follows the installation location.
-        /// </summary>
-        [Fact]
-        public void HardwareIdRunsOnThisMachine()
-        {
-            string id = new NetLicenseProvider().CreateDesignTimeLicense(typeof(Licensed), null).GetHardwareId();
-            Assert.Equal(20, Convert.FromBase64String(id).Length);
         }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.Text;
 using Veldevik.Common;
-using Veldevik.Common.DotNet;
 using Veldevik.Common.DotNet.DefaultAssemblies;
 using Veldevik.Common.Projects.DotNet;
 
@@ -14,11 +13,6 @@ namespace Veldevik.Syntax.Parsers.Roslyn
     /// </summary>
     public interface IRoslynSolution : IDisposable
     {
-        /// <summary>
-        /// Gets the kind of source code the solution works with.
-        /// </summary>
-        SourceCodeKind SourceKind { get; }
-
         /// <summary>
         /// Gets the workspace that holds the solution.
         /// </summary>
@@ -33,21 +27,6 @@ namespace Veldevik.Syntax.Parsers.Roslyn
         /// Gets id of the default project.
         /// </summary>
         ProjectId ProjectId { get; }
-
-        /// <summary>
-        /// Gets or sets the target .NET framework version to provide assembly references.
-        /// </summary>
-        TargetNETFrameworkVersion TargetFrameworkVersion { get; set; }
-
-        /// <summary>
-        /// Gets or sets reference assemblies path.
-        /// </summary>
-        string FrameworkPath { get; set; }
-
-        /// <summary>
-        /// Gets or sets search paths for assemblies.
-        /// </summary>
-        string[] AssemblySearchPaths { get; set; }
 
         /// <summary>
         /// Gets or sets directories to search for referenced scripts.
@@ -73,11 +52,6 @@ namespace Veldevik.Syntax.Parsers.Roslyn
         /// Gets or sets path to custom XML documentation files.
         /// </summary>
         string CustomXMLDocPath { get; set; }
-
-        /// <summary>
-        /// Gets current update count.
-        /// </summary>
-        int UpdateCount { get; }
 
         /// <summary>
         /// Searches a document by its file name.
@@ -117,21 +91,6 @@ namespace Veldevik.Syntax.Parsers.Roslyn
         ProjectId AddProject(ProjectInfo projectInfo);
 
         /// <summary>
-        /// Removes a project from the solution.
-        /// </summary>
-        /// <param name="projectId">Id of the project.</param>
-        /// <returns><see langword="true"/> if the project was removed.</returns>
-        bool RemoveProject(ProjectId projectId);
-
-        /// <summary>
-        /// Creates the description of a new project with the solution's default options.
-        /// </summary>
-        /// <param name="projectName">Name of the project.</param>
-        /// <param name="projectPath">Path of the project file.</param>
-        /// <returns>The project info.</returns>
-        ProjectInfo CreateProjectInfo(string projectName, string projectPath);
-
-        /// <summary>
         /// Resolves an assembly name or path into the path of a reference file.
         /// </summary>
         /// <param name="name">The assembly name or path.</param>
@@ -140,13 +99,6 @@ namespace Veldevik.Syntax.Parsers.Roslyn
         /// <returns>The resolved path, or <see langword="null"/>.</returns>
         string ResolveAssemblyName(string name, IDefaultAssembliesProvider defaultAssembliesProvider = null,
             TargetFramework targetFramework = null);
-
-        /// <summary>
-        /// Resolves a project name into its id.
-        /// </summary>
-        /// <param name="reference">The project name.</param>
-        /// <returns>The project id, or <see langword="null"/>.</returns>
-        ProjectId ResolveProjectId(string reference);
 
         /// <summary>
         /// Registers namespaces used in code without using directives or imports.
@@ -174,24 +126,6 @@ namespace Veldevik.Syntax.Parsers.Roslyn
         /// <param name="targetFramework">The target framework.</param>
         /// <returns><see langword="true"/> if the reference was removed.</returns>
         bool UnregisterAssembly(string name, ProjectId projectId = null, TargetFramework targetFramework = null);
-
-        /// <summary>
-        /// Registers assembly references.
-        /// </summary>
-        /// <param name="references">The assemblies.</param>
-        /// <param name="projectId">Project id.</param>
-        /// <param name="targetFramework">The target framework.</param>
-        /// <returns><see langword="true"/> if the project exists.</returns>
-        bool RegisterAssemblies(string[] references, ProjectId projectId = null, TargetFramework targetFramework = null);
-
-        /// <summary>
-        /// Unregisters assembly references.
-        /// </summary>
-        /// <param name="references">The assemblies.</param>
-        /// <param name="projectId">Project id.</param>
-        /// <param name="targetFramework">The target framework.</param>
-        /// <returns><see langword="true"/> if the project exists.</returns>
-        bool UnregisterAssemblies(string[] references, ProjectId projectId = null, TargetFramework targetFramework = null);
 
         /// <summary>
         /// Registers references to other projects of the solution.
@@ -224,15 +158,6 @@ namespace Veldevik.Syntax.Parsers.Roslyn
         void UnregisterCodeFiles(string[] files, ProjectId projectId = null);
 
         /// <summary>
-        /// Registers the text of a code file, or the file itself when <paramref name="text"/> is null.
-        /// </summary>
-        /// <param name="fileName">Full name of code file.</param>
-        /// <param name="text">Text to register.</param>
-        /// <param name="projectId">Project id.</param>
-        /// <returns><see langword="true"/> if the code was registered.</returns>
-        bool RegisterCode(string fileName, string text, ProjectId projectId = null);
-
-        /// <summary>
         /// Registers code given as text.
         /// </summary>
         /// <param name="fileName">File name associated with code.</param>
@@ -246,18 +171,6 @@ namespace Veldevik.Syntax.Parsers.Roslyn
         /// <param name="fileName">Full name of code file.</param>
         /// <param name="projectId">Project id.</param>
         void UnregisterCode(string fileName, ProjectId projectId = null);
-
-        /// <summary>
-        /// Adds default assembly references for the specified technology.
-        /// </summary>
-        /// <param name="technology">Development technology.</param>
-        /// <param name="keepExisting">Whether to keep existing references.</param>
-        /// <param name="projectId">Project id.</param>
-        /// <param name="targetFramework">The target framework.</param>
-        /// <param name="minimal">Whether to use the minimal set of dependencies.</param>
-        /// <returns>This solution.</returns>
-        IRoslynSolution WithDefaultAssemblies(TechnologyEnvironment? technology = null, bool keepExisting = false,
-            ProjectId projectId = null, TargetFramework targetFramework = null, bool minimal = false);
 
         /// <summary>
         /// Adds a document to a project.
@@ -285,30 +198,6 @@ namespace Veldevik.Syntax.Parsers.Roslyn
         bool RemoveDocument(DocumentId documentId);
 
         /// <summary>
-        /// Sets preprocessor symbols of a project.
-        /// </summary>
-        /// <param name="conditionals">The symbols.</param>
-        /// <param name="projectId">Project id.</param>
-        /// <returns><see langword="true"/> if the project exists.</returns>
-        bool SetProjectConditionals(string[] conditionals, ProjectId projectId = null);
-
-        /// <summary>
-        /// Sets the language version of a project.
-        /// </summary>
-        /// <param name="languageVersion">The language version.</param>
-        /// <param name="projectId">Project id.</param>
-        /// <returns><see langword="true"/> if the project exists.</returns>
-        bool SetProjectLanguageVersion(string languageVersion, ProjectId projectId = null);
-
-        /// <summary>
-        /// Sets project options such as "IsWPF" or "LanguageVersion=…".
-        /// </summary>
-        /// <param name="options">The options.</param>
-        /// <param name="projectId">Project id.</param>
-        /// <returns><see langword="true"/> if the project exists.</returns>
-        bool SetProjectOptions(string[] options, ProjectId projectId = null);
-
-        /// <summary>
         /// Adds a receiver of notifications about changes of the solution.
         /// </summary>
         /// <param name="sender">The receiver.</param>
@@ -331,18 +220,6 @@ namespace Veldevik.Syntax.Parsers.Roslyn
         /// </summary>
         /// <returns>New update count.</returns>
         int EndUpdate();
-
-        /// <summary>
-        /// Suppresses notifications.
-        /// </summary>
-        /// <returns>New update count.</returns>
-        int DisableUpdate();
-
-        /// <summary>
-        /// Enables notifications again without sending one.
-        /// </summary>
-        /// <returns>New update count.</returns>
-        int EnableUpdate();
 
         /// <summary>
         /// Notifies about changes unless notifications are suppressed.

@@ -7,17 +7,14 @@ using Veldevik.Common;
 namespace Veldevik.Syntax
 {
     /// <summary>
-    /// The kind of a syntax error. <see cref="Syntax"/> is another name of <see cref="Error"/>,
-    /// <see cref="Ignore"/> another name of <see cref="Hidden"/>.
+    /// The kind of a syntax error.
     /// </summary>
     public enum SyntaxErrorType
     {
         Error,
-        Syntax = Error,
         Warning,
         Info,
         Hidden,
-        Ignore = Hidden,
     }
 
     /// <summary>
