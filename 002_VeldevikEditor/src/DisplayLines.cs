@@ -10,7 +10,7 @@ namespace Veldevik.Editor
     /// The lines of the editor as displayed: one display line for each text line, but for the lines hidden
     /// by collapsed outlining ranges (all but their first line).
     /// </summary>
-    public class DisplayLines : IDisplayLines
+    public class DisplayLines
     {
         private readonly SyntaxEdit owner;
 
@@ -27,10 +27,14 @@ namespace Veldevik.Editor
         /// </summary>
         public bool ShowHiddenText { get; set; }
 
-        /// <inheritdoc/>
+        /// <summary>
+        /// Gets the count of display lines.
+        /// </summary>
         public int Count => owner.Source.Lines.Count - HiddenBefore(owner.Source.Lines.Count);
 
-        /// <inheritdoc/>
+        /// <summary>
+        /// Converts a text position (X is the char, Y the line) to a display position.
+        /// </summary>
         public Point PointToDisplayPoint(Point point) => new Point(point.X, LineToDisplay(point.Y));
 
         /// <summary>

@@ -7,7 +7,7 @@ namespace Veldevik.Editor
     /// <summary>
     /// The gutter at the left of the editor: line numbers and the marks of changed lines.
     /// </summary>
-    public class Gutter : IGutter
+    public class Gutter
     {
         private readonly Control owner;
         private GutterOptions options;

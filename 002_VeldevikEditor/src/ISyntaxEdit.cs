@@ -13,12 +13,12 @@ namespace Veldevik.Editor
         /// <summary>
         /// Gets the scrolling settings and scroll bars.
         /// </summary>
-        IScrolling Scrolling { get; }
+        Scrolling Scrolling { get; }
 
         /// <summary>
         /// Gets the lines as they are displayed.
         /// </summary>
-        IDisplayLines DisplayLines { get; }
+        DisplayLines DisplayLines { get; }
 
         /// <summary>
         /// Gets the count of lines that fit in the client area.
@@ -28,17 +28,17 @@ namespace Veldevik.Editor
         /// <summary>
         /// Gets the styles that lines can be highlighted with.
         /// </summary>
-        IList<ILineStyle> LineStyles { get; }
+        IList<LineStyle> LineStyles { get; }
 
         /// <summary>
         /// Gets the gutter.
         /// </summary>
-        IGutter Gutter { get; }
+        Gutter Gutter { get; }
 
         /// <summary>
         /// Gets the colors of syntax errors, or null for the defaults.
         /// </summary>
-        ISyntaxPaint? SyntaxPaint { get; }
+        SyntaxPaint? SyntaxPaint { get; }
 
         /// <summary>
         /// Gets the text source shown by the editor.

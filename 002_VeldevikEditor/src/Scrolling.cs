@@ -3,7 +3,7 @@ namespace Veldevik.Editor
     /// <summary>
     /// The scrolling settings and scroll bars of the editor.
     /// </summary>
-    public class Scrolling : IScrolling
+    public class Scrolling
     {
         private readonly SyntaxEdit owner;
         private ScrollingOptions options = ScrollingOptions.VerticalScrollBarAnnotations;
@@ -37,7 +37,5 @@ namespace Veldevik.Editor
         /// Gets the vertical scroll bar.
         /// </summary>
         public EditScrollBar VScrollBar { get; }
-
-        IScrollBar IScrolling.VScrollBar => VScrollBar;
     }
 }

@@ -137,12 +137,12 @@ namespace Veldevik.Editor
         public IList<MacroKeyData> Macro { get; } = new List<MacroKeyData>();
 
         /// <inheritdoc/>
-        public IList<ILineStyle> LineStyles { get; } = new List<ILineStyle>();
+        public IList<LineStyle> LineStyles { get; } = new List<LineStyle>();
 
         /// <summary>
         /// Gets or sets the colors of syntax errors; null gives the defaults.
         /// </summary>
-        public ISyntaxPaint SyntaxPaint { get; set; } = new SyntaxPaint();
+        public SyntaxPaint SyntaxPaint { get; set; } = new SyntaxPaint();
 
         /// <summary>
         /// Gets the annotations painted over the vertical scroll bar.
@@ -223,12 +223,6 @@ namespace Veldevik.Editor
         /// </summary>
         public int GutterWidth => ((Gutter.Options & GutterOptions.PaintLineNumbers) != 0
             ? (source.Lines.Count.ToString().Length * CharWidth) + 6 : 0) + 6;
-
-        IScrolling ISyntaxEdit.Scrolling => Scrolling;
-
-        IGutter ISyntaxEdit.Gutter => Gutter;
-
-        IDisplayLines ISyntaxEdit.DisplayLines => DisplayLines;
 
         TextSource.ITextSource ISyntaxEdit.Source => Source;
 

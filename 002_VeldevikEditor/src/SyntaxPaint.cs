@@ -6,7 +6,7 @@ namespace Veldevik.Editor
     /// <summary>
     /// Holds the colors the editor paints syntax errors, warnings and information messages with.
     /// </summary>
-    public class SyntaxPaint : ISyntaxPaint
+    public class SyntaxPaint
     {
         /// <summary>
         /// Gets or sets the color of syntax errors.

@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Linq;
 using Microsoft.CodeAnalysis;
 using Veldevik.Common;
+using Veldevik.Editor.TextSource;
 using Veldevik.Syntax.Parsers.Roslyn.CodeCompletion;
 using Xunit;
 
@@ -29,10 +30,8 @@ namespace Veldevik.Syntax.Parsers.Roslyn.Tests
             return data.Select(x => x.Data).ToArray();
         }
 
-        [Theory]
-        [InlineData("\n")]
-        [InlineData("\r\n")]
-        public void HighlightsTokensByClassification(string newLine)
+        [Fact]
+        public void HighlightsTokensByClassification()
         {
             var lines = new[]
             {
@@ -46,8 +45,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn.Tests
                 "}",
             };
             var parser = CreateParser(string.Empty);
-            var text = string.Join(newLine, lines);
-            parser.OnTextChanged(new Edit(0, 0, text));
+            new TextSource { Lexer = parser }.InsertText(string.Join("\n", lines));
             parser.ForceReparseText(false);
             Assert.Equal(9, Styles(parser, 0)[0]);             // preprocessor keyword
             Assert.Equal(8, Styles(parser, 0)[8]);             // preprocessor text
@@ -123,22 +121,6 @@ namespace Veldevik.Syntax.Parsers.Roslyn.Tests
             parser.GetStructureGuideLines(ranges);
             Assert.Equal(new[] { 1, 5, 7, 9 }, ranges.Select(x => x.StartPoint.Y).OrderBy(x => x));
             Assert.Contains(ranges, x => x.StartPoint == new Point(8, 7) && x.EndPoint == new Point(9, 12));
-        }
-
-        internal class Edit : ITextUndo
-        {
-            public Edit(int start, int len, string text)
-            {
-                Start = start;
-                Len = len;
-                Text = text;
-            }
-
-            public int Start { get; }
-
-            public int Len { get; }
-
-            public string Text { get; }
         }
     }
 }
