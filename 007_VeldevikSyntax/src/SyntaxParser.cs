@@ -21,12 +21,24 @@ namespace Veldevik.Syntax
     /// </summary>
     public interface ISyntaxParser
     {
+        /// <summary>
+        /// Gets or sets the lines of text to parse.
+        /// </summary>
         IStringList Strings { get; set; }
 
+        /// <summary>
+        /// Gets the syntax tree the parser builds.
+        /// </summary>
         ISyntaxTree SyntaxTree { get; }
 
+        /// <summary>
+        /// Parses the text and builds the syntax tree.
+        /// </summary>
         void ReparseText();
 
+        /// <summary>
+        /// Fills the args with what code completion shows at the position.
+        /// </summary>
         void CodeCompletion(string text, StringItemInfo[] textData, Point position, bool useThread, CodeCompletionArgs e);
     }
 
@@ -44,6 +56,9 @@ namespace Veldevik.Syntax
         private char[] smartFormatChars = new char[0];
         private EventHandler notifyHandler;
 
+        /// <summary>
+        /// Initializes a new instance of the <see cref="SyntaxParser"/> class.
+        /// </summary>
         public SyntaxParser()
         {
             InitLexer();
@@ -56,12 +71,18 @@ namespace Veldevik.Syntax
             ResetParseInterval();
         }
 
+        /// <summary>
+        /// Initializes a new instance of the <see cref="SyntaxParser"/> class and adds it to a container.
+        /// </summary>
         public SyntaxParser(IContainer container)
             : this()
         {
             container?.Add(this);
         }
 
+        /// <summary>
+        /// Gets or sets the lexical scheme: the language and its styles.
+        /// </summary>
         [Browsable(false)]
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
         public virtual ILexScheme Scheme
@@ -75,6 +96,9 @@ namespace Veldevik.Syntax
         /// </summary>
         public bool UseScheme { get; set; }
 
+        /// <summary>
+        /// Gets or sets the syntax tree (a new empty one when set to null).
+        /// </summary>
         [Browsable(false)]
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
         public ISyntaxTree SyntaxTree
@@ -83,14 +107,23 @@ namespace Veldevik.Syntax
             set { syntaxTree = value ?? new SyntaxTree(); }
         }
 
+        /// <summary>
+        /// Gets or sets the name of the file being parsed.
+        /// </summary>
         public virtual string FileName
         {
             get { return fileName; }
             set { fileName = value ?? string.Empty; }
         }
 
+        /// <summary>
+        /// Gets or sets the options of the parser.
+        /// </summary>
         public SyntaxOptions Options { get; set; }
 
+        /// <summary>
+        /// Gets or sets a value indicating whether the language is case sensitive.
+        /// </summary>
         public bool CaseSensitive { get; set; }
 
         /// <summary>
@@ -103,6 +136,9 @@ namespace Veldevik.Syntax
         /// </summary>
         public char[] CodeCompletionChars { get; set; } = new char[0];
 
+        /// <summary>
+        /// Gets or sets the characters that format what they end when typed.
+        /// </summary>
         public virtual char[] SmartFormatChars
         {
             get { return smartFormatChars; }
@@ -125,6 +161,9 @@ namespace Veldevik.Syntax
         [Browsable(false)]
         public ICodeCompletionRepository CompletionRepository => completionRepository ??= CreateRepository();
 
+        /// <summary>
+        /// Gets a value indicating whether the completion repository was created.
+        /// </summary>
         [Browsable(false)]
         public bool HasCompletionRepository => completionRepository != null;
 
@@ -140,8 +179,14 @@ namespace Veldevik.Syntax
         [Browsable(false)]
         public FoldedRanges FoldedRanges { get; } = new FoldedRanges();
 
+        /// <summary>
+        /// Adds a notifier that receives the notifications of the parser.
+        /// </summary>
         public virtual void AddNotifier(INotifier notifier) => notifyHandler += notifier.Notification;
 
+        /// <summary>
+        /// Removes a notifier.
+        /// </summary>
         public virtual void RemoveNotifier(INotifier notifier) => notifyHandler -= notifier.Notification;
 
         /// <summary>
@@ -174,11 +219,17 @@ namespace Veldevik.Syntax
             OnTextParsed();
         }
 
+        /// <summary>
+        /// Parses the text, in a thread when asked; the base parses at once.
+        /// </summary>
         public virtual void ReparseText(bool useThread)
         {
             ReparseText();
         }
 
+        /// <summary>
+        /// Parses the text after lines first..last changed; the base parses it all.
+        /// </summary>
         public virtual void ReparseText(bool useThread, int first, int last)
         {
             ReparseText(useThread);
@@ -202,16 +253,28 @@ namespace Veldevik.Syntax
         {
         }
 
+        /// <summary>
+        /// Stops the parses in progress; the base has none.
+        /// </summary>
         public virtual void StopParsing(bool discard = false)
         {
         }
 
+        /// <summary>
+        /// Called with each change of the text.
+        /// </summary>
         public virtual void OnTextChanged(ITextUndo operation)
         {
         }
 
+        /// <summary>
+        /// Gets a value indicating whether the parser parses in the background.
+        /// </summary>
         public virtual bool SupportsAsyncParsing() => false;
 
+        /// <summary>
+        /// Gets a value indicating whether <see cref="OnTextChanged"/> is called for each change.
+        /// </summary>
         public virtual bool SupportsTextChanges() => false;
 
         /// <summary>
@@ -231,49 +294,88 @@ namespace Veldevik.Syntax
             return true;
         }
 
+        /// <summary>
+        /// Called after an insert or delete at (x, y).
+        /// </summary>
         public virtual void PositionChanged(int x, int y, int deltaX, int deltaY)
         {
         }
 
+        /// <summary>
+        /// Called when a block of text is deleted.
+        /// </summary>
         public virtual void BlockDeleting(Rectangle rect)
         {
         }
 
+        /// <summary>
+        /// Sets <see cref="Options"/> to its default.
+        /// </summary>
         public virtual void ResetOptions()
         {
             Options = SyntaxOptions.None;
         }
 
+        /// <summary>
+        /// Gets a value indicating whether <see cref="Options"/> differs from its default.
+        /// </summary>
         public virtual bool ShouldSerializeOptions() => Options != SyntaxOptions.None;
 
+        /// <summary>
+        /// Gets a value indicating whether <see cref="UseScheme"/> differs from its default.
+        /// </summary>
         public virtual bool ShouldSerializeUseScheme() => UseScheme;
 
+        /// <summary>
+        /// Sets <see cref="ParseInterval"/> to its default.
+        /// </summary>
         public virtual void ResetParseInterval()
         {
             ParseInterval = SyntaxConsts.DefaultParseInterval;
         }
 
+        /// <summary>
+        /// Gets a value indicating whether <see cref="ParseInterval"/> differs from its default.
+        /// </summary>
         public virtual bool ShouldSerializeParseInterval() => ParseInterval != SyntaxConsts.DefaultParseInterval;
 
+        /// <summary>
+        /// Sets <see cref="CodeCompletionChars"/> to its default.
+        /// </summary>
         public virtual void ResetCodeCompletionChars()
         {
             CodeCompletionChars = new char[0];
         }
 
+        /// <summary>
+        /// Gets a value indicating whether <see cref="CodeCompletionChars"/> differs from its default.
+        /// </summary>
         public virtual bool ShouldSerializeCodeCompletionChars() => CodeCompletionChars.Length > 0;
 
+        /// <summary>
+        /// Sets <see cref="SmartFormatChars"/> to its default.
+        /// </summary>
         public virtual void ResetSmartFormatChars()
         {
             SmartFormatChars = new char[0];
         }
 
+        /// <summary>
+        /// Gets a value indicating whether <see cref="SmartFormatChars"/> differs from its default.
+        /// </summary>
         public virtual bool ShouldSerializeSmartFormatChars() => SmartFormatChars.Length > 0;
 
+        /// <summary>
+        /// Sets <see cref="AutoIndentChars"/> to its default.
+        /// </summary>
         public virtual void ResetAutoIndentChars()
         {
             AutoIndentChars = new char[0];
         }
 
+        /// <summary>
+        /// Gets a value indicating whether <see cref="AutoIndentChars"/> differs from its default.
+        /// </summary>
         public virtual bool ShouldSerializeAutoIndentChars() => AutoIndentChars.Length > 0;
 
         /// <summary>
@@ -281,6 +383,9 @@ namespace Veldevik.Syntax
         /// </summary>
         public virtual string GetSingleLineComment() => string.Empty;
 
+        /// <summary>
+        /// Gets the block-comment start and end; false when the language has none.
+        /// </summary>
         public virtual bool GetMultiLineComment(out string start, out string end)
         {
             start = string.Empty;
@@ -312,6 +417,9 @@ namespace Veldevik.Syntax
             return e.CompletionType == CodeCompletionType.CharsTyped ? GetCompletionType(e.KeyChar) : e.CompletionType;
         }
 
+        /// <summary>
+        /// Gets the completion asked for at the position; the base ignores the position.
+        /// </summary>
         public virtual CodeCompletionType GetCompletionType(CodeCompletionArgs e, StringItemInfo[] textData, Point position)
         {
             return GetCompletionType(e);
@@ -337,6 +445,7 @@ namespace Veldevik.Syntax
             }
         }
 
+        /// <inheritdoc/>
         public virtual void CodeCompletion(string text, StringItemInfo[] textData, Point position, bool useThread, CodeCompletionArgs e)
         {
             CodeCompletion(text, textData, position, e);
@@ -365,12 +474,18 @@ namespace Veldevik.Syntax
             return false;
         }
 
+        /// <summary>
+        /// Gets the code that Enter inserts to complete the construct at the position.
+        /// </summary>
         public virtual bool ProcessAutoComplete(string text, Point position, out string code)
         {
             code = null;
             return false;
         }
 
+        /// <summary>
+        /// Gets the code that fills a snippet field at the position.
+        /// </summary>
         public virtual bool ProcessSnippetBody(string text, Point position, out string code)
         {
             code = null;
@@ -394,16 +509,25 @@ namespace Veldevik.Syntax
             return line.Substring(0, pos >= 0 ? pos : line.Length);
         }
 
+        /// <summary>
+        /// Formats what a typed key ends, adding the text changes to the operations.
+        /// </summary>
         public virtual bool SmartFormat(ref Point pos, bool useSpaces, int spacesInTab, ITextUndoList operations, string key = "")
         {
             return false;
         }
 
+        /// <summary>
+        /// Formats the text from start to end, adding the text changes to the operations.
+        /// </summary>
         public virtual bool SmartFormat(ref Point start, ref Point end, bool useSpaces, int spacesInTab, bool extended, ITextUndoList operations)
         {
             return false;
         }
 
+        /// <summary>
+        /// Gets a value indicating whether the parser has advanced formatting.
+        /// </summary>
         public virtual bool SupportsAdvancedFormatting() => false;
 
         /// <summary>
@@ -441,13 +565,22 @@ namespace Veldevik.Syntax
             return ranges.Count;
         }
 
+        /// <summary>
+        /// Adds the structure guide lines and returns their number; the base adds none.
+        /// </summary>
         public virtual int GetStructureGuideLines(IList<IRange> guideLines)
         {
             return 0;
         }
 
+        /// <summary>
+        /// Adds the lines that content dividers are drawn at; the base adds none.
+        /// </summary>
         public virtual int GetContentDividers(IList<int> dividers) => 0;
 
+        /// <summary>
+        /// Gets a value indicating whether the parser gives content dividers.
+        /// </summary>
         public virtual bool SupportsContentDividers() => false;
 
         /// <summary>
@@ -468,28 +601,55 @@ namespace Veldevik.Syntax
             return GetNodeAt(SyntaxTree.Root, position);
         }
 
+        /// <summary>
+        /// Gets the range of the innermost node at the position, or null.
+        /// </summary>
         public virtual IRange GetRangeAt(Point position) => GetNodeAt(position)?.Range;
 
+        /// <summary>
+        /// Gets the last of the ranges that holds the position, or null.
+        /// </summary>
         public virtual IRange GetRangeAt(Point position, IList<IRange> ranges)
         {
             return ranges.LastOrDefault(x => Inside(x, position));
         }
 
+        /// <summary>
+        /// Gets the range of the declaration at the position, or null.
+        /// </summary>
         public virtual IRange GetDeclarationAt(Point position) => null;
 
+        /// <summary>
+        /// Gets the range of the statement a breakpoint at the position is set on, or null.
+        /// </summary>
         public virtual IRange GetActiveStatementAt(Point position) => null;
 
+        /// <summary>
+        /// Gets the symbol at the position, or null.
+        /// </summary>
         public virtual object FindDeclaration(string text, Point position) => null;
 
+        /// <summary>
+        /// Finds where the symbol at the position is declared, or null.
+        /// </summary>
         public virtual SymbolLocation FindDeclaration(Point position, bool includeNonSource = false) => null;
 
+        /// <summary>
+        /// Finds where the symbol at the position is declared, without blocking.
+        /// </summary>
         public virtual Task<SymbolLocation> FindDeclarationAsync(Point position, bool includeNonSource = false, CancellationToken cancellationToken = default)
         {
             return Task.FromResult(FindDeclaration(position, includeNonSource));
         }
 
+        /// <summary>
+        /// Adds the references of the symbol at the position and returns their number.
+        /// </summary>
         public virtual int FindReferences(Point position, IRangeList references, bool allDocuments = false) => 0;
 
+        /// <summary>
+        /// Adds the implementations of the symbol at the position and returns their number.
+        /// </summary>
         public virtual int FindImplementations(Point position, IRangeList references, bool allDocuments = true) => 0;
 
         /// <summary>
@@ -502,32 +662,50 @@ namespace Veldevik.Syntax
             Notify(new HighlightReferencesEventArgs(references, position));
         }
 
+        /// <summary>
+        /// Adds the references of the symbol at the position, without blocking.
+        /// </summary>
         public virtual Task<int> FindReferencesAsync(Point position, IRangeList references, bool allDocuments, CancellationToken cancellationToken = default)
         {
             return Task.FromResult(FindReferences(position, references, allDocuments));
         }
 
+        /// <summary>
+        /// Sends the references at the position to the notifiers, without blocking.
+        /// </summary>
         public virtual Task FindReferencesAsync(Point position, CancellationToken cancellationToken = default)
         {
             FindReferences(position);
             return Task.CompletedTask;
         }
 
+        /// <summary>
+        /// Gets the code fixes for an error; the base has none.
+        /// </summary>
         public virtual Task<IList<ICodeFix>> GetCodeFixesAsync(ISyntaxError error, bool allDocuments, CancellationToken cancellationToken)
         {
             return Task.FromResult<IList<ICodeFix>>(new List<ICodeFix>());
         }
 
+        /// <summary>
+        /// Gets the refactorings for the text from startPos to endPos; the base has none.
+        /// </summary>
         public virtual Task<IList<ICodeRefactor>> GetCodeRefactorsAsync(Point startPos, Point endPos, bool allDocuments, CancellationToken cancellationToken)
         {
             return Task.FromResult<IList<ICodeRefactor>>(new List<ICodeRefactor>());
         }
 
+        /// <summary>
+        /// Gets a value indicating whether there are code fixes for an error.
+        /// </summary>
         public virtual Task<bool> HasCodeFixesAsync(ISyntaxError error, bool allDocuments = false, CancellationToken cancellationToken = default)
         {
             return Task.FromResult(false);
         }
 
+        /// <summary>
+        /// Gets a value indicating whether there are refactorings for a text range.
+        /// </summary>
         public virtual Task<bool> HasCodeRefactorsAsync(Point startPos, Point endPos, bool allDocuments = false, CancellationToken cancellationToken = default)
         {
             return Task.FromResult(false);
@@ -669,11 +847,17 @@ namespace Veldevik.Syntax
             return AddStyle(name, foreColor, Color.Empty, LexFontStyle.None, false);
         }
 
+        /// <summary>
+        /// Adds a style with a font style; returns its number.
+        /// </summary>
         protected int AddStyle(string name, Color foreColor, LexFontStyle fontStyle, bool plainText)
         {
             return AddStyle(name, foreColor, Color.Empty, fontStyle, plainText);
         }
 
+        /// <summary>
+        /// Adds a style with a background colour; returns its number, or -1 without a scheme.
+        /// </summary>
         protected int AddStyle(string name, Color foreColor, Color backColor, LexFontStyle fontStyle, bool plainText)
         {
             if (Scheme == null)

@@ -8,6 +8,9 @@ namespace Veldevik.Syntax
     /// </summary>
     public interface ISyntaxTree
     {
+        /// <summary>
+        /// Gets the root node.
+        /// </summary>
         ISyntaxNode Root { get; }
 
         /// <summary>
@@ -15,8 +18,14 @@ namespace Veldevik.Syntax
         /// </summary>
         ISyntaxNode Current { get; }
 
+        /// <summary>
+        /// Pushes a node; it becomes <see cref="Current"/>.
+        /// </summary>
         void Push(ISyntaxNode node);
 
+        /// <summary>
+        /// Pops the current node and returns it (the root when none is pushed).
+        /// </summary>
         ISyntaxNode Pop();
 
         /// <summary>
@@ -32,13 +41,18 @@ namespace Veldevik.Syntax
     {
         private readonly Stack<ISyntaxNode> stack = new Stack<ISyntaxNode>();
 
+        /// <summary>
+        /// Initializes a new instance of the <see cref="SyntaxTree"/> class with an empty root.
+        /// </summary>
         public SyntaxTree()
         {
             Root = new SyntaxNode(Point.Empty, string.Empty);
         }
 
+        /// <inheritdoc/>
         public ISyntaxNode Root { get; }
 
+        /// <inheritdoc/>
         public ISyntaxNode Current => stack.Count > 0 ? stack.Peek() : Root;
 
         /// <summary>
@@ -46,10 +60,13 @@ namespace Veldevik.Syntax
         /// </summary>
         public int Level => stack.Count;
 
+        /// <inheritdoc/>
         public void Push(ISyntaxNode node) => stack.Push(node);
 
+        /// <inheritdoc/>
         public ISyntaxNode Pop() => stack.Count > 0 ? stack.Pop() : Root;
 
+        /// <inheritdoc/>
         public void Clear()
         {
             stack.Clear();

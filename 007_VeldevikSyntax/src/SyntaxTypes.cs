@@ -13,39 +13,141 @@ namespace Veldevik.Syntax
     [Flags]
     public enum SyntaxOptions : long
     {
+        /// <summary>
+        /// No options.
+        /// </summary>
         None = 0,
+        /// <summary>
+        /// Gives outlining ranges.
+        /// </summary>
         Outline = 1L << 0,
+        /// <summary>
+        /// The same as <see cref="Outline"/>.
+        /// </summary>
         Outlining = Outline,
+        /// <summary>
+        /// Gives smart indentation.
+        /// </summary>
         SmartIndent = 1L << 1,
+        /// <summary>
+        /// Gives code completion.
+        /// </summary>
         CodeCompletion = 1L << 2,
+        /// <summary>
+        /// Reports syntax errors.
+        /// </summary>
         SyntaxErrors = 1L << 3,
+        /// <summary>
+        /// Parses in a background thread.
+        /// </summary>
         WorkInThread = 1L << 4,
+        /// <summary>
+        /// Fills the completion repository with default items, e.g. built-in types.
+        /// </summary>
         CreateDefaultItems = 1L << 5,
+        /// <summary>
+        /// Shows indentation marks.
+        /// </summary>
         IndentsMarks = 1L << 6,
+        /// <summary>
+        /// Shows line numbers.
+        /// </summary>
         Numbers = 1L << 7,
+        /// <summary>
+        /// Gives structure guide lines.
+        /// </summary>
         GuideLines = 1L << 8,
+        /// <summary>
+        /// Sends <see cref="SyntaxParserEventArgs"/> after each parse.
+        /// </summary>
         NotifySyntax = 1L << 9,
+        /// <summary>
+        /// Also outlines statement blocks, not only declarations.
+        /// </summary>
         SyntaxOutliningObjectNodes = 1L << 10,
+        /// <summary>
+        /// Gives extended code completion, e.g. on quotes and brackets.
+        /// </summary>
         ExtendedCodeCompletion = 1L << 11,
+        /// <summary>
+        /// Corrects the case of keywords and names as they are typed.
+        /// </summary>
         CorrectCodeCase = 1L << 12,
+        /// <summary>
+        /// Highlights matching brackets.
+        /// </summary>
         HighlightBrackets = 1L << 13,
+        /// <summary>
+        /// Marks code excluded by preprocessor directives.
+        /// </summary>
         ProcessPreProcessorExcludedCode = 1L << 14,
+        /// <summary>
+        /// Closes braces as they are typed.
+        /// </summary>
         AutoCloseBraces = 1L << 15,
+        /// <summary>
+        /// Outlines preprocessor regions.
+        /// </summary>
         ProcessPreProcessorOutlines = 1L << 16,
+        /// <summary>
+        /// Processes preprocessor directives.
+        /// </summary>
         ProcessPreProcessorDirectives = 1L << 17,
+        /// <summary>
+        /// Uses all the highlights the parser gives.
+        /// </summary>
         UseAllHighlights = 1L << 18,
+        /// <summary>
+        /// Folds lines by indentation.
+        /// </summary>
         IndentationBasedFolding = 1L << 19,
+        /// <summary>
+        /// Treats preprocessor keywords as keywords.
+        /// </summary>
         ProcessPreprocessorKeyWords = 1L << 20,
+        /// <summary>
+        /// Treats the keywords of VB.NET Declare statements as keywords.
+        /// </summary>
         VBNetDeclareKeywords = 1L << 21,
+        /// <summary>
+        /// Activates breakpoints automatically.
+        /// </summary>
         AutoActiveBreakPoints = 1L << 22,
+        /// <summary>
+        /// Processes the syntax of text that is not code.
+        /// </summary>
         EnabledNonCodeSyntaxProcessing = 1L << 23,
+        /// <summary>
+        /// Enables outlining.
+        /// </summary>
         EnabledOutlining = 1L << 24,
+        /// <summary>
+        /// Enables code completion.
+        /// </summary>
         EnabledCodeCompletion = 1L << 25,
+        /// <summary>
+        /// Enables highlighting of the current line number.
+        /// </summary>
         EnabledLineNumberHighlighting = 1L << 26,
+        /// <summary>
+        /// Matches opening and closing constructs.
+        /// </summary>
         OpenCloseMatch = 1L << 27,
+        /// <summary>
+        /// Enables syntax processing.
+        /// </summary>
         EnabledSyntaxProcessing = 1L << 28,
+        /// <summary>
+        /// Shows a tip with method information.
+        /// </summary>
         MethodInfoTip = 1L << 29,
+        /// <summary>
+        /// Enables the error tip window.
+        /// </summary>
         EnabledErrorTipWindow = 1L << 30,
+        /// <summary>
+        /// Enables breakpoints.
+        /// </summary>
         EnabledBreakPoints = 1L << 31,
     }
 
@@ -55,10 +157,25 @@ namespace Veldevik.Syntax
     [Flags]
     public enum TextStyle
     {
+        /// <summary>
+        /// No extra style.
+        /// </summary>
         None = 0,
+        /// <summary>
+        /// The character is selected.
+        /// </summary>
         Selection = 1,
+        /// <summary>
+        /// The character is in a misspelt word.
+        /// </summary>
         Spelling = 2,
+        /// <summary>
+        /// The character is in an outlined range.
+        /// </summary>
         Outline = 4,
+        /// <summary>
+        /// The character is in a hypertext link.
+        /// </summary>
         Hypertext = 8,
     }
 
@@ -67,8 +184,14 @@ namespace Veldevik.Syntax
     /// </summary>
     public struct StringItemInfo
     {
+        /// <summary>
+        /// The lexer style number plus one; 0 means no style.
+        /// </summary>
         public byte Data;
 
+        /// <summary>
+        /// The extra text style.
+        /// </summary>
         public TextStyle TextStyle;
     }
 
@@ -77,9 +200,21 @@ namespace Veldevik.Syntax
     /// </summary>
     public enum PrepareReason
     {
+        /// <summary>
+        /// No particular reason.
+        /// </summary>
         None,
+        /// <summary>
+        /// The text is new.
+        /// </summary>
         New,
+        /// <summary>
+        /// The text was loaded from a file.
+        /// </summary>
         Load,
+        /// <summary>
+        /// The text was saved to a file.
+        /// </summary>
         Save,
     }
 
@@ -99,6 +234,7 @@ namespace Veldevik.Syntax
     /// </summary>
     public class StringList : List<string>, IStringList
     {
+        /// <inheritdoc/>
         public string Text
         {
             get
@@ -146,6 +282,7 @@ namespace Veldevik.Syntax
     /// </summary>
     public class RangeList : List<IRange>, IRangeList
     {
+        /// <inheritdoc/>
         public int GetRanges(IList<IRange> ranges)
         {
             foreach (var range in this)
@@ -159,6 +296,9 @@ namespace Veldevik.Syntax
     /// </summary>
     public interface IOutlineRange : IRange
     {
+        /// <summary>
+        /// Gets or sets the nesting level of the range.
+        /// </summary>
         int Level { get; set; }
 
         /// <summary>
@@ -166,6 +306,9 @@ namespace Veldevik.Syntax
         /// </summary>
         string OutlineText { get; set; }
 
+        /// <summary>
+        /// Gets or sets a value indicating whether the range is expanded.
+        /// </summary>
         bool Visible { get; set; }
     }
 
@@ -174,6 +317,9 @@ namespace Veldevik.Syntax
     /// </summary>
     public class OutlineRange : Common.Range, IOutlineRange
     {
+        /// <summary>
+        /// Initializes a new instance of the <see cref="OutlineRange"/> class.
+        /// </summary>
         public OutlineRange(Point startPoint, Point endPoint, int level, string outlineText)
             : base(startPoint, endPoint)
         {
@@ -181,16 +327,22 @@ namespace Veldevik.Syntax
             OutlineText = outlineText;
         }
 
+        /// <summary>
+        /// Initializes a new instance of the <see cref="OutlineRange"/> class, expanded or not.
+        /// </summary>
         public OutlineRange(Point startPoint, Point endPoint, int level, string outlineText, bool visible)
             : this(startPoint, endPoint, level, outlineText)
         {
             Visible = visible;
         }
 
+        /// <inheritdoc/>
         public int Level { get; set; }
 
+        /// <inheritdoc/>
         public string OutlineText { get; set; }
 
+        /// <inheritdoc/>
         public bool Visible { get; set; } = true;
     }
 
@@ -199,12 +351,18 @@ namespace Veldevik.Syntax
     /// </summary>
     public class FoldedRange : Common.Range
     {
+        /// <summary>
+        /// Initializes a new instance of the <see cref="FoldedRange"/> class.
+        /// </summary>
         public FoldedRange(Point startPoint, Point endPoint, int level)
             : base(startPoint, endPoint)
         {
             Level = level;
         }
 
+        /// <summary>
+        /// Gets or sets the nesting level of the range.
+        /// </summary>
         public int Level { get; set; }
     }
 
@@ -224,6 +382,9 @@ namespace Veldevik.Syntax
             updateCount++;
         }
 
+        /// <summary>
+        /// Ends an update started by <see cref="BeginUpdate"/>.
+        /// </summary>
         public void EndUpdate()
         {
             if (updateCount > 0)
@@ -253,10 +414,19 @@ namespace Veldevik.Syntax
     /// </summary>
     public interface ITextUndo
     {
+        /// <summary>
+        /// Gets the offset of the first replaced character.
+        /// </summary>
         int Start { get; }
 
+        /// <summary>
+        /// Gets the number of replaced characters.
+        /// </summary>
         int Len { get; }
 
+        /// <summary>
+        /// Gets the new text, or null for a delete.
+        /// </summary>
         string Text { get; }
     }
 
@@ -265,11 +435,17 @@ namespace Veldevik.Syntax
     /// </summary>
     public class TextUndo
     {
+        /// <summary>
+        /// Initializes a new instance of the <see cref="TextUndo"/> class.
+        /// </summary>
         public TextUndo(Point start, Point end, string text)
             : this(start, end, text, null)
         {
         }
 
+        /// <summary>
+        /// Initializes a new instance of the <see cref="TextUndo"/> class with custom data.
+        /// </summary>
         public TextUndo(Point start, Point end, string text, object data)
         {
             Start = start;
@@ -278,12 +454,24 @@ namespace Veldevik.Syntax
             Data = data;
         }
 
+        /// <summary>
+        /// Gets the start of the replaced text.
+        /// </summary>
         public Point Start { get; }
 
+        /// <summary>
+        /// Gets the end of the replaced text.
+        /// </summary>
         public Point End { get; }
 
+        /// <summary>
+        /// Gets the new text.
+        /// </summary>
         public string Text { get; }
 
+        /// <summary>
+        /// Gets custom data attached to the change.
+        /// </summary>
         public object Data { get; }
     }
 
@@ -306,12 +494,24 @@ namespace Veldevik.Syntax
     /// </summary>
     public class SymbolLocation
     {
+        /// <summary>
+        /// Gets or sets the symbol.
+        /// </summary>
         public object Symbol { get; set; }
 
+        /// <summary>
+        /// Gets or sets the file the symbol is declared in.
+        /// </summary>
         public string FileName { get; set; }
 
+        /// <summary>
+        /// Gets or sets the line of the declaration.
+        /// </summary>
         public int Line { get; set; }
 
+        /// <summary>
+        /// Gets or sets the column of the declaration.
+        /// </summary>
         public int Column { get; set; }
     }
 
@@ -327,6 +527,9 @@ namespace Veldevik.Syntax
     /// </summary>
     public class SyntaxParserEventArgs : EventArgs
     {
+        /// <summary>
+        /// Initializes a new instance of the <see cref="SyntaxParserEventArgs"/> class.
+        /// </summary>
         public SyntaxParserEventArgs(bool syntaxChanged, bool lexerChanged, int first, int last)
         {
             SyntaxChanged = syntaxChanged;
@@ -335,12 +538,24 @@ namespace Veldevik.Syntax
             Last = last;
         }
 
+        /// <summary>
+        /// Gets a value indicating whether the syntax tree changed.
+        /// </summary>
         public bool SyntaxChanged { get; }
 
+        /// <summary>
+        /// Gets a value indicating whether the colouring changed.
+        /// </summary>
         public bool LexerChanged { get; }
 
+        /// <summary>
+        /// Gets the first line to repaint.
+        /// </summary>
         public int First { get; }
 
+        /// <summary>
+        /// Gets the last line to repaint.
+        /// </summary>
         public int Last { get; }
     }
 
@@ -349,11 +564,17 @@ namespace Veldevik.Syntax
     /// </summary>
     public class OutliningEventArgs : EventArgs
     {
+        /// <summary>
+        /// Initializes a new instance of the <see cref="OutliningEventArgs"/> class.
+        /// </summary>
         public OutliningEventArgs(IList<IRange> ranges)
         {
             Ranges = ranges;
         }
 
+        /// <summary>
+        /// Gets the outlining ranges.
+        /// </summary>
         public IList<IRange> Ranges { get; }
     }
 
@@ -362,11 +583,17 @@ namespace Veldevik.Syntax
     /// </summary>
     public class TextChangesEventArgs : EventArgs
     {
+        /// <summary>
+        /// Initializes a new instance of the <see cref="TextChangesEventArgs"/> class.
+        /// </summary>
         public TextChangesEventArgs(ITextUndoList changes)
         {
             Changes = changes;
         }
 
+        /// <summary>
+        /// Gets the text changes.
+        /// </summary>
         public ITextUndoList Changes { get; }
     }
 
@@ -375,14 +602,23 @@ namespace Veldevik.Syntax
     /// </summary>
     public class HighlightReferencesEventArgs : EventArgs
     {
+        /// <summary>
+        /// Initializes a new instance of the <see cref="HighlightReferencesEventArgs"/> class.
+        /// </summary>
         public HighlightReferencesEventArgs(IRangeList references, Point position)
         {
             References = references;
             Position = position;
         }
 
+        /// <summary>
+        /// Gets the ranges of the references.
+        /// </summary>
         public IRangeList References { get; }
 
+        /// <summary>
+        /// Gets the position the references were looked for at.
+        /// </summary>
         public Point Position { get; }
     }
 
@@ -391,6 +627,9 @@ namespace Veldevik.Syntax
     /// </summary>
     public class CodeActionEventArgs : EventArgs
     {
+        /// <summary>
+        /// Initializes a new instance of the <see cref="CodeActionEventArgs"/> class.
+        /// </summary>
         public CodeActionEventArgs(Point position, Point startPosition, Point endPosition, ISyntaxError error, bool hasCodeFixes, bool hasCodeRefactors)
         {
             Position = position;
@@ -401,16 +640,34 @@ namespace Veldevik.Syntax
             HasCodeRefactors = hasCodeRefactors;
         }
 
+        /// <summary>
+        /// Gets the position the code actions were looked for at.
+        /// </summary>
         public Point Position { get; }
 
+        /// <summary>
+        /// Gets the start of the text the refactorings are for.
+        /// </summary>
         public Point StartPosition { get; }
 
+        /// <summary>
+        /// Gets the end of the text the refactorings are for.
+        /// </summary>
         public Point EndPosition { get; }
 
+        /// <summary>
+        /// Gets the error the code fixes are for, or null.
+        /// </summary>
         public ISyntaxError Error { get; }
 
+        /// <summary>
+        /// Gets a value indicating whether there are code fixes.
+        /// </summary>
         public bool HasCodeFixes { get; }
 
+        /// <summary>
+        /// Gets a value indicating whether there are refactorings.
+        /// </summary>
         public bool HasCodeRefactors { get; }
     }
 }

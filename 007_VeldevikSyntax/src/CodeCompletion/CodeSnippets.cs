@@ -12,6 +12,9 @@ namespace Veldevik.Syntax.CodeCompletion
     /// </summary>
     public interface ICodeSnippetsProvider : ICodeCompletionProvider, IEnumerable<CodeSnippet>
     {
+        /// <summary>
+        /// Gets or sets the images shown beside the snippets.
+        /// </summary>
         DisplayScaledAlphaImages Images { get; set; }
 
         /// <summary>
@@ -19,6 +22,9 @@ namespace Veldevik.Syntax.CodeCompletion
         /// </summary>
         bool UseIndent { get; set; }
 
+        /// <summary>
+        /// Adds a snippet.
+        /// </summary>
         void Add(CodeSnippet snippet);
 
         /// <summary>
@@ -33,10 +39,13 @@ namespace Veldevik.Syntax.CodeCompletion
     /// </summary>
     public class CodeSnippets : List<CodeSnippet>, ICodeSnippetsProvider
     {
+        /// <inheritdoc/>
         public DisplayScaledAlphaImages Images { get; set; }
 
+        /// <inheritdoc/>
         public bool UseIndent { get; set; }
 
+        /// <inheritdoc/>
         public void LoadStream(TextReader reader)
         {
             foreach (var element in XDocument.Load(reader).Descendants().Where(x => x.Name.LocalName == "CodeSnippet"))
@@ -81,12 +90,24 @@ namespace Veldevik.Syntax.CodeCompletion
     /// </summary>
     public class CodeSnippet
     {
+        /// <summary>
+        /// Gets the title, shortcut and description of the snippet.
+        /// </summary>
         public CodeSnippetHeader Header { get; } = new CodeSnippetHeader();
 
+        /// <summary>
+        /// Gets the code of the snippet.
+        /// </summary>
         public CodeSnippetCode Code { get; } = new CodeSnippetCode();
 
+        /// <summary>
+        /// Gets the literal declarations of the snippet.
+        /// </summary>
         public CodeSnippetDeclarations Declarations { get; } = new CodeSnippetDeclarations();
 
+        /// <summary>
+        /// Gets or sets the index of the image shown beside the snippet, or -1.
+        /// </summary>
         public int ImageIndex { get; set; } = -1;
     }
 
@@ -95,10 +116,19 @@ namespace Veldevik.Syntax.CodeCompletion
     /// </summary>
     public class CodeSnippetHeader
     {
+        /// <summary>
+        /// Gets or sets the title of the snippet.
+        /// </summary>
         public string Title { get; set; }
 
+        /// <summary>
+        /// Gets or sets the shortcut that inserts the snippet.
+        /// </summary>
         public string Shortcut { get; set; }
 
+        /// <summary>
+        /// Gets or sets the description of the snippet.
+        /// </summary>
         public string Description { get; set; }
     }
 
@@ -107,10 +137,19 @@ namespace Veldevik.Syntax.CodeCompletion
     /// </summary>
     public class CodeSnippetCode
     {
+        /// <summary>
+        /// Gets or sets the code text.
+        /// </summary>
         public string Code { get; set; }
 
+        /// <summary>
+        /// Gets or sets the language of the code.
+        /// </summary>
         public string Language { get; set; }
 
+        /// <summary>
+        /// Gets or sets the string around the literals in the code.
+        /// </summary>
         public string Delimiter { get; set; } = SyntaxConsts.DefaultSnippetDelimiter;
     }
 
@@ -119,6 +158,9 @@ namespace Veldevik.Syntax.CodeCompletion
     /// </summary>
     public interface ICodeSnippetDeclaration
     {
+        /// <summary>
+        /// Gets the literals.
+        /// </summary>
         IList<CodeSnippetLiteral> Literals { get; }
     }
 
@@ -127,6 +169,9 @@ namespace Veldevik.Syntax.CodeCompletion
     /// </summary>
     public class CodeSnippetDeclarations : List<ICodeSnippetDeclaration>
     {
+        /// <summary>
+        /// Creates a declaration and adds it.
+        /// </summary>
         public ICodeSnippetDeclaration AddDeclaration()
         {
             var result = new CodeSnippetDeclaration();
@@ -136,6 +181,7 @@ namespace Veldevik.Syntax.CodeCompletion
 
         private class CodeSnippetDeclaration : ICodeSnippetDeclaration
         {
+            /// <inheritdoc/>
             public IList<CodeSnippetLiteral> Literals { get; } = new List<CodeSnippetLiteral>();
         }
     }
@@ -145,10 +191,19 @@ namespace Veldevik.Syntax.CodeCompletion
     /// </summary>
     public class CodeSnippetLiteral
     {
+        /// <summary>
+        /// Gets or sets the name of the literal in the code.
+        /// </summary>
         public string ID { get; set; }
 
+        /// <summary>
+        /// Gets or sets the default text of the literal.
+        /// </summary>
         public string Default { get; set; }
 
+        /// <summary>
+        /// Gets or sets the tooltip of the literal.
+        /// </summary>
         public string ToolTip { get; set; }
     }
 }

@@ -12,6 +12,9 @@ namespace Veldevik.Syntax
     /// </summary>
     public interface IListMember
     {
+        /// <summary>
+        /// Gets or sets the name of the item.
+        /// </summary>
         string Name { get; set; }
 
         /// <summary>
@@ -20,10 +23,19 @@ namespace Veldevik.Syntax
         /// </summary>
         string InsertText { get; set; }
 
+        /// <summary>
+        /// Gets or sets the index of the image shown beside the item, or -1.
+        /// </summary>
         int ImageIndex { get; set; }
 
+        /// <summary>
+        /// Gets or sets the kind of the item, e.g. method or class.
+        /// </summary>
         int MemberType { get; set; }
 
+        /// <summary>
+        /// Gets or sets the description of the item.
+        /// </summary>
         string Description { get; set; }
     }
 
@@ -32,22 +44,49 @@ namespace Veldevik.Syntax
     /// </summary>
     public interface IListMembers : ICodeCompletionProvider, IList<IListMember>
     {
+        /// <summary>
+        /// Gets the number of items.
+        /// </summary>
         new int Count { get; }
 
+        /// <summary>
+        /// Gets or sets the index of the selected item, or -1.
+        /// </summary>
         int SelIndex { get; set; }
 
+        /// <summary>
+        /// Gets the selected item, or null.
+        /// </summary>
         IListMember SelectedItem { get; }
 
+        /// <summary>
+        /// Gets or sets the images shown beside the items.
+        /// </summary>
         DisplayScaledAlphaImages Images { get; set; }
 
+        /// <summary>
+        /// Gets or sets a value indicating whether descriptions are shown.
+        /// </summary>
         bool ShowDescriptions { get; set; }
 
+        /// <summary>
+        /// Gets or sets a value indicating whether result types are shown.
+        /// </summary>
         bool ShowResults { get; set; }
 
+        /// <summary>
+        /// Gets or sets a value indicating whether qualifiers are shown.
+        /// </summary>
         bool ShowQualifiers { get; set; }
 
+        /// <summary>
+        /// Gets or sets a value indicating whether parameters are shown.
+        /// </summary>
         bool ShowParams { get; set; }
 
+        /// <summary>
+        /// Gets or sets a value indicating whether column texts use HTML formatting.
+        /// </summary>
         bool UseHtmlFormatting { get; set; }
 
         /// <summary>
@@ -55,6 +94,9 @@ namespace Veldevik.Syntax
         /// </summary>
         char InvokeChar { get; set; }
 
+        /// <summary>
+        /// Creates a member without adding it.
+        /// </summary>
         IListMember CreateListMember();
 
         /// <summary>
@@ -67,6 +109,9 @@ namespace Veldevik.Syntax
         /// </summary>
         void Sort();
 
+        /// <summary>
+        /// Gets the text of a column of an item.
+        /// </summary>
         string GetColumnText(int index, int column);
 
         /// <summary>
@@ -88,6 +133,9 @@ namespace Veldevik.Syntax.CodeCompletion
     /// </summary>
     public class ClosingEventArgs : EventArgs
     {
+        /// <summary>
+        /// Initializes a new instance of the <see cref="ClosingEventArgs"/> class.
+        /// </summary>
         public ClosingEventArgs(IListMembers provider, bool accepted, char keyChar)
         {
             Provider = provider;
@@ -97,6 +145,9 @@ namespace Veldevik.Syntax.CodeCompletion
             InsertText = provider?.SelectedItem?.InsertText;
         }
 
+        /// <summary>
+        /// Gets the list whose popup closes.
+        /// </summary>
         public IListMembers Provider { get; }
 
         /// <summary>
@@ -104,6 +155,9 @@ namespace Veldevik.Syntax.CodeCompletion
         /// </summary>
         public bool Accepted { get; set; }
 
+        /// <summary>
+        /// Gets or sets the key that closed the popup.
+        /// </summary>
         public char KeyChar { get; set; }
 
         /// <summary>
@@ -111,14 +165,29 @@ namespace Veldevik.Syntax.CodeCompletion
         /// </summary>
         public bool SkipKeyChar { get; set; }
 
+        /// <summary>
+        /// Gets or sets the text that replaces the typed word (the selected name).
+        /// </summary>
         public string Text { get; set; }
 
+        /// <summary>
+        /// Gets or sets the text inserted for the selected item.
+        /// </summary>
         public string InsertText { get; set; }
 
+        /// <summary>
+        /// Gets or sets where <see cref="InsertText"/> goes when <see cref="UseTextAndInsertText"/> is set.
+        /// </summary>
         public Point InsertPosition { get; set; }
 
+        /// <summary>
+        /// Gets or sets a value indicating whether the inserted text is formatted.
+        /// </summary>
         public bool NeedSmartFormat { get; set; }
 
+        /// <summary>
+        /// Gets or sets a value indicating whether both Text and InsertText are inserted.
+        /// </summary>
         public bool UseTextAndInsertText { get; set; }
     }
 
@@ -127,23 +196,77 @@ namespace Veldevik.Syntax.CodeCompletion
     /// </summary>
     public enum MemberType
     {
+        /// <summary>
+        /// A method.
+        /// </summary>
         Method,
+        /// <summary>
+        /// A property.
+        /// </summary>
         Property,
+        /// <summary>
+        /// A field.
+        /// </summary>
         Field,
+        /// <summary>
+        /// An event.
+        /// </summary>
         Event,
+        /// <summary>
+        /// A class.
+        /// </summary>
         Class,
+        /// <summary>
+        /// An interface.
+        /// </summary>
         Interface,
+        /// <summary>
+        /// An enum.
+        /// </summary>
         Enum,
+        /// <summary>
+        /// A structure.
+        /// </summary>
         Struct,
+        /// <summary>
+        /// A delegate.
+        /// </summary>
         Delegate,
+        /// <summary>
+        /// A namespace.
+        /// </summary>
         Namespace,
+        /// <summary>
+        /// A keyword.
+        /// </summary>
         Keyword,
+        /// <summary>
+        /// A method; its name is coloured like that of <see cref="Method"/>.
+        /// </summary>
         Method2,
+        /// <summary>
+        /// A class whose name is coloured as a type.
+        /// </summary>
         Class2,
+        /// <summary>
+        /// A delegate whose name is coloured as a type.
+        /// </summary>
         Delegate2,
+        /// <summary>
+        /// An interface whose name is coloured as a type.
+        /// </summary>
         Interface2,
+        /// <summary>
+        /// An enum whose name is coloured as a type.
+        /// </summary>
         Enum2,
+        /// <summary>
+        /// A structure whose name is coloured as a type.
+        /// </summary>
         Struct2,
+        /// <summary>
+        /// A record whose name is coloured as a type.
+        /// </summary>
         Record2,
     }
 
@@ -153,10 +276,25 @@ namespace Veldevik.Syntax.CodeCompletion
     [Flags]
     public enum MemberAttribute
     {
+        /// <summary>
+        /// No attributes.
+        /// </summary>
         None = 0,
+        /// <summary>
+        /// A static member.
+        /// </summary>
         Static = 1,
+        /// <summary>
+        /// A private member.
+        /// </summary>
         Private = 2,
+        /// <summary>
+        /// A protected member.
+        /// </summary>
         Protected = 4,
+        /// <summary>
+        /// A public member.
+        /// </summary>
         Public = 8,
     }
 
@@ -165,10 +303,19 @@ namespace Veldevik.Syntax.CodeCompletion
     /// </summary>
     public interface IParameterMember
     {
+        /// <summary>
+        /// Gets or sets the name of the parameter.
+        /// </summary>
         string Name { get; set; }
 
+        /// <summary>
+        /// Gets or sets the text shown for the parameter, e.g. "int a".
+        /// </summary>
         string Text { get; set; }
 
+        /// <summary>
+        /// Gets or sets the description of the parameter.
+        /// </summary>
         string Description { get; set; }
     }
 
@@ -177,6 +324,9 @@ namespace Veldevik.Syntax.CodeCompletion
     /// </summary>
     public class ParameterMembers : List<IParameterMember>
     {
+        /// <summary>
+        /// Creates a parameter and adds it.
+        /// </summary>
         public IParameterMember AddParameterMember()
         {
             var result = new ParameterMember();
@@ -186,10 +336,13 @@ namespace Veldevik.Syntax.CodeCompletion
 
         private class ParameterMember : IParameterMember
         {
+            /// <inheritdoc/>
             public string Name { get; set; }
 
+            /// <inheritdoc/>
             public string Text { get; set; }
 
+            /// <inheritdoc/>
             public string Description { get; set; }
         }
     }
@@ -199,25 +352,39 @@ namespace Veldevik.Syntax.CodeCompletion
     /// </summary>
     public class ListMember : IListMember
     {
+        /// <summary>
+        /// Initializes a new instance of the <see cref="ListMember"/> class.
+        /// </summary>
         public ListMember()
         {
         }
 
+        /// <summary>
+        /// Initializes a new instance of the <see cref="ListMember"/> class for a list.
+        /// </summary>
         public ListMember(IListMembers owner)
         {
             Owner = owner;
         }
 
+        /// <summary>
+        /// Gets or sets the list the member belongs to.
+        /// </summary>
         public IListMembers Owner { get; set; }
 
+        /// <inheritdoc/>
         public string Name { get; set; }
 
+        /// <inheritdoc/>
         public string InsertText { get; set; }
 
+        /// <inheritdoc/>
         public int ImageIndex { get; set; } = -1;
 
+        /// <inheritdoc/>
         public int MemberType { get; set; }
 
+        /// <inheritdoc/>
         public virtual string Description { get; set; }
 
         /// <summary>
@@ -235,6 +402,9 @@ namespace Veldevik.Syntax.CodeCompletion
         /// </summary>
         public string DisplayText { get; set; }
 
+        /// <summary>
+        /// Gets or sets the parameters of the member.
+        /// </summary>
         public ParameterMembers Parameters { get; set; }
 
         /// <summary>
@@ -242,6 +412,9 @@ namespace Veldevik.Syntax.CodeCompletion
         /// </summary>
         public int CurrentParamIndex { get; set; } = -1;
 
+        /// <summary>
+        /// Gets or sets the completion category of the member.
+        /// </summary>
         public CodeCompletionCategory Category { get; set; }
 
         /// <summary>
@@ -267,6 +440,9 @@ namespace Veldevik.Syntax.CodeCompletion
             return "(" + string.Join(", ", texts) + ")";
         }
 
+        /// <summary>
+        /// Returns the name of the member.
+        /// </summary>
         public override string ToString() => Name;
     }
 
@@ -275,28 +451,41 @@ namespace Veldevik.Syntax.CodeCompletion
     /// </summary>
     public class ListMembers : List<IListMember>, IListMembers
     {
+        /// <summary>
+        /// Initializes a new instance of the <see cref="ListMembers"/> class.
+        /// </summary>
         public ListMembers()
         {
         }
 
+        /// <inheritdoc/>
         public event EventHandler<ClosingEventArgs> ClosePopup;
 
+        /// <inheritdoc/>
         public int SelIndex { get; set; } = -1;
 
+        /// <inheritdoc/>
         public IListMember SelectedItem => SelIndex >= 0 && SelIndex < Count ? base[SelIndex] : null;
 
+        /// <inheritdoc/>
         public DisplayScaledAlphaImages Images { get; set; }
 
+        /// <inheritdoc/>
         public bool ShowDescriptions { get; set; } = true;
 
+        /// <inheritdoc/>
         public bool ShowResults { get; set; } = true;
 
+        /// <inheritdoc/>
         public bool ShowQualifiers { get; set; } = true;
 
+        /// <inheritdoc/>
         public bool ShowParams { get; set; } = true;
 
+        /// <inheritdoc/>
         public bool UseHtmlFormatting { get; set; }
 
+        /// <inheritdoc/>
         public char InvokeChar { get; set; }
 
         /// <summary>
@@ -315,8 +504,10 @@ namespace Veldevik.Syntax.CodeCompletion
             set { base[index] = value; }
         }
 
+        /// <inheritdoc/>
         public virtual IListMember CreateListMember() => new ListMember(this);
 
+        /// <inheritdoc/>
         public IListMember AddListMember()
         {
             var result = CreateListMember();
@@ -324,6 +515,9 @@ namespace Veldevik.Syntax.CodeCompletion
             return result;
         }
 
+        /// <summary>
+        /// Sorts the members by name.
+        /// </summary>
         public new void Sort()
         {
             base.Sort((a, b) => string.Compare(a.Name, b.Name, StringComparison.OrdinalIgnoreCase));
@@ -354,6 +548,7 @@ namespace Veldevik.Syntax.CodeCompletion
             }
         }
 
+        /// <inheritdoc/>
         public void OnClosePopup(ClosingEventArgs e) => ClosePopup?.Invoke(this, e);
     }
 
@@ -369,6 +564,7 @@ namespace Veldevik.Syntax.CodeCompletion
     /// </summary>
     public class XmlListMembers : ListMembers
     {
+        /// <inheritdoc/>
         public override bool NeedSort => false;
     }
 
@@ -377,17 +573,32 @@ namespace Veldevik.Syntax.CodeCompletion
     /// </summary>
     public class QuickInfo : ICodeCompletionProvider
     {
+        /// <summary>
+        /// Initializes a new instance of the <see cref="QuickInfo"/> class with the image to show.
+        /// </summary>
         public QuickInfo(int imageIndex)
         {
             ImageIndex = imageIndex;
         }
 
+        /// <summary>
+        /// Gets the index of the image shown beside the text.
+        /// </summary>
         public int ImageIndex { get; }
 
+        /// <summary>
+        /// Gets or sets the images.
+        /// </summary>
         public DisplayScaledAlphaImages Images { get; set; }
 
+        /// <summary>
+        /// Gets or sets the tooltip text.
+        /// </summary>
         public string Text { get; set; }
 
+        /// <summary>
+        /// Gets 1 when there is text, else 0.
+        /// </summary>
         public int Count => string.IsNullOrEmpty(Text) ? 0 : 1;
     }
 
@@ -396,8 +607,14 @@ namespace Veldevik.Syntax.CodeCompletion
     /// </summary>
     public class BraceInfo : ICodeCompletionProvider
     {
+        /// <summary>
+        /// Gets or sets the closing brace.
+        /// </summary>
         public string Brace { get; set; }
 
+        /// <summary>
+        /// Gets 1 when there is a brace, else 0.
+        /// </summary>
         public int Count => string.IsNullOrEmpty(Brace) ? 0 : 1;
     }
 
@@ -406,8 +623,14 @@ namespace Veldevik.Syntax.CodeCompletion
     /// </summary>
     public class CommentInfo : ICodeCompletionProvider
     {
+        /// <summary>
+        /// Gets or sets the comment text.
+        /// </summary>
         public string Text { get; set; }
 
+        /// <summary>
+        /// Gets 1 when there is text, else 0.
+        /// </summary>
         public int Count => string.IsNullOrEmpty(Text) ? 0 : 1;
     }
 
@@ -416,8 +639,17 @@ namespace Veldevik.Syntax.CodeCompletion
     /// </summary>
     public enum ItemFocusMode
     {
+        /// <summary>
+        /// The best match is only suggested (suggestion mode).
+        /// </summary>
         Suggestion,
+        /// <summary>
+        /// The best matching item is selected.
+        /// </summary>
         Selection,
+        /// <summary>
+        /// The item last displayed keeps the focus.
+        /// </summary>
         LastDisplayed,
     }
 }

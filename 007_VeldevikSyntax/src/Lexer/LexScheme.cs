@@ -15,11 +15,29 @@ namespace Veldevik.Syntax.Lexer
     [Flags]
     public enum LexFontStyle
     {
+        /// <summary>
+        /// No style.
+        /// </summary>
         None = 0,
+        /// <summary>
+        /// Regular text (the same as <see cref="None"/>).
+        /// </summary>
         Regular = 0,
+        /// <summary>
+        /// Bold text.
+        /// </summary>
         Bold = 1,
+        /// <summary>
+        /// Italic text.
+        /// </summary>
         Italic = 2,
+        /// <summary>
+        /// Underlined text.
+        /// </summary>
         Underline = 4,
+        /// <summary>
+        /// Struck-out text.
+        /// </summary>
         Strikeout = 8,
     }
 
@@ -44,13 +62,18 @@ namespace Veldevik.Syntax.Lexer
     /// </summary>
     public class LexScheme : ILexScheme
     {
+        /// <summary>
+        /// Initializes a new instance of the <see cref="LexScheme"/> class with no styles.
+        /// </summary>
         public LexScheme()
         {
             Styles = new LexStyles();
         }
 
+        /// <inheritdoc/>
         public string FileType { get; set; } = string.Empty;
 
+        /// <inheritdoc/>
         public IList<LexStyle> Styles { get; }
     }
 
@@ -59,6 +82,9 @@ namespace Veldevik.Syntax.Lexer
     /// </summary>
     public class LexStyles : System.Collections.ObjectModel.Collection<LexStyle>
     {
+        /// <summary>
+        /// Inserts a style and renumbers the styles from the index on.
+        /// </summary>
         protected override void InsertItem(int index, LexStyle item)
         {
             base.InsertItem(index, item);
@@ -72,19 +98,37 @@ namespace Veldevik.Syntax.Lexer
     /// </summary>
     public class LexStyle
     {
+        /// <summary>
+        /// Initializes a new instance of the <see cref="LexStyle"/> class for a scheme.
+        /// </summary>
         public LexStyle(ILexScheme scheme)
         {
             Scheme = scheme;
         }
 
+        /// <summary>
+        /// Gets the scheme the style belongs to.
+        /// </summary>
         public ILexScheme Scheme { get; }
 
+        /// <summary>
+        /// Gets or sets the name of the style.
+        /// </summary>
         public string Name { get; set; } = string.Empty;
 
+        /// <summary>
+        /// Gets or sets the text colour.
+        /// </summary>
         public Color ForeColor { get; set; }
 
+        /// <summary>
+        /// Gets or sets the background colour (Color.Empty for none).
+        /// </summary>
         public Color BackColor { get; set; } = Color.Empty;
 
+        /// <summary>
+        /// Gets or sets the font style.
+        /// </summary>
         public LexFontStyle FontStyle { get; set; }
 
         /// <summary>
