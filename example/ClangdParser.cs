@@ -16,6 +16,13 @@ namespace Veldevik.Example
             LanguageExtension = ".cpp";
         }
 
+        /// <summary>
+        /// Gets or sets a value indicating whether clangd formats typed text instead of the language's indentation rules.
+        /// </summary>
+        public bool FormatOnServer { get; set; }
+
+        protected override bool UseTokenizerForSmartFormat => !FormatOnServer;
+
         protected override LspWorkspace CreateWorkspace()
         {
             var workspace = new LspWorkspace(new ClangdLocator(), "cpp");
@@ -26,7 +33,7 @@ namespace Veldevik.Example
         /// <summary>
         /// Finds clangd on the PATH (System) or in a given directory (ApplicationDefined); it is not embedded.
         /// </summary>
-        private sealed class ClangdLocator : ServerLocator
+        public sealed class ClangdLocator : ServerLocator
         {
             protected override ProcessStartInfo DeployEmbeddedServer(string targetDirectory) => throw new NotSupportedException();
 

@@ -10,26 +10,6 @@ namespace Veldevik.Editor.Tests
 {
     public class KeyBindingTests
     {
-        private class TestEdit : SyntaxEdit
-        {
-            // Sends keys, and the chars of strings as KeyDown and then KeyPress unless the key press is suppressed.
-            public void Press(params object[] keys)
-            {
-                foreach (var key in keys)
-                {
-                    if (key is Keys)
-                        OnKeyDown(new KeyEventArgs((Keys)key));
-                    foreach (var ch in key as string ?? string.Empty)
-                    {
-                        var e = new KeyEventArgs(char.IsLetter(ch) ? (Keys)char.ToUpper(ch) : Keys.None);
-                        OnKeyDown(e);
-                        if (!e.SuppressKeyPress)
-                            OnKeyPress(new KeyPressEventArgs(ch));
-                    }
-                }
-            }
-        }
-
         private static TestEdit Show(Form form, string text)
         {
             var edit = new TestEdit { Dock = DockStyle.Fill, Text = text };

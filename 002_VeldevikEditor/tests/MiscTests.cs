@@ -40,24 +40,13 @@ namespace Veldevik.Editor.Tests
                 new object[] { info.Text, info.Selection, info.Char, info.Line, info.GutterImage, info.Page, info.Style.Data });
         }
 
-        private class TestDebugPaintingControl : DebugPaintingControl
-        {
-            public Bitmap PaintToBitmap()
-            {
-                var bmp = new Bitmap(Width, Height);
-                using (var g = Graphics.FromImage(bmp))
-                    OnPaint(new PaintEventArgs(g, ClientRectangle));
-                return bmp;
-            }
-        }
-
         [Fact]
         public void DebugPaintingControlOutlinesInvalidatedRectangles()
         {
-            using var control = new TestDebugPaintingControl { Size = new Size(50, 50), BackColor = Color.White };
+            using var control = new DebugPaintingControl { Size = new Size(50, 50), BackColor = Color.White };
             control.CreateControl();
             control.Invalidate(new Rectangle(10, 10, 20, 20));
-            using var bmp = control.PaintToBitmap();
+            using var bmp = TestPainter.PaintToBitmap(control);
             Assert.Equal(Color.Red.ToArgb(), bmp.GetPixel(10, 20).ToArgb());
             Assert.Equal(Color.Red.ToArgb(), bmp.GetPixel(30, 30).ToArgb());
             Assert.NotEqual(Color.Red.ToArgb(), bmp.GetPixel(20, 20).ToArgb());

@@ -88,22 +88,11 @@ namespace Veldevik.Editor.Tests
             Assert.Equal(0xFFFFFF, Rgb(bmp.GetPixel(buttons[1].Bounds.Left + 1, buttons[1].Bounds.Top + 1)));
         }
 
-        private class TestComboBox : VsComboBox
-        {
-            public Bitmap PaintToBitmap()
-            {
-                var bmp = new Bitmap(Width, Height);
-                using (var g = Graphics.FromImage(bmp))
-                    OnPaint(new PaintEventArgs(g, ClientRectangle));
-                return bmp;
-            }
-        }
-
         [Fact]
         public void VsComboBoxIsPlainOrPaintedByItsTheme()
         {
             using var form = new Form();
-            var combo = new TestComboBox { Width = 120, PlaceholderText = "Search" };
+            var combo = new VsComboBox { Width = 120, PlaceholderText = "Search" };
             var other = new Button();
             form.Controls.AddRange(new Control[] { other, combo });
             form.Show();
@@ -126,7 +115,7 @@ namespace Veldevik.Editor.Tests
             var buttonWidth = System.Math.Max(SystemInformation.VerticalScrollBarWidth, 17) | 1;
             var button = new Rectangle(combo.Width - buttonWidth, 1, buttonWidth - 1, combo.Height - 2);
             var arrow = new Point(button.Left + (button.Width / 2), button.Top + ((button.Height - 3) / 2));
-            using (var bmp = combo.PaintToBitmap())
+            using (var bmp = TestPainter.PaintToBitmap(combo))
             {
                 Assert.Equal(0xCCCEDB, Rgb(bmp.GetPixel(0, 0)));
                 Assert.Equal(0xFFFFFF, Rgb(bmp.GetPixel(5, 5)));
@@ -135,12 +124,12 @@ namespace Veldevik.Editor.Tests
             }
 
             combo.IsError = true;
-            using (var bmp = combo.PaintToBitmap())
+            using (var bmp = TestPainter.PaintToBitmap(combo))
                 Assert.Equal(0xFF0000, Rgb(bmp.GetPixel(0, 0)));
 
             combo.SetKnownTheme(VsComboBox.KnownTheme.Dark);
             combo.IsError = false;
-            using (var bmp = combo.PaintToBitmap())
+            using (var bmp = TestPainter.PaintToBitmap(combo))
             {
                 Assert.Equal(0x9D9D9D, Rgb(bmp.GetPixel(0, 0)));
                 Assert.Equal(0x383838, Rgb(bmp.GetPixel(5, 5)));

@@ -15,24 +15,6 @@ namespace Veldevik.Editor.Tests
 {
     public class SearchAndCompletionTests
     {
-        private class TestEdit : SyntaxEdit
-        {
-            public void Press(Keys keys) => OnKeyDown(new KeyEventArgs(keys));
-
-            public void Press(char ch) => OnKeyPress(new KeyPressEventArgs(ch));
-
-            public void Type(string text)
-            {
-                foreach (var ch in text)
-                {
-                    var e = new KeyEventArgs((Keys)char.ToUpper(ch));
-                    OnKeyDown(e);
-                    if (!e.SuppressKeyPress)
-                        OnKeyPress(new KeyPressEventArgs(ch));
-                }
-            }
-        }
-
         // Answers quick info with its text, as LspRepository does in HTML.
         private class QuickInfoParser : SyntaxParser
         {
@@ -99,7 +81,7 @@ namespace Veldevik.Editor.Tests
 
                 // Incremental search: typed chars extend the search instead of the text, Ctrl+I finds the next match.
                 edit.Press(Keys.I | Keys.Control);
-                edit.Type("on");
+                edit.Press("on");
                 Assert.Equal(new Point(2, 0), edit.Position);
                 edit.Press(Keys.I | Keys.Control);
                 Assert.Equal(new Point(4, 1), edit.Position);
@@ -124,7 +106,7 @@ namespace Veldevik.Editor.Tests
                 Assert.Equal(new Point(8, 4), edit.Position);
 
                 // '}' is one of the parser's SmartFormatChars: its line gets the block's indent, which one undo takes back.
-                edit.Press('}');
+                edit.Press("}");
                 Assert.Equal("    }", edit.Source.Lines[4]);
                 Assert.Equal(new Point(5, 4), edit.Position);
                 edit.Undo();
@@ -155,7 +137,7 @@ namespace Veldevik.Editor.Tests
                 edit.Position = new Point(8, 4);
                 foreach (var ch in "int a = 1; a++; System.Console.WriteLine(a);")
                 {
-                    edit.Press(ch);
+                    edit.Press(ch.ToString());
                     Application.DoEvents();
                 }
 
@@ -176,19 +158,19 @@ namespace Veldevik.Editor.Tests
                 edit.UseSpaces = true;
                 edit.Text = "using System;\nclass C\n{\n    event EventHandler Click;\n    \n    public void M(int a)\n    {\n        Click +\n    }\n    void N()\n}";
                 edit.Position = new Point(12, 9);
-                edit.Press('{');
+                edit.Press("{");
                 Assert.True(WaitFor(() => edit.Source.Lines[9] == "    void N(){ }"));
                 Assert.Equal(new Point(14, 9), edit.Position);
 
                 edit.Position = new Point(4, 4);
-                edit.Type("///");
+                edit.Press("///");
                 Assert.True(WaitFor(() => edit.Source.Lines[7] == "    /// <param name=\"a\"></param>"));
                 Assert.Equal(new[] { "    /// <summary>", "    /// ", "    /// </summary>" }, edit.Source.Lines.Skip(4).Take(3));
                 Assert.Equal(new Point(8, 5), edit.Position);
 
                 // After '+= ' the handler is offered (the typed space does not take it); Tab inserts it.
                 edit.Position = new Point(15, 10);
-                edit.Type("= ");
+                edit.Press("= ");
                 Assert.True(WaitFor(() => edit.CodeCompletionBox.Visible));
                 Assert.Equal("C_Click;", edit.CodeCompletionBox.SelectedItem.Name);
                 Assert.Equal("        Click += ", edit.Source.Lines[10]);
@@ -261,7 +243,7 @@ namespace Veldevik.Editor.Tests
 
                 // A typed completion char of the parser ('.') opens the list too.
                 edit.Position = edit.Source.Replace(new Point(22, 4), new Point(32, 4), string.Empty);
-                edit.Press('.');
+                edit.Press(".");
                 Assert.True(Shown());
                 Assert.Contains(box.Items, x => x.Name == "WriteLine");
 
@@ -272,7 +254,7 @@ namespace Veldevik.Editor.Tests
                 edit.Position = new Point(1, 0);
                 edit.Press(Keys.J | Keys.Control);
                 Assert.True(Shown());
-                edit.Type("ro>");
+                edit.Press("ro>");
                 Assert.Equal("<root></root>", edit.Source.Lines[0]);
             }
         }

@@ -10,20 +10,6 @@ namespace Veldevik.Editor.Tests
 {
     public class SyntaxEditTests
     {
-        private class TestEdit : SyntaxEdit
-        {
-            public void Type(string text)
-            {
-                foreach (var ch in text)
-                {
-                    if (ch == '\n')
-                        OnKeyDown(new KeyEventArgs(Keys.Enter));
-                    else
-                        OnKeyPress(new KeyPressEventArgs(ch));
-                }
-            }
-        }
-
         private static Bitmap Draw(Control control)
         {
             var bmp = new Bitmap(control.Width, control.Height);
@@ -196,7 +182,7 @@ namespace Veldevik.Editor.Tests
             string Regions() => string.Join(";", edit.Source.ModifiedLineRegions.Select(r => $"{r.StartLineIndex},{r.LineCount},{r.Saved}"));
 
             edit.Position = new Point(3, 1);
-            edit.Type("X\nY");
+            edit.Press("X\nY");
             Assert.Equal(new[] { "one", "twoX", "Y", "three" }, edit.Source.Lines);
             Assert.Equal("1,2,False", Regions());
 
@@ -204,7 +190,7 @@ namespace Veldevik.Editor.Tests
             edit.Source.SaveFile(file);
             System.IO.File.Delete(file);
             Assert.Equal("1,2,True", Regions());
-            edit.Type("Z");
+            edit.Press("Z");
             Assert.Equal("1,1,True;2,1,False", Regions());
 
             Assert.True(edit.Undo());

@@ -9,6 +9,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Veldevik.Common;
 using Veldevik.Editor.TextSource;
+using Veldevik.Example;
 using Veldevik.Syntax.CodeCompletion;
 using Xunit;
 
@@ -188,7 +189,7 @@ namespace Veldevik.Syntax.Parsers.Lsp.Tests
         [Fact]
         public void ServerLocatorAndDeploymentOptions()
         {
-            var locator = new ClangdLocator();
+            var locator = new ClangdParser.ClangdLocator();
             var options = new ServerDeploymentOptions(() => false) { Mode = ServerDeploymentMode.System };
             Assert.True(File.Exists(locator.GetServerStartInfo(options).FileName));
             options.Mode = ServerDeploymentMode.ApplicationDefined;

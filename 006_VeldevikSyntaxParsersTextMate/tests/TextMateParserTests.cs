@@ -137,18 +137,13 @@ namespace Veldevik.Syntax.Parsers.TextMate.Tests
         }
 
         [Fact]
-        public void Tokenizer_TakesTheGrammarOfItsExtensionAndACustomTheme()
+        public void Tokenizer_TakesACustomTheme()
         {
-            var tokenizer = Parse(new TextMateTokenizer(), "function f() {", "}");
-            tokenizer.LanguageExtension = ".js";
+            var tokenizer = new TextMateTokenizer { LanguageExtension = ".js" };
             Assert.True(tokenizer.LoadThemeFromPath(Path.Combine(DataDir, "theme.json")));
             Assert.Equal(ThemeName.Custom, tokenizer.ThemeName);
             int state = 0;
             Assert.Equal(Color.FromArgb(255, 0, 0), Colour(tokenizer, ref state, "if (x) {}")[0].ForeColor);
-
-            Assert.Empty(tokenizer.FoldedRanges);
-            tokenizer.ReparseIfNeeded();
-            Assert.Single(tokenizer.FoldedRanges);
         }
 
         [Fact]

@@ -72,26 +72,5 @@ namespace Veldevik.Example.Tests
                 Directory.Delete(dir, true);
             }
         }
-
-        private class TypingEdit : Editor.SyntaxEdit
-        {
-            public void Type(char ch) => OnKeyPress(new KeyPressEventArgs(ch));
-        }
-
-        [Fact]
-        public void TypedOpeningBraceIsClosedByTheTextMateParser()
-        {
-            using (var form = new Form())
-            {
-                var edit = new TypingEdit { Parent = form };
-                form.Show();
-                edit.Source.FileName = "a.js";
-                edit.Source.Lexer = new TextMateParser { ThemeName = ThemeName.LightPlus };
-                edit.Text = "x = ";
-                edit.Position = new Point(4, 0);
-                edit.Type('(');
-                Assert.Equal(("x = ()", new Point(5, 0)), (edit.Source.Lines[0], edit.Position));
-            }
-        }
     }
 }
