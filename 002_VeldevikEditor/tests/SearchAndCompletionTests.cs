@@ -156,7 +156,7 @@ namespace Veldevik.Editor.Tests
             {
                 edit.Source.Lexer = new CsParser(new CsSolution()) { Options = ParserConsts.DefaultSyntaxOptions | SyntaxOptions.ExtendedCodeCompletion };
                 edit.UseSpaces = true;
-                edit.Text = "using System;\nclass C\n{\n    event EventHandler Click;\n    \n    public void M(int a)\n    {\n        Click +\n    }\n    void N()\n}";
+                edit.Text = "using System;\nclass C\n{\n    event EventHandler Click;\n    \n    void M(int a)\n    {\n        Click +\n    }\n    void N()\n}";
                 edit.Position = new Point(12, 9);
                 edit.Press("{");
                 Assert.True(WaitFor(() => edit.Source.Lines[9] == "    void N(){ }"));

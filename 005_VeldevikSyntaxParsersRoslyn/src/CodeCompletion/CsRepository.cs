@@ -614,7 +614,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
                 && IsXmlCommentArea(trivia))
             {
                 SyntaxToken token = root.FindToken(pos);
-                if (token.Parent is MemberDeclarationSyntax node)
+                if (token.Parent?.AncestorsAndSelf().OfType<MemberDeclarationSyntax>().FirstOrDefault() is MemberDeclarationSyntax node && node.GetFirstToken() == token)
                 {
                     string commentTemplate = GetCommentTemplateForNode(node, xmlComment);
                     if (!string.IsNullOrEmpty(commentTemplate))
