@@ -181,6 +181,29 @@ namespace Veldevik.Editor.Tests
         }
 
         [Fact]
+        public void TypedVbCommentStartAndQuoteAreCompleted()
+        {
+            var (edit, form) = Show(string.Empty);
+            using (form)
+            {
+                edit.Source.Lexer = new VbParser(new VbSolution());
+                var text = "Module Mx\n    \n    Function Grow(by As Integer) As Integer\n        Return by\n    End Function\nEnd Module";
+                edit.Text = text;
+                edit.Position = new Point(4, 1);
+                edit.Press("'''");
+                Assert.True(WaitFor(() => edit.Source.Lines[5] == "    ''' <returns></returns>"));
+                Assert.Equal(new[] { "    ''' <summary>", "    ''' ", "    ''' </summary>", "    ''' <param name=\"by\"></param>" }, edit.Source.Lines.Skip(1).Take(4));
+                Assert.Equal(new Point(8, 2), edit.Position);
+
+                edit.Text = text;
+                edit.Position = new Point(4, 1);
+                edit.Press("Dim s = \"");
+                Assert.True(WaitFor(() => edit.Source.Lines[1] == "    Dim s = \"\""));
+                Assert.Equal(new Point(13, 1), edit.Position);
+            }
+        }
+
+        [Fact]
         public void FormatSelectionFormatsEachSelectedLine()
         {
             var (edit, form) = Show(string.Empty);

@@ -115,10 +115,13 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
             switch (e.CompletionType)
             {
                 case CodeCompletionType.AutoList:
+                case CodeCompletionType.Comment:
                     if (CompleteComment(position, e))
                         return;
                     break;
                 case CodeCompletionType.Char:
+                case CodeCompletionType.String:
+                case CodeCompletionType.StringIncluding:
                     if (CompleteBrace(position, e))
                         return;
                     break;
