@@ -204,6 +204,31 @@ namespace Veldevik.Editor.Tests
         }
 
         [Fact]
+        public void TypedGreaterAndSlashCloseTheXmlTag()
+        {
+            var (edit, form) = Show(string.Empty);
+            using (form)
+            {
+                edit.Source.Lexer = new Veldevik.Syntax.Parsers.Advanced.XmlParserWithSchema { Schema = XmlSchema.Read(new StringReader("<xs:schema xmlns:xs='http://www.w3.org/2001/XMLSchema'><xs:element name='library'><xs:complexType><xs:sequence>" +
+                    "<xs:element name='book'><xs:complexType><xs:sequence><xs:element name='title'/></xs:sequence><xs:attribute name='isbn'/></xs:complexType></xs:element></xs:sequence></xs:complexType></xs:element></xs:schema>"), null) };
+                string Type(string line, string key, string after = "</library>")
+                {
+                    edit.Text = "<library>\n" + line + "\n" + after;
+                    edit.Position = new Point(line.Length, 1);
+                    edit.Press(key);
+                    if (edit.CodeCompletionBox.Visible)
+                        edit.Press(Keys.Tab);
+                    return edit.Source.Lines[1].Insert(edit.Position.X, "|");
+                }
+
+                Assert.Equal("  <book isbn=\"1\">|</book>", Type("  <book isbn=\"1\"", ">"));
+                Assert.Equal("  <book/|>", Type("  <book", "/"));
+                Assert.Equal("  <title>|</title>", Type("  <title", ">"));
+                Assert.Equal("  <book isbn=\"1\">|", Type("  <book isbn=\"1\"", ">", "</book>\n</library>"));
+            }
+        }
+
+        [Fact]
         public void FormatSelectionFormatsEachSelectedLine()
         {
             var (edit, form) = Show(string.Empty);

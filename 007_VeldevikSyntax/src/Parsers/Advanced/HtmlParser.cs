@@ -587,6 +587,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
 				RestoreState(!match);
 				if (match)
 				{
+					closeNode.Name = node.Name;
 					node.AddChild(closeNode);
 					SkipTagBody();
 					closeNode.Range.EndPoint = prevPosition;

@@ -44,6 +44,11 @@ namespace Veldevik.Syntax.Parsers.Advanced
 
         public override bool ShouldSerializeOptions() => Options != SyntaxConsts.DefaultXmlWithSchemaOptions;
 
+        /// <summary>
+        /// Sets the typed chars that reach <see cref="XmlRepository"/>: '&lt;' lists elements, '&gt;' and '/' close the tag.
+        /// </summary>
+        public override void ResetCodeCompletionChars() => CodeCompletionChars = "<>/".ToCharArray();
+
         public override void ReparseText()
         {
             SyntaxTree.Root.NodeType = (int)XmlNodeType.Text;
