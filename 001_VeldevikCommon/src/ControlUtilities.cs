@@ -159,13 +159,12 @@ namespace Veldevik.Common
             if (assembly == null || string.IsNullOrEmpty(resourceName))
                 throw new ArgumentException("Assembly or resource name cannot be null.");
 
-            using (Stream stream = assembly.GetManifestResourceStream(resourceName))
-            {
-                if (stream == null)
-                    throw new FileNotFoundException($"Resource '{resourceName}' not found in assembly.");
+            // The image reads from its stream for as long as it lives, so the stream is not disposed here.
+            Stream stream = assembly.GetManifestResourceStream(resourceName);
+            if (stream == null)
+                throw new FileNotFoundException($"Resource '{resourceName}' not found in assembly.");
 
-                return Image.FromStream(stream);
-            }
+            return Image.FromStream(stream);
         }
 
         public static Icon LoadIconFromAssembly(Assembly assembly, string resourceName)

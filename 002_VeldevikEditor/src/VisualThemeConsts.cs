@@ -247,12 +247,11 @@ namespace Veldevik.Editor
         public static string BreakpointDisabledInternalName = "breakpointdisabled";
         public static string ReadOnlyBackColorInternalName = "readonlybackcolor";
         /// <summary>
-        /// Bookmark numbers. StackBookmark and BreakpointBookmark are both 11, so a bookmark number
-        /// alone does not tell a stack mark from a breakpoint mark.
+        /// Bookmark numbers.
         /// </summary>
         public static int StackBookmark = 11;
         public static int TraceBookmark = 12;
-        public static int BreakpointBookmark = 11;
+        public static int BreakpointBookmark = 13;
         public static int DisabledBookmark = 14;
     }
 }

@@ -20,6 +20,7 @@ namespace Veldevik.Editor.Tests
             Assert.True(bookMark.ShouldSerializeGroup());
             Assert.False(new BookMark(7).ShouldSerializeGroup());
             Assert.False(new BookMark(7).ShouldSerializeImageIndex());
+            Assert.NotEqual(VisualThemeConsts.StackBookmark, VisualThemeConsts.BreakpointBookmark);
         }
 
         [Fact]

@@ -203,13 +203,26 @@ public class CodeFixServiceProvider : ICodeFixServiceProvider
             return false;
         }
 
+        private static IEnumerable<Type> GetLoadableTypes(Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                // Types whose dependencies can't be loaded are left out; the others still provide.
+                return e.Types.Where(x => x != null);
+            }
+        }
+
         private void LoadSharedProviders(string language)
         {
             var assembly = CodeFixServiceProvider.FindOrLoadAssembly(
                 "Microsoft.CodeAnalysis.Features");
             if (assembly == null)
                 return;
-            var types = assembly.GetTypes();
+            var types = GetLoadableTypes(assembly);
             foreach (var type in types)
             {
                 TryLoadProviderFromType(type, language);
@@ -222,7 +235,7 @@ public class CodeFixServiceProvider : ICodeFixServiceProvider
                 = CodeFixServiceProvider.FindOrLoadAssembly("Microsoft.CodeAnalysis.CSharp.Features");
             if (assembly == null)
                 return;
-            var types = assembly.GetTypes();
+            var types = GetLoadableTypes(assembly);
             foreach (var type in types)
             {
                 TryLoadProviderFromType(type, language);
@@ -235,7 +248,7 @@ public class CodeFixServiceProvider : ICodeFixServiceProvider
                 = CodeFixServiceProvider.FindOrLoadAssembly("Microsoft.CodeAnalysis.VisualBasic.Features");
             if (assembly == null)
                 return;
-            var types = assembly.GetTypes();
+            var types = GetLoadableTypes(assembly);
             foreach (var type in types)
             {
                 TryLoadProviderFromType(type, language);

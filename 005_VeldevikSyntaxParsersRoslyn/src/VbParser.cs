@@ -202,7 +202,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn
 
         private string GetOutlineText(SyntaxTrivia trivia)
         {
-            var text = trivia.ToString().Replace("#region", string.Empty)
+            var text = System.Text.RegularExpressions.Regex.Replace(trivia.ToString(), "#region", string.Empty, System.Text.RegularExpressions.RegexOptions.IgnoreCase)
                 .Trim().Replace("\"", string.Empty);
             return text != string.Empty ? text : "#region";
         }

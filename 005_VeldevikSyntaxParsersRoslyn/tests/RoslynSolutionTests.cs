@@ -38,6 +38,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn.Tests
 
             Assert.True(solution.RegisterAssembly("System.Configuration"));
             Assert.True(solution.RegisterAssembly(solution.ResolveAssemblyName("System.Transactions")));
+            Assert.False(solution.RegisterAssembly("nuget:Newtonsoft.Json", ProjectId.CreateNewId()));
             solution.RegisterCodeText("helper.cs", "class Helper { }");
             solution.RegisterCodeFiles(new[] { file });
             var other = solution.AddProject("Other", null);
@@ -65,7 +66,8 @@ namespace Veldevik.Syntax.Parsers.Roslyn.Tests
         public void VisualBasicImportsAreGlobal()
         {
             var solution = new VbSolution();
-            var parser = VbParserTests.CreateParser("Class C\n    Dim b As StringBuilder\nEnd Class", solution);
+            // Rnd comes from the project's default import of Microsoft.VisualBasic, which stays.
+            var parser = VbParserTests.CreateParser("Class C\n    Dim b As StringBuilder\n    Dim r As Single = Rnd()\nEnd Class", solution);
             Assert.Equal(new[] { "BC30002" }, Errors(parser));
             solution.RegisterNamespaces(new[] { "System.Text" });
             Assert.Empty(Errors(parser));

@@ -126,7 +126,8 @@ namespace Veldevik.Syntax.Parsers.TextMate
 
             if (grammarDefinition is not null)
             {
-                var g = grammarDefinition.Contributes.Grammars.FirstOrDefault();
+                // A file that is no grammar package (malformed JSON too) parses to a definition without contributes.
+                var g = grammarDefinition.Contributes?.Grammars?.FirstOrDefault();
 
                 if (g is not null)
                 {

@@ -134,6 +134,10 @@ namespace Veldevik.Syntax.Parsers.TextMate.Tests
             var styles = Colour(parser, ref state, "begin # note");
             Assert.Equal((Color.FromArgb(255, 0, 0), LexFontStyle.Bold), (styles[0].ForeColor, styles[0].FontStyle));
             Assert.Equal(Color.FromArgb(0, 255, 0), styles[7].ForeColor);
+
+            string broken = Path.Combine(Path.GetTempPath(), "VeldevikBrokenPackage.json");
+            File.WriteAllText(broken, "{ \"contributes\": { \"grammars\": [");
+            Assert.False(new TextMateParser().LanguageDefinition.LoadGrammarFromPath(broken));
         }
 
         [Fact]

@@ -86,8 +86,8 @@ namespace Veldevik.Syntax
                     RemoveAt(i);
                     result = true;
                 }
-                else
-                    node.BlockDeleting(rect, comparer);
+                else if (node.BlockDeleting(rect, comparer))
+                    result = true;
             }
 
             return result;

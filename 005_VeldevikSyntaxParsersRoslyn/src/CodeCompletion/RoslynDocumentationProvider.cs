@@ -237,7 +237,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
                             AddSystemPath(systemPath, locale);
 
                             if (systemPath.IndexOf("framework64\\", StringComparison.OrdinalIgnoreCase) >= 0)
-                                AddSystemPath(systemPath.Replace("framework64\\", "framework\\"), locale);
+                                AddSystemPath(System.Text.RegularExpressions.Regex.Replace(systemPath, @"framework64\\", @"framework\", System.Text.RegularExpressions.RegexOptions.IgnoreCase), locale);
                         }
 
                         AddFrameworkPath(locale);
@@ -259,7 +259,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
             public string LookupLocalizedXmlDoc(string fileName)
             {
                 string xmlFileName = Path.ChangeExtension(fileName, ".xml");
-                string culture = Thread.CurrentThread.CurrentUICulture.TwoLetterISOLanguageName;
+                string culture = cultureInfo.TwoLetterISOLanguageName;
                 string localizedFileName = GetLocalizedName(xmlFileName, culture);
 
                 if (File.Exists(localizedFileName))

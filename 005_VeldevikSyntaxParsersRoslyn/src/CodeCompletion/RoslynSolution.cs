@@ -491,6 +491,8 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
             // package resolver. All other names are resolved as assembly names or paths.
             if (IsPackageReference(name))
             {
+                if (project is null)
+                    return false;
                 var newReferences = new List<MetadataReference>();
                 var list = new List<string>();
                 list.Add(name);
@@ -1228,14 +1230,14 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
                 return false;
             try
             {
-                // PreserveIdentity keeps the document's id and identity. Any exception from
-                // applying the text is swallowed, so the method returns true whenever a solution
-                // exists.
+                // PreserveIdentity keeps the document's id and identity. An exception from
+                // applying the text gives false.
                 ApplySolutionChanges(s => s.WithDocumentText(documentId, text,
                     PreservationMode.PreserveIdentity));
             }
             catch(Exception)
             {
+                return false;
             }
             return true;
         }

@@ -1323,7 +1323,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
                 case "BC30081":
                     var text = diagnostic.Location.SourceTree.GetText();
                     text = text.GetSubText(diagnostic.Location.SourceSpan);
-                    if (!text.ToString().ToLower().Contains("then"))
+                    if (!System.Text.RegularExpressions.Regex.IsMatch(text.ToString(), @"\bthen\b", System.Text.RegularExpressions.RegexOptions.IgnoreCase))
                     {
                         code = " Then\r\n\r\nEnd If";
                         return true;

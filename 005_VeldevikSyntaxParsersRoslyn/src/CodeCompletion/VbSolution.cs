@@ -72,12 +72,12 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
             }
 
             VisualBasicCompilationOptions? newOptions =
-                GetCompilationOptions(projectId) as VisualBasicCompilationOptions;
+                project.CompilationOptions as VisualBasicCompilationOptions;
 
             IList<GlobalImport>? import = GetGlobalImports(nameSpaces);
             if (import != null)
             {
-                newOptions = newOptions!.WithGlobalImports(import);
+                newOptions = newOptions!.WithGlobalImports(newOptions.GlobalImports.Concat(import));
             }
 
             if (rootNamespace != null)

@@ -114,7 +114,7 @@ namespace Veldevik.Editor.CodeCompletion.Painting
             var b =
                 CodeCompletionBoxPainterBrush.CategoryFilterToolbarBackground;
 
-            if ((controlState & ControlState.Hovered) != ControlState.DefaultState)
+            if ((controlState & (ControlState.Hovered | ControlState.Pressed)) == ControlState.Hovered)
                 b =
                     CodeCompletionBoxPainterBrush.CategoryFilterButtonHovered;
             else

@@ -56,7 +56,8 @@ namespace Veldevik.Syntax.Parsers.Advanced
 						{
 							case (int)AalLexerToken.Eql:
 							case (int)AalLexerToken.As:
-								ParseFieldDeclaration(attrs, pos, name, names, nodeType);
+								if (!ParseFieldDeclaration(attrs, pos, name, names, nodeType))
+									hasErrors = false;
 								break;
 							default:
 								if (!result)
