@@ -93,6 +93,19 @@ public class CodeFixServiceProvider : ICodeFixServiceProvider
         return result;
     }
 
+    internal static IEnumerable<Type> GetLoadableTypes(Assembly assembly)
+    {
+        try
+        {
+            return assembly.GetTypes();
+        }
+        catch (ReflectionTypeLoadException e)
+        {
+            // Types whose dependencies can't be loaded are left out; the others still provide.
+            return e.Types.Where(x => x != null);
+        }
+    }
+
     internal class PerLanguageCodeFixProvider
     {
         private IList<CodeFixProvider> providers = new List<CodeFixProvider>();
@@ -201,19 +214,6 @@ public class CodeFixServiceProvider : ICodeFixServiceProvider
             }
 
             return false;
-        }
-
-        private static IEnumerable<Type> GetLoadableTypes(Assembly assembly)
-        {
-            try
-            {
-                return assembly.GetTypes();
-            }
-            catch (ReflectionTypeLoadException e)
-            {
-                // Types whose dependencies can't be loaded are left out; the others still provide.
-                return e.Types.Where(x => x != null);
-            }
         }
 
         private void LoadSharedProviders(string language)

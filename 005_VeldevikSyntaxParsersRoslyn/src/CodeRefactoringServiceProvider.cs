@@ -188,26 +188,13 @@ public class CodeRefactoringServiceProvider : ICodeRefactoringServiceProvider
             return false;
         }
 
-        private static IEnumerable<Type> GetLoadableTypes(Assembly assembly)
-        {
-            try
-            {
-                return assembly.GetTypes();
-            }
-            catch (ReflectionTypeLoadException e)
-            {
-                // Types whose dependencies can't be loaded are left out; the others still provide.
-                return e.Types.Where(x => x != null);
-            }
-        }
-
         private void LoadSharedProviders(string language)
         {
             var assembly = CodeRefactoringServiceProvider.FindOrLoadAssembly(
                 "Microsoft.CodeAnalysis.Features");
             if (assembly == null)
                 return;
-            var types = GetLoadableTypes(assembly);
+            var types = CodeFixServiceProvider.GetLoadableTypes(assembly);
             foreach (var type in types)
             {
                 TryLoadProviderFromType(type, language);
@@ -220,7 +207,7 @@ public class CodeRefactoringServiceProvider : ICodeRefactoringServiceProvider
                 = CodeRefactoringServiceProvider.FindOrLoadAssembly("Microsoft.CodeAnalysis.CSharp.Features");
             if (assembly == null)
                 return;
-            var types = GetLoadableTypes(assembly);
+            var types = CodeFixServiceProvider.GetLoadableTypes(assembly);
             foreach (var type in types)
             {
                 TryLoadProviderFromType(type, language);
@@ -233,7 +220,7 @@ public class CodeRefactoringServiceProvider : ICodeRefactoringServiceProvider
                 = CodeRefactoringServiceProvider.FindOrLoadAssembly("Microsoft.CodeAnalysis.VisualBasic.Features");
             if (assembly == null)
                 return;
-            var types = GetLoadableTypes(assembly);
+            var types = CodeFixServiceProvider.GetLoadableTypes(assembly);
             foreach (var type in types)
             {
                 TryLoadProviderFromType(type, language);
