@@ -48,7 +48,7 @@ namespace Veldevik.Syntax.Tests
                 "Now: <#= DateTime.Now #>");
             var root = parser.SyntaxTree.Root;
             var nodes = All(root);
-            Assert.Equal(new[] { "template", "import" }, nodes.Where(x => x.NodeType == 2 && x.Name != "").Select(x => x.Name));
+            Assert.Equal(new[] { "template", "import" }, nodes.Where(x => x.NodeType == (int)XmlNodeType.Element && x.Name != "").Select(x => x.Name));
             Assert.Equal("\"System.IO\"", Assert.Single(root.FindNode(9).ChildList).Name);
             var block = nodes.First(x => x.NodeType == 8);
             Assert.Equal("CS", block.FindAttribute("language").Value);
@@ -147,7 +147,7 @@ namespace Veldevik.Syntax.Tests
             var block = Assert.Single(script.ChildList, x => x.NodeType == 8);
             var method = Assert.Single(block.ChildList, x => x.NodeType == NodeType.FunctionDeclaration);
             Assert.Equal(("Page_Load", new Point(2, 3)), (method.Name, method.Position));
-            Assert.Equal(new Point(35, 5), html.ChildList.Single(x => x.NodeType == 2 && x.Position == new Point(0, 5)).Range.EndPoint);
+            Assert.Equal(new Point(35, 5), html.ChildList.Single(x => x.NodeType == (int)XmlNodeType.Element && x.Position == new Point(0, 5)).Range.EndPoint);
             Assert.Empty(All(root).SelectMany(x => x.ErrorList));
 
             int state = 0;
@@ -165,12 +165,12 @@ namespace Veldevik.Syntax.Tests
                 "  <img src=\"a.png\"/>",
                 "  <span>open",
                 "</div>");
-            var div = Assert.Single(parser.SyntaxTree.Root.ChildList, x => x.NodeType == 2);
+            var div = Assert.Single(parser.SyntaxTree.Root.ChildList, x => x.NodeType == (int)XmlNodeType.Element);
             Assert.Equal("div", div.Name);
             var attributes = div.ChildList.First(x => x.NodeType == (int)XmlNodeType.Attribute).ChildList;
             Assert.Equal(new[] { ("id", "\"main\""), ("class", "'box'") },
                 attributes.Select(x => (x.Name, (string)x.FindAttribute("Value").Value)));
-            Assert.Equal(new[] { "p", "img", "span" }, div.ChildList.Where(x => x.NodeType == 2).Select(x => x.Name));
+            Assert.Equal(new[] { "p", "img", "span" }, div.ChildList.Where(x => x.NodeType == (int)XmlNodeType.Element).Select(x => x.Name));
             var p = div.ChildList.Single(x => x.Name == "p");
             Assert.Contains(p.ChildList, x => x.Name == "br");
             Assert.Contains(p.ChildList, x => x.NodeType == (int)XmlNodeType.CloseTag);
