@@ -269,8 +269,8 @@ namespace Veldevik.Common.Controls.TreeView
 		private Rectangle GetDropMarkerNodeBounds(TreeNode node)
 		{
 			Rectangle nodeBounds = node.Bounds;
-			Rectangle treeViewScreenBounds = this.treeView.RectangleToScreen(nodeBounds);
-			return new Rectangle(treeViewScreenBounds.Left, treeViewScreenBounds.Top, this.treeView.ClientRectangle.Width - nodeBounds.Left, treeViewScreenBounds.Height);
+			Rectangle nodeScreenBounds = this.treeView.RectangleToScreen(nodeBounds);
+			return new Rectangle(nodeScreenBounds.Left, nodeScreenBounds.Top, this.treeView.ClientRectangle.Width - nodeBounds.Left, nodeScreenBounds.Height);
 		}
 
 		private void ShowDropMarker(TreeNode targetNode)
