@@ -115,9 +115,8 @@ namespace Veldevik.Common
         {
             if (scaleWidth == null)
                 scaleWidth = AutoScale;
-            var penDescription = GetPenDescriptionOrThrow(type);
 
-            return scaleWidth(penDescription.Width);
+            return scaleWidth(GetPenDescriptionOrThrow(type).Width);
         }
 
         protected abstract BrushDescription GetBrushDescription(TBrushType type);

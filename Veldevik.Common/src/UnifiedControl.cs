@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Drawing.Drawing2D;
@@ -180,9 +179,8 @@ namespace Veldevik.Common
         /// <returns></returns>
         public string GetStylesAsString()
         {
-            IEnumerable<string> result = Enum.GetValues(typeof(ControlStyles)).Cast<ControlStyles>()
-                .Where(s => this.GetStyle(s)).Select(s => s.ToString());
-            return String.Join(", ", result);
+            return String.Join(", ", Enum.GetValues(typeof(ControlStyles)).Cast<ControlStyles>()
+                .Where(s => this.GetStyle(s)).Select(s => s.ToString()));
         }
 
         internal void DoPaintBackground(PaintEventArgs e, Rectangle rectangle)

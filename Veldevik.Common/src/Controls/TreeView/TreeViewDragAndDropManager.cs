@@ -252,8 +252,7 @@ namespace Veldevik.Common.Controls.TreeView
 			{
 				invoker.DynamicInvoke(this, args);
 
-				Rectangle? customBounds = args.NodeBounds;
-				if (customBounds != null)
+				if (args.NodeBounds != null)
 				{
 					break;
 				}
@@ -275,8 +274,7 @@ namespace Veldevik.Common.Controls.TreeView
 
 		private void ShowDropMarker(TreeNode targetNode)
 		{
-			Rectangle? customDropMarkerNodeBounds = this.TryGetCustomDropMarkerNodeBounds(targetNode);
-			Rectangle dropMarkerNodeBounds = customDropMarkerNodeBounds ?? this.GetDropMarkerNodeBounds(targetNode);
+			Rectangle dropMarkerNodeBounds = this.TryGetCustomDropMarkerNodeBounds(targetNode) ?? this.GetDropMarkerNodeBounds(targetNode);
 			// The marker is centred on the node's bottom edge.
 			this.DropMarker.Show(new Point(dropMarkerNodeBounds.Left, dropMarkerNodeBounds.Bottom), dropMarkerNodeBounds.Width);
 		}
