@@ -79,12 +79,12 @@ namespace Veldevik.Common
             {
                 if (imagesScaled == null)
                 {
-                    var temp = InputImages;
+                    var inputImages = InputImages;
 
-                    if (temp == null)
+                    if (inputImages == null)
                         return null;
 
-                    imagesScaled = DisplayImageScaling.CloneAndAutoScaleImageList(temp);
+                    imagesScaled = DisplayImageScaling.CloneAndAutoScaleImageList(inputImages);
                 }
 
                 return imagesScaled;

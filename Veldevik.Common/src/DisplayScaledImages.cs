@@ -74,13 +74,13 @@ namespace Veldevik.Common
             {
                 if (imagesScaled == null)
                 {
-                    var temp = InputImages;
+                    var inputImages = InputImages;
 
                     // A null input is not cached, so the next read asks the function again.
-                    if (temp == null)
+                    if (inputImages == null)
                         return null;
 
-                    imagesScaled = DisplayImageScaling.CloneAndAutoScaleImageList(temp);
+                    imagesScaled = DisplayImageScaling.CloneAndAutoScaleImageList(inputImages);
                 }
 
                 return imagesScaled;

@@ -13,11 +13,11 @@ namespace Veldevik.Common
         {
             var r = rect;
             var adjustment = (int)(pen.Width / 2.0f);
-            var adjust2 = (int)pen.Width;
+            var sizeAdjustment = (int)pen.Width;
             r.X += adjustment;
             r.Y += adjustment;
-            r.Width -= adjust2;
-            r.Height -= adjust2;
+            r.Width -= sizeAdjustment;
+            r.Height -= sizeAdjustment;
             graphics.DrawRectangle(pen, r);
         }
 

@@ -51,12 +51,12 @@ namespace Veldevik.Common.Controls.TreeView
 
 		public void ShowMarker(Point markerScreenLocation, int width)
 		{
-			Point locatedAtMarker = markerScreenLocation;
+			Point windowLocation = markerScreenLocation;
 			// Centres the window vertically on the given point: with height 8, the top sits 4
 			// pixels above it.
-			locatedAtMarker.Y -= this.height / 2;
+			windowLocation.Y -= this.height / 2;
 
-			this.Bounds = new Rectangle(locatedAtMarker, new Size(width, this.height));
+			this.Bounds = new Rectangle(windowLocation, new Size(width, this.height));
 			this.Show();
 			// Refresh paints at once instead of waiting for a queued paint message.
 			this.Refresh();
