@@ -25,20 +25,20 @@ namespace Veldevik.Common
     /// </summary>
     public class DisplayScaledImage : IDisposable
     {
-        private readonly DisplayScaledImagesByKey<int> image;
+        private readonly DisplayScaledImagesByKey<int> imagesByKey;
 
         public DisplayScaledImage(Func<Image> getImageFunc,
             Func<Image> getImageHighDpiFunc)
         {
             // This wraps the keyed cache with the fixed key 0, and both functions ignore the key,
             // so each cache holds at most one clone.
-            image = new DisplayScaledImagesByKey<int>(
+            imagesByKey = new DisplayScaledImagesByKey<int>(
                 _ => getImageFunc(), _ => getImageHighDpiFunc());
         }
 
-        public Image ImageNotScaled => image.GetImageNotScaled(0);
+        public Image ImageNotScaled => imagesByKey.GetImageNotScaled(0);
 
-        public virtual Image Image => image.GetImage(0);
+        public virtual Image Image => imagesByKey.GetImage(0);
 
         public void Dispose()
         {
@@ -50,7 +50,7 @@ namespace Veldevik.Common
             // Only the cached clones are disposed; images returned by the two functions stay with
             // their owner.
             if (disposing)
-                image.Dispose();
+                imagesByKey.Dispose();
         }
     }
 }
