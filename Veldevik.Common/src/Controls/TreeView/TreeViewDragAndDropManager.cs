@@ -252,8 +252,7 @@ namespace Veldevik.Common.Controls.TreeView
 			{
 				invoker.DynamicInvoke(this, args);
 
-				Rectangle? customBounds = args.NodeBounds;
-				if (customBounds != null)
+				if (args.NodeBounds != null)
 				{
 					break;
 				}
@@ -269,14 +268,13 @@ namespace Veldevik.Common.Controls.TreeView
 		private Rectangle GetDropMarkerNodeBounds(TreeNode node)
 		{
 			Rectangle nodeBounds = node.Bounds;
-			Rectangle treeViewScreenBounds = this.treeView.RectangleToScreen(nodeBounds);
-			return new Rectangle(treeViewScreenBounds.Left, treeViewScreenBounds.Top, this.treeView.ClientRectangle.Width - nodeBounds.Left, treeViewScreenBounds.Height);
+			Rectangle nodeScreenBounds = this.treeView.RectangleToScreen(nodeBounds);
+			return new Rectangle(nodeScreenBounds.Left, nodeScreenBounds.Top, this.treeView.ClientRectangle.Width - nodeBounds.Left, nodeScreenBounds.Height);
 		}
 
 		private void ShowDropMarker(TreeNode targetNode)
 		{
-			Rectangle? customDropMarkerNodeBounds = this.TryGetCustomDropMarkerNodeBounds(targetNode);
-			Rectangle dropMarkerNodeBounds = customDropMarkerNodeBounds ?? this.GetDropMarkerNodeBounds(targetNode);
+			Rectangle dropMarkerNodeBounds = this.TryGetCustomDropMarkerNodeBounds(targetNode) ?? this.GetDropMarkerNodeBounds(targetNode);
 			// The marker is centred on the node's bottom edge.
 			this.DropMarker.Show(new Point(dropMarkerNodeBounds.Left, dropMarkerNodeBounds.Bottom), dropMarkerNodeBounds.Width);
 		}
