@@ -18,8 +18,8 @@ namespace Veldevik.Syntax.Parsers.Advanced
         protected override void InitLexer()
         {
             base.InitLexer();
-            RegisterLexerProc(1, new char[] { '%' }, lexTagProc);
-            RegisterLexerProc(2, new char[] { '%' }, lexTagProc);
+            RegisterLexerProc((int)HtmlLexerState.Tag, new char[] { '%' }, lexTagProc);
+            RegisterLexerProc((int)HtmlLexerState.TagAttrs, new char[] { '%' }, lexTagProc);
             RegisterLexerProc(CodeState, LexCode);
             RegisterLexerProc(CodeState, '%', lexTagProc);
         }

@@ -626,7 +626,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
 					{
 						foreach (ISyntaxAttribute attr in item.AttributeList)
 						{
-							if (attr.Name == ((XmlNodeType)AttributeNodeType).ToString())
+							if (attr.Name == XmlNodeType.Text.ToString())
 							{
 								string name = attr.Value.ToString();
 								importList.AddChild(new SyntaxNode(TokenPosition, name, ImportNodeType));
