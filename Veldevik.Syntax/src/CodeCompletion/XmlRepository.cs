@@ -113,7 +113,7 @@ namespace Veldevik.Syntax.CodeCompletion
         /// </summary>
         /// <param name="text">The text to complete.</param>
         /// <param name="position">The position.</param>
-        /// <param name="completionArgs">The e.</param>
+        /// <param name="completionArgs">The code completion arguments.</param>
         /// <param name="node">The node.</param>
         public virtual void CodeCompletion(
             string text,
@@ -129,10 +129,10 @@ namespace Veldevik.Syntax.CodeCompletion
                                   ? GetNodePath(openTagNode)
                                   : node.Name;
             string nodeName = node.Name;
-            bool attrSchema = false;
+            bool hasValue = false;
             bool attrValue = false;
 
-            bool posInsideParameter = PosInsideParameter(position, node, out attrSchema, out attrValue, out var valueAttr);
+            bool posInsideParameter = PosInsideParameter(position, node, out hasValue, out attrValue, out var valueAttr);
             bool beginTag = position.X > 0 && position.X - 1 < text.Length && text[position.X - 1] == '<';
             var startPosition = position;
             var endPosition = new System.Drawing.Point(-1, -1);
@@ -258,7 +258,7 @@ namespace Veldevik.Syntax.CodeCompletion
                     if (schemaType is not null && openTagNode is not null)
                     {
                         listMembers = CreateListMembers();
-                        FillAttributes(listMembers, schemaType, openTagNode, attrSchema);
+                        FillAttributes(listMembers, schemaType, openTagNode, hasValue);
                     }
                 }
             }
@@ -330,10 +330,10 @@ namespace Veldevik.Syntax.CodeCompletion
 
         protected virtual void FillTemplates(IListMembers members, bool hasOpenTag)
         {
-            foreach (string str2 in templates)
+            foreach (string template in templates)
             {
                 var listMember = members.CreateListMember();
-                string name = str2;
+                string name = template;
                 listMember.Name = members.UseHtmlFormatting ? name.ToHtml() : name;
                 if (hasOpenTag && !string.IsNullOrEmpty(name) && name[0] == '<')
                     name = name.Substring(1);
@@ -381,9 +381,9 @@ namespace Veldevik.Syntax.CodeCompletion
             var restriction = simpleType.Content as XmlSchemaSimpleTypeRestriction;
             if (restriction is not null && restriction.Facets is not null)
             {
-                foreach (XmlSchemaObject facet1 in restriction.Facets)
+                foreach (XmlSchemaObject item in restriction.Facets)
                 {
-                    var facet = (XmlSchemaFacet)facet1;
+                    var facet = (XmlSchemaFacet)item;
                     if (facet is XmlSchemaEnumerationFacet)
                         FillFacetElement(members, facet, node);
                 }
@@ -407,9 +407,9 @@ namespace Veldevik.Syntax.CodeCompletion
             if (complexType is null)
                 return;
 
-            foreach (object attribute1 in complexType.AttributeUses.Values)
+            foreach (object item in complexType.AttributeUses.Values)
             {
-                var attribute = attribute1 as XmlSchemaAttribute;
+                var attribute = item as XmlSchemaAttribute;
                 FillAttribute(members, attribute, node, hasValue);
             }
 
@@ -531,9 +531,9 @@ namespace Veldevik.Syntax.CodeCompletion
             if (complexType is null)
                 return null;
 
-            foreach (object attribute1 in complexType.AttributeUses.Values)
+            foreach (object item in complexType.AttributeUses.Values)
             {
-                var attribute = attribute1 as XmlSchemaAttribute;
+                var attribute = item as XmlSchemaAttribute;
                 if (attribute is not null && attribute.Name == name)
                 {
                     if (attribute.SchemaType is not null)
@@ -577,16 +577,16 @@ namespace Veldevik.Syntax.CodeCompletion
 
         protected virtual void LoadRootSchemaTypes(XmlSchemaObjectCollection schemaObjects)
         {
-            var objs = new XmlSchemaObjectCollection();
+            var elements = new XmlSchemaObjectCollection();
 
             foreach (XmlSchemaObject item in schemaObjects)
             {
-                var xSchemaElement = item as XmlSchemaElement;
-                if (xSchemaElement is not null)
-                    objs.Add(xSchemaElement);
+                var element = item as XmlSchemaElement;
+                if (element is not null)
+                    elements.Add(element);
             }
 
-            LoadSchemaTypes(string.Empty, objs, null);
+            LoadSchemaTypes(string.Empty, elements, null);
         }
 
         protected virtual void LoadSchemaTypes(string path, XmlSchemaObjectCollection schemaObjects,
@@ -642,14 +642,14 @@ namespace Veldevik.Syntax.CodeCompletion
             if (node is null)
                 return string.Empty;
 
-            string str1 = string.Empty;
+            string path = string.Empty;
             for (; node is not null; node = node.Parent)
             {
                 if (!string.IsNullOrEmpty(node.Name))
-                    str1 = string.IsNullOrEmpty(str1) ? node.Name : $"{node.Name}\\{str1}";
+                    path = string.IsNullOrEmpty(path) ? node.Name : $"{node.Name}\\{path}";
             }
 
-            return str1;
+            return path;
         }
 
         protected override void LoadImages()
@@ -710,14 +710,14 @@ namespace Veldevik.Syntax.CodeCompletion
             {
                 if (choice)
                 {
-                    if ((decimal)current < parent.MaxOccurs)
+                    if (current < parent.MaxOccurs)
                         return true;
                     if (element.MaxOccurs > 1M)
-                        return (decimal)currentCount < element.MaxOccurs && currentCount == current;
+                        return currentCount < element.MaxOccurs && currentCount == current;
                     return false;
                 }
 
-                return (decimal)currentCount < maxOccurs;
+                return currentCount < maxOccurs;
             }
 
             foreach (var item in parent.Items)
@@ -747,7 +747,7 @@ namespace Veldevik.Syntax.CodeCompletion
                 }
             }
 
-            return (decimal)currentCount < maxOccurs;
+            return currentCount < maxOccurs;
         }
 
         private ISyntaxNode FindOpenTagNode(ISyntaxNode node)
