@@ -130,8 +130,8 @@ namespace Veldevik.Syntax.Parsers.Advanced
 			SyntaxTree.Push(paramNode);
 			try
 			{
-				bool hasLessThan = false;
-				while (!Eof && !hasLessThan)
+				bool endOfParams = false;
+				while (!Eof && !endOfParams)
 				{
 					switch (Token)
 					{
@@ -179,7 +179,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
 						case (int)HtmlLexerToken.Quot:
 						case (int)HtmlLexerToken.Greater:
 						case (int)T4LexerToken.CloseTemplate:
-							hasLessThan = true;
+							endOfParams = true;
 							break;
 						default:
 							MoveNext();

@@ -16,14 +16,14 @@ namespace Veldevik.Syntax.Parsers.Advanced
 	public class VBAParser : VbScriptParser
 	{
 		/// <summary>
-		/// Parses a declaration list after its leading keyword and an optional Dim. hasErrors stays
+		/// Parses a declaration list after its leading keyword and an optional Dim. noErrors stays
 		/// true only while no error is reported, and it is the return value.
 		/// </summary>
 		protected override bool ParseVariableDeclaration(ISyntaxAttributes attrs,
 			Point pos, int nodeType)
 		{
 			bool result = true;
-			bool hasErrors = true;
+			bool noErrors = true;
 			MoveNext();
 			if (Token == (int)AalLexerToken.Dim)
 				MoveNext();
@@ -57,13 +57,13 @@ namespace Veldevik.Syntax.Parsers.Advanced
 							case (int)AalLexerToken.Eql:
 							case (int)AalLexerToken.As:
 								if (!ParseFieldDeclaration(attrs, pos, name, names, nodeType))
-									hasErrors = false;
+									noErrors = false;
 								break;
 							default:
 								if (!result)
 								{
 									SyntaxError((int)AalLexerToken.As);
-									hasErrors = false;
+									noErrors = false;
 								}
 								break;
 						}
@@ -71,7 +71,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
 					else
 					{
 						SyntaxError();
-						hasErrors = false;
+						noErrors = false;
 					}
 				}
 				else
@@ -79,7 +79,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
 					// A non-identifier reports an error, consumes one token and ends the list.
 					SyntaxError();
 					MoveNext();
-					hasErrors = false;
+					noErrors = false;
 					break;
 				}
 				// A comma after a complete declarator starts the next one, as in "Dim a As Long, b
@@ -91,8 +91,8 @@ namespace Veldevik.Syntax.Parsers.Advanced
 			}
 			// The statement terminator is checked even after an error.
 			if (!ParseStatementTerminator())
-				hasErrors = false;
-			return hasErrors;
+				noErrors = false;
+			return noErrors;
 		}
 
 		/// <summary>
@@ -254,18 +254,18 @@ namespace Veldevik.Syntax.Parsers.Advanced
 				char ch = CurChar();
 				if (ch == '?')
 				{
-					bool hasNoComments = false;
+					bool isNullable = false;
 					MoveNext();
 					SaveState();
 					try
 					{
-						hasNoComments =
+						isNullable =
 							TokenString == ch.ToString();
-						if (hasNoComments) MoveNext();
+						if (isNullable) MoveNext();
 					}
 					finally
 					{
-						RestoreState(!hasNoComments);
+						RestoreState(!isNullable);
 					}
 				}
 				else MoveNext();
