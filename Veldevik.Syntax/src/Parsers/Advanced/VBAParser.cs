@@ -25,7 +25,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
 			bool result = true;
 			bool noErrors = true;
 			MoveNext();
-			if (Token == (int)AalLexerToken.Dim)
+			if (Token == (int)VbDeclarationLexerToken.Dim)
 				MoveNext();
 			while (!Eof)
 			{
@@ -38,7 +38,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
 						// Further comma-separated identifiers become children of the first. For
 						// example, "Dim a, b As Long" gives node a with child b, and the As clause
 						// is attached to a.
-						while (Token == (int)AalLexerToken.Comma)
+						while (Token == (int)VbDeclarationLexerToken.Comma)
 						{
 							MoveNext();
 							Point namePos = TokenPosition;
@@ -54,15 +54,15 @@ namespace Veldevik.Syntax.Parsers.Advanced
 						// Only a declarator followed by '=' or 'As' produces a node.
 						switch (Token)
 						{
-							case (int)AalLexerToken.Eql:
-							case (int)AalLexerToken.As:
+							case (int)VbDeclarationLexerToken.Eql:
+							case (int)VbDeclarationLexerToken.As:
 								if (!ParseFieldDeclaration(attrs, pos, name, names, nodeType))
 									noErrors = false;
 								break;
 							default:
 								if (!result)
 								{
-									SyntaxError((int)AalLexerToken.As);
+									SyntaxError((int)VbDeclarationLexerToken.As);
 									noErrors = false;
 								}
 								break;
@@ -84,7 +84,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
 				}
 				// A comma after a complete declarator starts the next one, as in "Dim a As Long, b
 				// As String".
-				if (Token == (int)AalLexerToken.Comma)
+				if (Token == (int)VbDeclarationLexerToken.Comma)
 					MoveNext();
 				else
 					break;
@@ -125,7 +125,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
 				Point typePos = Point.Empty;
 				string type = string.Empty;
 				// With "As New", the type comes from the Type attribute of the parsed initializer.
-				if (Token == (int)AalLexerToken.New)
+				if (Token == (int)VbDeclarationLexerToken.New)
 				{
 					ISyntaxNode valNode = null;
 					if (!ParseVariableInitializer(ref valNode)) result = false;
@@ -146,7 +146,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
 						NetNodeType.Type.ToString(), type));
 					// A '(' right after the type is parsed as array bounds and kept as a child
 					// node.
-					if (Token == (int)AalLexerToken.LeftPar)
+					if (Token == (int)VbDeclarationLexerToken.LeftPar)
 					{
 						// array declaration
 						ISyntaxNode arrNode = null;
@@ -170,7 +170,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
 			if (!BeforeDeclaration(node)) result = false;
 
 			// parsing initialization
-			if (Token == (int)AalLexerToken.Eql)
+			if (Token == (int)VbDeclarationLexerToken.Eql)
 			{
 				ISyntaxNode n = new SyntaxNode(TokenPosition,
 					TokenString, NodeType.Initialization);
@@ -200,7 +200,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
 		/// </summary>
 		protected virtual bool IsType(int token)
 		{
-			return token == (int)AalLexerToken.As;
+			return token == (int)VbDeclarationLexerToken.As;
 		}
 
 		/// <summary>

@@ -104,7 +104,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
 	/// Tokens of the declaration syntax shared by the Visual Basic dialects; each has the value of the
 	/// token the lexer produces for it.
 	/// </summary>
-	public enum AalLexerToken
+	public enum VbDeclarationLexerToken
 	{
 		Dim = (int)VbScriptLexerToken.Dim,
 		As = (int)VbALexerToken.As,

@@ -868,7 +868,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
 					result = false;
 				// The As of a return type is never lexed as such in VBScript, only in dialects that
 				// reserve it.
-				if (Token == (int)AalLexerToken.As && !lineBreak)
+				if (Token == (int)VbDeclarationLexerToken.As && !lineBreak)
 				{
 					MoveNext();
 					Point typePos = TokenPosition;
