@@ -122,7 +122,7 @@ namespace Veldevik.Syntax.CodeCompletion
         {
             // Built-in names and type declarations get type colouring, Method and Method2 get
             // method colouring, and any other member kind comes back as plain text.
-            bool needsQualifed = isBuiltInType ||
+            bool needsQualified = isBuiltInType ||
                 memberType == (int)MemberType.Class2 ||
                 memberType == (int)MemberType.Delegate2 ||
                 memberType == (int)MemberType.Interface2 ||
@@ -130,19 +130,19 @@ namespace Veldevik.Syntax.CodeCompletion
                 memberType == (int)MemberType.Struct2 ||
                 (memberType == (int)MemberType.Record2);
 
-            bool methodmember = memberType == (int)MemberType.Method2 ||
+            bool methodMember = memberType == (int)MemberType.Method2 ||
                 memberType == (int)MemberType.Method;
 
-            return needsQualifed ? GetQualifiedTypeName(name, isBuiltInType, useFormatting) :
-                (methodmember ? GetQualifiedMethodName(name, useFormatting) : name);
+            return needsQualified ? GetQualifiedTypeName(name, isBuiltInType, useFormatting) :
+                (methodMember ? GetQualifiedMethodName(name, useFormatting) : name);
         }
 
         /// <summary>
         /// Gets qualified data type.
         /// </summary>
-        public static string? GetDataType(this ListMember member, string datatType,
+        public static string? GetDataType(this ListMember member, string dataType,
             bool isBuiltInType, bool useFormatting)=>
-            GetDataType(datatType, isBuiltInType, useFormatting);
+            GetDataType(dataType, isBuiltInType, useFormatting);
 
         /// <summary>
         /// Gets qualifier with color.
@@ -164,11 +164,9 @@ namespace Veldevik.Syntax.CodeCompletion
         /// </summary>
         private static Color GetReswordColor()
         {
-            var color =
+            return
                 (Colors is not null && Colors.Length > 0 && Colors[0] != Color.Empty) ? Colors[0] :
                 SyntaxConsts.DefaultReswordForeColor;
-
-            return color;
         }
 
         private static Color GetTypeColor(bool isBuiltInType)
@@ -177,20 +175,16 @@ namespace Veldevik.Syntax.CodeCompletion
             if (isBuiltInType)
                 return GetReswordColor();
 
-            var color =
+            return
                 (Colors is not null && Colors.Length > 1 && Colors[1] != Color.Empty) ? Colors[1] :
                 SyntaxConsts.DefaultKnownTypesColor;
-
-            return color;
         }
 
         private static Color GetMethodColor()
         {
-            var color =
+            return
                 (Colors is not null && Colors.Length > 2 && Colors[2] != Color.Empty) ? Colors[2] :
                 SyntaxConsts.DefaultMethodForeColor;
-
-            return color;
         }
     }
 }
