@@ -27,7 +27,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
         private const int IdentifierStyle = 14;
 
         /// <summary>
-        /// Holds the last position analized.
+        /// Holds the last position analyzed.
         /// </summary>
         protected Point prevPosition;
 
@@ -571,7 +571,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
         /// Determine if this is a nested declaration.
         /// </summary>
         /// <returns>
-        /// <c>true</c> if it is a nested dcclaration; otherwise <c>false</c>.
+        /// <c>true</c> if it is a nested declaration; otherwise <c>false</c>.
         /// </returns>
         protected virtual bool IsNestedDeclaration()
         {
@@ -614,12 +614,12 @@ namespace Veldevik.Syntax.Parsers.Advanced
 
                 var result = true;
 
-                var s = this.TokenPosition;
+                var startPosition = this.TokenPosition;
 
                 if (this.ParseIdentifier(out string identifier))
                 {
                     ISyntaxNode curNode = new SyntaxNode(
-                      s,
+                      startPosition,
                       identifier,
                       CssParserTag.Property,
                       SyntaxNodeOptions.BeginPositionAsName |
@@ -641,11 +641,11 @@ namespace Veldevik.Syntax.Parsers.Advanced
 
                             var valBuffer = string.Empty;
 
-                            var l = this.lineIndex;
+                            var line = this.lineIndex;
 
                             while (!this.Eof)
                             {
-                                if (this.lineIndex > l || this.Token == (int)CssLexerToken.Close_brace)
+                                if (this.lineIndex > line || this.Token == (int)CssLexerToken.Close_brace)
                                 {
                                     break;
                                 }
@@ -726,7 +726,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
 
         /// <summary>
         /// Identifier expected.
-        /// If current token not a LITERAL an error is rised.
+        /// If current token not a LITERAL an error is raised.
         /// </summary>
         /// <returns><c>true</c> if the current token is an identifier; otherwise <c>false</c>.</returns>
         protected bool IdentifierExpected()
@@ -778,7 +778,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
         }
 
         /// <summary>
-        /// Determine if curent token equals any of argument tokens.
+        /// Determine if current token equals any of argument tokens.
         /// </summary>
         /// <param name="tokens">Tokens to test.</param>
         /// <returns>
@@ -860,7 +860,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
         }
 
         /// <summary>
-        /// Adds a node to the syntax three.
+        /// Adds a node to the syntax tree.
         /// </summary>
         /// <param name="node">The <see cref="ISyntaxNode"/>.</param>
         protected virtual void AddNode(ISyntaxNode node)
@@ -986,11 +986,11 @@ namespace Veldevik.Syntax.Parsers.Advanced
         protected virtual int LexSymbol()
         {
             var result = CssLexerToken.Whitespace_Literal;
-            var s = this.source[this.currentPos];
+            var ch = this.source[this.currentPos];
 
             this.currentPos++;
 
-            switch (s)
+            switch (ch)
             {
                 case '{':
                     result = CssLexerToken.Open_brace;
@@ -1228,7 +1228,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
         }
 
         /// <summary>
-        /// Lex notifier.
+        /// Lex identifier.
         /// </summary>
         /// <returns>
         /// Token.

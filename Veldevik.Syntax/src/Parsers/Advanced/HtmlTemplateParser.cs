@@ -1036,7 +1036,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
 		}
 
 		/// <summary>
-		/// Determins whether node is template node.
+		/// Determines whether node is template node.
 		/// </summary>
 		/// <param name="node">Node to check.</param>
 		/// <returns><c>True</c> if node is template node, otherwise, <c>False</c>.</returns>
