@@ -1141,9 +1141,9 @@ namespace Veldevik.Syntax.Parsers.Advanced
 			{
 				IList<INetNamespace> ret = base.GetNamespaces();
 
-				if (owner is T4Repository val)
+				if (owner is T4Repository t4Repository)
 				{
-					foreach (string s in NetTypes.GetNamespaces(val.Assemblies.ToArray()))
+					foreach (string s in NetTypes.GetNamespaces(t4Repository.Assemblies.ToArray()))
 						ret.Add(new NetNamespace(s, true));
 				}
 
@@ -1241,9 +1241,9 @@ namespace Veldevik.Syntax.Parsers.Advanced
 			{
 				IList<INetNamespace> ret = base.GetNamespaces();
 
-				if (owner is T4Repository val)
+				if (owner is T4Repository t4Repository)
 				{
-					foreach (string s in NetTypes.GetNamespaces(val.Assemblies.ToArray()))
+					foreach (string s in NetTypes.GetNamespaces(t4Repository.Assemblies.ToArray()))
 						ret.Add(new NetNamespace(s, true));
 				}
 

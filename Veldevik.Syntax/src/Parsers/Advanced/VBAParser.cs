@@ -42,12 +42,12 @@ namespace Veldevik.Syntax.Parsers.Advanced
 						{
 							MoveNext();
 							Point namePos = TokenPosition;
-							string name1;
-							if (ParseVariableIdentifier(out name1))
+							string nextName;
+							if (ParseVariableIdentifier(out nextName))
 							{
 								if (names == null)
 									names = new SyntaxNodes();
-								((ICollection<ISyntaxNode>)names).Add(new SyntaxNode(namePos, name1,
+								((ICollection<ISyntaxNode>)names).Add(new SyntaxNode(namePos, nextName,
 									nodeType, SyntaxNodeOptions.NoCollapse | SyntaxNodeOptions.NoOutline));
 							}
 						}
