@@ -392,12 +392,12 @@ namespace Veldevik.Syntax.Parsers.Advanced
 					if (owner.StringStart)
 					{
 						State = (int)HtmlCommonLexerState.TagAttrsQuot;
-						((Parser)owner).State = (int)HtmlCommonLexerState.TagAttrsQuot;
+						owner.State = (int)HtmlCommonLexerState.TagAttrsQuot;
 					}
 					else
 					{
 						State = (int)HtmlLexerState.Body;
-						((Parser)owner).State = (int)HtmlLexerState.Body;
+						owner.State = (int)HtmlLexerState.Body;
 					}
 					currentPos += 2;
 					return (int)T4LexerToken.CloseTemplate;
@@ -424,12 +424,12 @@ namespace Veldevik.Syntax.Parsers.Advanced
 					if (owner.StringStart)
 					{
 						State = (int)HtmlCommonLexerState.TagAttrsQuot;
-						((Parser)owner).State = (int)HtmlCommonLexerState.TagAttrsQuot;
+						owner.State = (int)HtmlCommonLexerState.TagAttrsQuot;
 					}
 					else
 					{
 						State = (int)HtmlLexerState.Body;
-						((Parser)owner).State = (int)HtmlLexerState.Body;
+						owner.State = (int)HtmlLexerState.Body;
 					}
 					currentPos += 2;
 					return (int)T4LexerToken.CloseTemplate;

@@ -47,7 +47,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
 							{
 								if (names == null)
 									names = new SyntaxNodes();
-								((ICollection<ISyntaxNode>)names).Add(new SyntaxNode(namePos, nextName,
+								names.Add(new SyntaxNode(namePos, nextName,
 									nodeType, SyntaxNodeOptions.NoCollapse | SyntaxNodeOptions.NoOutline));
 							}
 						}
@@ -110,7 +110,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
 			bool result = true;
 			// When attributes are present, the node starts at the first one so they fall inside
 			// its range.
-			pos = attrs == null || ((ICollection<ISyntaxAttribute>)attrs).Count <= 0 ? pos : ((IList<ISyntaxAttribute>)attrs)[0].Position;
+			pos = attrs == null || attrs.Count <= 0 ? pos : attrs[0].Position;
 			ISyntaxNode node = new SyntaxNode(pos, name, nodeType,
 				SyntaxNodeOptions.NoCollapse | SyntaxNodeOptions.NoOutline);
 			if (names != null)
