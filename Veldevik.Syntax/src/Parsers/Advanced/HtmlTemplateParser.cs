@@ -626,7 +626,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
 					{
 						foreach (ISyntaxAttribute attr in item.AttributeList)
 						{
-							if (attr.Name == ((XmlNodeType)AttributeNodeType).ToString())
+							if (attr.Name == XmlNodeType.Text.ToString())
 							{
 								string name = attr.Value.ToString();
 								importList.AddChild(new SyntaxNode(TokenPosition, name, ImportNodeType));
@@ -1036,7 +1036,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
 		}
 
 		/// <summary>
-		/// Determins whether node is template node.
+		/// Determines whether node is template node.
 		/// </summary>
 		/// <param name="node">Node to check.</param>
 		/// <returns><c>True</c> if node is template node, otherwise, <c>False</c>.</returns>
@@ -1141,9 +1141,9 @@ namespace Veldevik.Syntax.Parsers.Advanced
 			{
 				IList<INetNamespace> ret = base.GetNamespaces();
 
-				if (owner is T4Repository val)
+				if (owner is T4Repository t4Repository)
 				{
-					foreach (string s in NetTypes.GetNamespaces(val.Assemblies.ToArray()))
+					foreach (string s in NetTypes.GetNamespaces(t4Repository.Assemblies.ToArray()))
 						ret.Add(new NetNamespace(s, true));
 				}
 
@@ -1241,9 +1241,9 @@ namespace Veldevik.Syntax.Parsers.Advanced
 			{
 				IList<INetNamespace> ret = base.GetNamespaces();
 
-				if (owner is T4Repository val)
+				if (owner is T4Repository t4Repository)
 				{
-					foreach (string s in NetTypes.GetNamespaces(val.Assemblies.ToArray()))
+					foreach (string s in NetTypes.GetNamespaces(t4Repository.Assemblies.ToArray()))
 						ret.Add(new NetNamespace(s, true));
 				}
 

@@ -130,8 +130,8 @@ namespace Veldevik.Syntax.Parsers.Advanced
 			SyntaxTree.Push(paramNode);
 			try
 			{
-				bool hasLessThan = false;
-				while (!Eof && !hasLessThan)
+				bool endOfParams = false;
+				while (!Eof && !endOfParams)
 				{
 					switch (Token)
 					{
@@ -179,7 +179,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
 						case (int)HtmlLexerToken.Quot:
 						case (int)HtmlLexerToken.Greater:
 						case (int)T4LexerToken.CloseTemplate:
-							hasLessThan = true;
+							endOfParams = true;
 							break;
 						default:
 							MoveNext();
@@ -392,12 +392,12 @@ namespace Veldevik.Syntax.Parsers.Advanced
 					if (owner.StringStart)
 					{
 						State = (int)HtmlCommonLexerState.TagAttrsQuot;
-						((Parser)owner).State = (int)HtmlCommonLexerState.TagAttrsQuot;
+						owner.State = (int)HtmlCommonLexerState.TagAttrsQuot;
 					}
 					else
 					{
 						State = (int)HtmlLexerState.Body;
-						((Parser)owner).State = (int)HtmlLexerState.Body;
+						owner.State = (int)HtmlLexerState.Body;
 					}
 					currentPos += 2;
 					return (int)T4LexerToken.CloseTemplate;
@@ -424,12 +424,12 @@ namespace Veldevik.Syntax.Parsers.Advanced
 					if (owner.StringStart)
 					{
 						State = (int)HtmlCommonLexerState.TagAttrsQuot;
-						((Parser)owner).State = (int)HtmlCommonLexerState.TagAttrsQuot;
+						owner.State = (int)HtmlCommonLexerState.TagAttrsQuot;
 					}
 					else
 					{
 						State = (int)HtmlLexerState.Body;
-						((Parser)owner).State = (int)HtmlLexerState.Body;
+						owner.State = (int)HtmlLexerState.Body;
 					}
 					currentPos += 2;
 					return (int)T4LexerToken.CloseTemplate;

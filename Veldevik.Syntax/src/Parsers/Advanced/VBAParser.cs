@@ -16,16 +16,16 @@ namespace Veldevik.Syntax.Parsers.Advanced
 	public class VBAParser : VbScriptParser
 	{
 		/// <summary>
-		/// Parses a declaration list after its leading keyword and an optional Dim. hasErrors stays
+		/// Parses a declaration list after its leading keyword and an optional Dim. noErrors stays
 		/// true only while no error is reported, and it is the return value.
 		/// </summary>
 		protected override bool ParseVariableDeclaration(ISyntaxAttributes attrs,
 			Point pos, int nodeType)
 		{
 			bool result = true;
-			bool hasErrors = true;
+			bool noErrors = true;
 			MoveNext();
-			if (Token == (int)AalLexerToken.Dim)
+			if (Token == (int)VbDeclarationLexerToken.Dim)
 				MoveNext();
 			while (!Eof)
 			{
@@ -38,32 +38,32 @@ namespace Veldevik.Syntax.Parsers.Advanced
 						// Further comma-separated identifiers become children of the first. For
 						// example, "Dim a, b As Long" gives node a with child b, and the As clause
 						// is attached to a.
-						while (Token == (int)AalLexerToken.Comma)
+						while (Token == (int)VbDeclarationLexerToken.Comma)
 						{
 							MoveNext();
 							Point namePos = TokenPosition;
-							string name1;
-							if (ParseVariableIdentifier(out name1))
+							string nextName;
+							if (ParseVariableIdentifier(out nextName))
 							{
 								if (names == null)
 									names = new SyntaxNodes();
-								((ICollection<ISyntaxNode>)names).Add(new SyntaxNode(namePos, name1,
+								names.Add(new SyntaxNode(namePos, nextName,
 									nodeType, SyntaxNodeOptions.NoCollapse | SyntaxNodeOptions.NoOutline));
 							}
 						}
 						// Only a declarator followed by '=' or 'As' produces a node.
 						switch (Token)
 						{
-							case (int)AalLexerToken.Eql:
-							case (int)AalLexerToken.As:
+							case (int)VbDeclarationLexerToken.Eql:
+							case (int)VbDeclarationLexerToken.As:
 								if (!ParseFieldDeclaration(attrs, pos, name, names, nodeType))
-									hasErrors = false;
+									noErrors = false;
 								break;
 							default:
 								if (!result)
 								{
-									SyntaxError((int)AalLexerToken.As);
-									hasErrors = false;
+									SyntaxError((int)VbDeclarationLexerToken.As);
+									noErrors = false;
 								}
 								break;
 						}
@@ -71,7 +71,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
 					else
 					{
 						SyntaxError();
-						hasErrors = false;
+						noErrors = false;
 					}
 				}
 				else
@@ -79,20 +79,20 @@ namespace Veldevik.Syntax.Parsers.Advanced
 					// A non-identifier reports an error, consumes one token and ends the list.
 					SyntaxError();
 					MoveNext();
-					hasErrors = false;
+					noErrors = false;
 					break;
 				}
 				// A comma after a complete declarator starts the next one, as in "Dim a As Long, b
 				// As String".
-				if (Token == (int)AalLexerToken.Comma)
+				if (Token == (int)VbDeclarationLexerToken.Comma)
 					MoveNext();
 				else
 					break;
 			}
 			// The statement terminator is checked even after an error.
 			if (!ParseStatementTerminator())
-				hasErrors = false;
-			return hasErrors;
+				noErrors = false;
+			return noErrors;
 		}
 
 		/// <summary>
@@ -110,7 +110,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
 			bool result = true;
 			// When attributes are present, the node starts at the first one so they fall inside
 			// its range.
-			pos = attrs == null || ((ICollection<ISyntaxAttribute>)attrs).Count <= 0 ? pos : ((IList<ISyntaxAttribute>)attrs)[0].Position;
+			pos = attrs == null || attrs.Count <= 0 ? pos : attrs[0].Position;
 			ISyntaxNode node = new SyntaxNode(pos, name, nodeType,
 				SyntaxNodeOptions.NoCollapse | SyntaxNodeOptions.NoOutline);
 			if (names != null)
@@ -125,7 +125,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
 				Point typePos = Point.Empty;
 				string type = string.Empty;
 				// With "As New", the type comes from the Type attribute of the parsed initializer.
-				if (Token == (int)AalLexerToken.New)
+				if (Token == (int)VbDeclarationLexerToken.New)
 				{
 					ISyntaxNode valNode = null;
 					if (!ParseVariableInitializer(ref valNode)) result = false;
@@ -146,7 +146,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
 						NetNodeType.Type.ToString(), type));
 					// A '(' right after the type is parsed as array bounds and kept as a child
 					// node.
-					if (Token == (int)AalLexerToken.LeftPar)
+					if (Token == (int)VbDeclarationLexerToken.LeftPar)
 					{
 						// array declaration
 						ISyntaxNode arrNode = null;
@@ -170,7 +170,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
 			if (!BeforeDeclaration(node)) result = false;
 
 			// parsing initialization
-			if (Token == (int)AalLexerToken.Eql)
+			if (Token == (int)VbDeclarationLexerToken.Eql)
 			{
 				ISyntaxNode n = new SyntaxNode(TokenPosition,
 					TokenString, NodeType.Initialization);
@@ -200,7 +200,7 @@ namespace Veldevik.Syntax.Parsers.Advanced
 		/// </summary>
 		protected virtual bool IsType(int token)
 		{
-			return token == (int)AalLexerToken.As;
+			return token == (int)VbDeclarationLexerToken.As;
 		}
 
 		/// <summary>
@@ -254,18 +254,18 @@ namespace Veldevik.Syntax.Parsers.Advanced
 				char ch = CurChar();
 				if (ch == '?')
 				{
-					bool hasNoComments = false;
+					bool isNullable = false;
 					MoveNext();
 					SaveState();
 					try
 					{
-						hasNoComments =
+						isNullable =
 							TokenString == ch.ToString();
-						if (hasNoComments) MoveNext();
+						if (isNullable) MoveNext();
 					}
 					finally
 					{
-						RestoreState(!hasNoComments);
+						RestoreState(!isNullable);
 					}
 				}
 				else MoveNext();
