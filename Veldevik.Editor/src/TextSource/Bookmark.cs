@@ -16,7 +16,7 @@ namespace Veldevik.Editor.TextSource
 		private string fileName = string.Empty;
 		private int imageIndex = -1;
 		private int group = 0;
-		private int zetIndex = 0;
+		private int zIndex = 0;
 		private object tag = null;
 
         /// <summary>
@@ -267,13 +267,13 @@ namespace Veldevik.Editor.TextSource
 		{
 			get
 			{
-				return zetIndex;
+				return zIndex;
 			}
 			set
 			{
-				if (zetIndex != value)
+				if (zIndex != value)
 				{
-					zetIndex = value;
+					zIndex = value;
 					OnZIndexChanged();
 				}
 			}
@@ -394,7 +394,7 @@ namespace Veldevik.Editor.TextSource
 		/// </summary>
 		public bool ShouldSerializeZIndex()
 		{
-			return (zetIndex != 0);
+			return (zIndex != 0);
 		}
 
 		/// <summary>
