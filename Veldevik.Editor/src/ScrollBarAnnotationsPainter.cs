@@ -180,7 +180,7 @@ namespace Veldevik.Editor
             /// <inheritdoc/>
             public int Compare(ScrollBarAnnotationType x, ScrollBarAnnotationType y)
             {
-                return this.RateAnnotationTypeForSoringByZOrder(x).CompareTo(RateAnnotationTypeForSoringByZOrder(y));
+                return this.RateAnnotationTypeForSortingByZOrder(x).CompareTo(RateAnnotationTypeForSortingByZOrder(y));
             }
 
             /// <summary>
@@ -189,7 +189,7 @@ namespace Veldevik.Editor
             /// </summary>
             /// <returns>A smaller value indicates a more important annotation, which is painted later
             /// and possibly overlaps other annotations.</returns>
-            protected virtual int RateAnnotationTypeForSoringByZOrder(ScrollBarAnnotationType type)
+            protected virtual int RateAnnotationTypeForSortingByZOrder(ScrollBarAnnotationType type)
             {
                 switch (type)
                 {
