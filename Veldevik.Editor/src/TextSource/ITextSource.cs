@@ -43,11 +43,11 @@ namespace Veldevik.Editor.TextSource
         /// <summary>
         /// Adds a notifier that is called with this source as sender after each change.
         /// </summary>
-        void AddNotifier(INotifier sender);
+        void AddNotifier(INotifier notifier);
 
         /// <summary>
         /// Removes a notifier added with <see cref="AddNotifier"/>.
         /// </summary>
-        void RemoveNotifier(INotifier sender);
+        void RemoveNotifier(INotifier notifier);
     }
 }

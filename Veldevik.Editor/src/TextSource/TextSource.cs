@@ -161,10 +161,10 @@ namespace Veldevik.Editor.TextSource
         IEnumerable<IBookMark> ITextSource.LineStyles => LineStyles;
 
         /// <inheritdoc/>
-        public void AddNotifier(INotifier sender) => notifyHandler += sender.Notification;
+        public void AddNotifier(INotifier notifier) => notifyHandler += notifier.Notification;
 
         /// <inheritdoc/>
-        public void RemoveNotifier(INotifier sender) => notifyHandler -= sender.Notification;
+        public void RemoveNotifier(INotifier notifier) => notifyHandler -= notifier.Notification;
 
         /// <summary>
         /// Tells the notifiers of a change.
