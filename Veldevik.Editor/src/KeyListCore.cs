@@ -438,7 +438,7 @@ namespace Veldevik.Editor
         public virtual void InitKeysCodeCompletion()
         {
             // Word auto completion
-            Add(Keys.LButton | Keys.RButton | Keys.MButton | Keys.Space | Keys.Alt,
+            Add(Keys.Right | Keys.Alt,
                 handlers.CompleteWordEvent);
             Add(Keys.Space | Keys.Control,
                 handlers.CompleteWordEvent);
@@ -448,7 +448,7 @@ namespace Veldevik.Editor
                 handlers.ParameterInfoEvent);
 
             // Other suggested actions
-            Add(Keys.LButton | Keys.MButton | Keys.Back | Keys.Alt,
+            Add(Keys.Return | Keys.Alt,
                 handlers.CompleteCodeActions);
 
             // Member auto completion
@@ -463,7 +463,7 @@ namespace Veldevik.Editor
             Add(Keys.X | Keys.Control, handlers.CodeSnippetsEvent, 1, 0);
             Add(Keys.X, handlers.CodeSnippetsEvent, 1, 0);
 
-            Add(Keys.RButton | Keys.MButton | Keys.Back | Keys.ShiftKey | Keys.Space | Keys.F17 | Keys.Control,
+            Add(Keys.OemPeriod | Keys.Control,
                 handlers.CompleteCodeActions);
         }
 
@@ -491,20 +491,20 @@ namespace Veldevik.Editor
             Add(Keys.Back, handlers.DeleteLeftEvent);
             Add(Keys.Back | Keys.Shift, handlers.DeleteLeftEvent);
             Add(Keys.Back | Keys.Control, handlers.DeleteWordLeftEvent);
-            Add(Keys.RButton | Keys.MButton | Keys.Back | Keys.Space | Keys.Control,
+            Add(Keys.Delete | Keys.Control,
                 handlers.DeleteWordRightEvent);
             Add(Keys.Return, handlers.NewLineEvent);
-            Add(Keys.LButton | Keys.MButton | Keys.Back | Keys.Control, handlers.NewLineAboveEvent);
-            Add(Keys.LButton | Keys.MButton | Keys.Back | Keys.Shift | Keys.Control,
+            Add(Keys.Return | Keys.Control, handlers.NewLineAboveEvent);
+            Add(Keys.Return | Keys.Shift | Keys.Control,
                 handlers.NewLineBelowEvent);
-            Add(Keys.LButton | Keys.MButton | Keys.Back | Keys.Shift, handlers.NewLineEvent);
+            Add(Keys.Return | Keys.Shift, handlers.NewLineEvent);
 
             // Escape Operations
             Add(Keys.Escape, handlers.ProcessEscapeEvent);
 
             // Tab and Backtab
             Add(Keys.Tab, handlers.ProcessTabEvent);
-            Add(Keys.LButton | Keys.Back | Keys.Shift, handlers.ProcessShiftTabEvent);
+            Add(Keys.Tab | Keys.Shift, handlers.ProcessShiftTabEvent);
 
             // Undo and Redo
             Add(Keys.Back | Keys.Alt, handlers.UndoEvent);
@@ -542,24 +542,24 @@ namespace Veldevik.Editor
             // Bookmark operations without entrance
             Add(Keys.K, handlers.ToggleBookMarkEvent, 1, 0);
 
-            Add(Keys.ShiftKey | Keys.Space | Keys.Control, handlers.ToggleBookMarkEventEx, 0, 1, 0);
-            Add(Keys.LButton | Keys.ShiftKey | Keys.Space | Keys.Control,
+            Add(Keys.D0 | Keys.Control, handlers.ToggleBookMarkEventEx, 0, 1, 0);
+            Add(Keys.D1 | Keys.Control,
                 handlers.ToggleBookMarkEventEx, 1, 1, 0);
-            Add(Keys.RButton | Keys.ShiftKey | Keys.Space | Keys.Control,
+            Add(Keys.D2 | Keys.Control,
                 handlers.ToggleBookMarkEventEx, 2, 1, 0);
-            Add(Keys.LButton | Keys.RButton | Keys.ShiftKey | Keys.Space | Keys.Control,
+            Add(Keys.D3 | Keys.Control,
                 handlers.ToggleBookMarkEventEx, 3, 1, 0);
-            Add(Keys.MButton | Keys.ShiftKey | Keys.Space | Keys.Control,
+            Add(Keys.D4 | Keys.Control,
                 handlers.ToggleBookMarkEventEx, 4, 1, 0);
-            Add(Keys.LButton | Keys.MButton | Keys.ShiftKey | Keys.Space | Keys.Control,
+            Add(Keys.D5 | Keys.Control,
                 handlers.ToggleBookMarkEventEx, 5, 1, 0);
-            Add(Keys.RButton | Keys.MButton | Keys.ShiftKey | Keys.Space | Keys.Control,
+            Add(Keys.D6 | Keys.Control,
                 handlers.ToggleBookMarkEventEx, 6, 1, 0);
-            Add(Keys.LButton | Keys.RButton | Keys.MButton | Keys.ShiftKey | Keys.Space | Keys.Control,
+            Add(Keys.D7 | Keys.Control,
                 handlers.ToggleBookMarkEventEx, 7, 1, 0);
-            Add(Keys.Back | Keys.ShiftKey | Keys.Space | Keys.Control,
+            Add(Keys.D8 | Keys.Control,
                 handlers.ToggleBookMarkEventEx, 8, 1, 0);
-            Add(Keys.LButton | Keys.Back | Keys.ShiftKey | Keys.Space | Keys.Control,
+            Add(Keys.D9 | Keys.Control,
                 handlers.ToggleBookMarkEventEx, 9, 1, 0);
             Add(Keys.D0, handlers.ToggleBookMarkEventEx, 0, 1, 0);
             Add(Keys.D1, handlers.ToggleBookMarkEventEx, 1, 1, 0);
@@ -572,24 +572,24 @@ namespace Veldevik.Editor
             Add(Keys.D8, handlers.ToggleBookMarkEventEx, 8, 1, 0);
             Add(Keys.D9, handlers.ToggleBookMarkEventEx, 9, 1, 0);
 
-            Add(Keys.ShiftKey | Keys.Space | Keys.Control, handlers.MoveBookMarkEvent, 0);
-            Add(Keys.LButton | Keys.ShiftKey | Keys.Space | Keys.Control,
+            Add(Keys.D0 | Keys.Control, handlers.MoveBookMarkEvent, 0);
+            Add(Keys.D1 | Keys.Control,
                 handlers.MoveBookMarkEvent, 1);
-            Add(Keys.RButton | Keys.ShiftKey | Keys.Space | Keys.Control,
+            Add(Keys.D2 | Keys.Control,
                 handlers.MoveBookMarkEvent, 2);
-            Add(Keys.LButton | Keys.RButton | Keys.ShiftKey | Keys.Space | Keys.Control,
+            Add(Keys.D3 | Keys.Control,
                 handlers.MoveBookMarkEvent, 3);
-            Add(Keys.MButton | Keys.ShiftKey | Keys.Space | Keys.Control,
+            Add(Keys.D4 | Keys.Control,
                 handlers.MoveBookMarkEvent, 4);
-            Add(Keys.LButton | Keys.MButton | Keys.ShiftKey | Keys.Space | Keys.Control,
+            Add(Keys.D5 | Keys.Control,
                 handlers.MoveBookMarkEvent, 5);
-            Add(Keys.RButton | Keys.MButton | Keys.ShiftKey | Keys.Space | Keys.Control,
+            Add(Keys.D6 | Keys.Control,
                 handlers.MoveBookMarkEvent, 6);
-            Add(Keys.LButton | Keys.RButton | Keys.MButton | Keys.ShiftKey | Keys.Space | Keys.Control,
+            Add(Keys.D7 | Keys.Control,
                 handlers.MoveBookMarkEvent, 7);
-            Add(Keys.Back | Keys.ShiftKey | Keys.Space | Keys.Control,
+            Add(Keys.D8 | Keys.Control,
                 handlers.MoveBookMarkEvent, 8);
-            Add(Keys.LButton | Keys.Back | Keys.ShiftKey | Keys.Space | Keys.Control,
+            Add(Keys.D9 | Keys.Control,
                 handlers.MoveBookMarkEvent, 9);
         }
 
@@ -607,21 +607,21 @@ namespace Veldevik.Editor
             // Moving Point by Page and File
             Add(Keys.Prior, handlers.MovePageUpEvent);
             Add(Keys.Next, handlers.MovePageDownEvent);
-            Add(Keys.LButton | Keys.Space | Keys.Control, handlers.MoveScreenTopEvent);
-            Add(Keys.RButton | Keys.Space | Keys.Control, handlers.MoveScreenBottomEvent);
-            Add(Keys.MButton | Keys.Space | Keys.Control, handlers.MoveFileBeginEvent);
-            Add(Keys.LButton | Keys.RButton | Keys.Space | Keys.Control, handlers.MoveFileEndEvent);
+            Add(Keys.Prior | Keys.Control, handlers.MoveScreenTopEvent);
+            Add(Keys.Next | Keys.Control, handlers.MoveScreenBottomEvent);
+            Add(Keys.Home | Keys.Control, handlers.MoveFileBeginEvent);
+            Add(Keys.End | Keys.Control, handlers.MoveFileEndEvent);
 
             // Moving Point by Line and Word
             Add(Keys.Home, handlers.MoveLineBeginEvent);
             Add(Keys.End, handlers.MoveLineEndEvent);
-            Add(Keys.LButton | Keys.MButton | Keys.Space | Keys.Control, handlers.MoveWordLeftEvent);
-            Add(Keys.LButton | Keys.RButton | Keys.MButton | Keys.Space | Keys.Control,
+            Add(Keys.Left | Keys.Control, handlers.MoveWordLeftEvent);
+            Add(Keys.Right | Keys.Control,
                 handlers.MoveWordRightEvent);
 
             // Side-scroll view
-            Add(Keys.RButton | Keys.MButton | Keys.Space | Keys.Control, handlers.ScrollLineUpEvent);
-            Add(Keys.Back | Keys.Space | Keys.Control, handlers.ScrollLineDownEvent);
+            Add(Keys.Up | Keys.Control, handlers.ScrollLineUpEvent);
+            Add(Keys.Down | Keys.Control, handlers.ScrollLineDownEvent);
 
             // Match brace
             Add(Keys.OemCloseBrackets | Keys.Control, handlers.MoveToBraceEvent);
@@ -652,41 +652,41 @@ namespace Veldevik.Editor
             Add(Keys.E | Keys.Control, null, 0, 6);
 
             // Moving Selection by Lines
-            Add(Keys.RButton | Keys.MButton | Keys.Space | Keys.Alt, handlers.MoveSelectionUpEvent);
-            Add(Keys.Back | Keys.Space | Keys.Alt, handlers.MoveSelectionDownEvent);
+            Add(Keys.Up | Keys.Alt, handlers.MoveSelectionUpEvent);
+            Add(Keys.Down | Keys.Alt, handlers.MoveSelectionDownEvent);
 
             // Selecting by Lines
-            Add(Keys.RButton | Keys.MButton | Keys.Space | Keys.Shift,
+            Add(Keys.Up | Keys.Shift,
                 handlers.SelectLineUpEvent, SelectionType.Stream);
-            Add(Keys.Back | Keys.Space | Keys.Shift,
+            Add(Keys.Down | Keys.Shift,
                 handlers.SelectLineDownEvent, SelectionType.Stream);
 
             // Selecting by Chars, Pages and File
-            Add(Keys.LButton | Keys.MButton | Keys.Space | Keys.Shift,
+            Add(Keys.Left | Keys.Shift,
                 handlers.SelectCharLeftEvent, SelectionType.Stream);
-            Add(Keys.LButton | Keys.RButton | Keys.MButton | Keys.Space | Keys.Shift,
+            Add(Keys.Right | Keys.Shift,
                 handlers.SelectCharRightEvent, SelectionType.Stream);
-            Add(Keys.LButton | Keys.Space | Keys.Shift,
+            Add(Keys.Prior | Keys.Shift,
                 handlers.SelectPageUpEvent, SelectionType.Stream);
-            Add(Keys.RButton | Keys.Space | Keys.Shift,
+            Add(Keys.Next | Keys.Shift,
                 handlers.SelectPageDownEvent, SelectionType.Stream);
-            Add(Keys.LButton | Keys.Space | Keys.Shift | Keys.Control,
+            Add(Keys.Prior | Keys.Shift | Keys.Control,
                 handlers.SelectScreenTopEvent, SelectionType.Stream);
-            Add(Keys.RButton | Keys.Space | Keys.Shift | Keys.Control,
+            Add(Keys.Next | Keys.Shift | Keys.Control,
                 handlers.SelectScreenBottomEvent, SelectionType.Stream);
-            Add(Keys.MButton | Keys.Space | Keys.Shift | Keys.Control,
+            Add(Keys.Home | Keys.Shift | Keys.Control,
                 handlers.SelectFileBeginEvent, SelectionType.Stream);
-            Add(Keys.LButton | Keys.RButton | Keys.Space | Keys.Shift | Keys.Control,
+            Add(Keys.End | Keys.Shift | Keys.Control,
                 handlers.SelectFileEndEvent, SelectionType.Stream);
 
             // Selecting by Lines and Words
-            Add(Keys.MButton | Keys.Space | Keys.Shift,
+            Add(Keys.Home | Keys.Shift,
                 handlers.SelectLineBeginEvent, SelectionType.Stream);
-            Add(Keys.LButton | Keys.RButton | Keys.Space | Keys.Shift,
+            Add(Keys.End | Keys.Shift,
                 handlers.SelectLineEndEvent, SelectionType.Stream);
-            Add(Keys.LButton | Keys.MButton | Keys.Space | Keys.Shift | Keys.Control,
+            Add(Keys.Left | Keys.Shift | Keys.Control,
                 handlers.SelectWordLeftEvent, SelectionType.Stream);
-            Add(Keys.LButton | Keys.RButton | Keys.MButton | Keys.Space | Keys.Shift | Keys.Control,
+            Add(Keys.Right | Keys.Shift | Keys.Control,
                 handlers.SelectWordRightEvent, SelectionType.Stream);
 
             // Selecting a Word and paragraph of text
@@ -721,45 +721,45 @@ namespace Veldevik.Editor
             Add(Keys.U | Keys.Control, handlers.UncommentSelectionEvent, 6, 0);
 
             // Toggling Comment
-            Add(Keys.LButton | Keys.RButton | Keys.MButton | Keys.Back | Keys.ShiftKey | Keys.Space | Keys.F17 | Keys.Control,
+            Add(Keys.OemQuestion | Keys.Control,
                 handlers.ToggleCommentEvent, 0, 0);
 
             // Selecting blocks of text
 
             // Selecting by Lines
-            Add(Keys.RButton | Keys.MButton | Keys.Space | Keys.Shift | Keys.Alt,
+            Add(Keys.Up | Keys.Shift | Keys.Alt,
                 handlers.SelectLineUpEvent, SelectionType.Block);
-            Add(Keys.Back | Keys.Space | Keys.Shift | Keys.Alt,
+            Add(Keys.Down | Keys.Shift | Keys.Alt,
                 handlers.SelectLineDownEvent, SelectionType.Block);
 
             // Selecting by Chars, Pages and File
-            Add(Keys.LButton | Keys.MButton | Keys.Space | Keys.Shift | Keys.Alt,
+            Add(Keys.Left | Keys.Shift | Keys.Alt,
                 handlers.SelectCharLeftEvent, SelectionType.Block);
-            Add(Keys.LButton | Keys.RButton | Keys.MButton | Keys.Space | Keys.Shift | Keys.Alt,
+            Add(Keys.Right | Keys.Shift | Keys.Alt,
                 handlers.SelectCharRightEvent, SelectionType.Block);
-            Add(Keys.LButton | Keys.Space | Keys.Shift | Keys.Alt,
+            Add(Keys.Prior | Keys.Shift | Keys.Alt,
                 handlers.SelectPageUpEvent, SelectionType.Block);
-            Add(Keys.RButton | Keys.Space | Keys.Shift | Keys.Alt,
+            Add(Keys.Next | Keys.Shift | Keys.Alt,
                 handlers.SelectPageDownEvent, SelectionType.Block);
-            Add(Keys.MButton | Keys.Space | Keys.Shift | Keys.Control | Keys.Alt,
+            Add(Keys.Home | Keys.Shift | Keys.Control | Keys.Alt,
                 handlers.SelectFileBeginEvent, SelectionType.Block);
-            Add(Keys.LButton | Keys.RButton | Keys.Space | Keys.Shift | Keys.Control | Keys.Alt,
+            Add(Keys.End | Keys.Shift | Keys.Control | Keys.Alt,
                 handlers.SelectFileEndEvent, SelectionType.Block);
 
             // Selecting by Lines and Words
-            Add(Keys.MButton | Keys.Space | Keys.Shift | Keys.Alt,
+            Add(Keys.Home | Keys.Shift | Keys.Alt,
                 handlers.SelectLineBeginEvent, SelectionType.Block);
-            Add(Keys.LButton | Keys.RButton | Keys.Space | Keys.Shift | Keys.Alt,
+            Add(Keys.End | Keys.Shift | Keys.Alt,
                 handlers.SelectLineEndEvent, SelectionType.Block);
-            Add(Keys.LButton | Keys.MButton | Keys.Space | Keys.Shift | Keys.Control | Keys.Alt,
+            Add(Keys.Left | Keys.Shift | Keys.Control | Keys.Alt,
                 handlers.SelectWordLeftEvent, SelectionType.Block);
-            Add(Keys.LButton | Keys.RButton | Keys.MButton | Keys.Space | Keys.Shift | Keys.Control | Keys.Alt,
+            Add(Keys.Right | Keys.Shift | Keys.Control | Keys.Alt,
                 handlers.SelectWordRightEvent, SelectionType.Block);
 
             // Selecting a Word and paragraph of text
-            Add(Keys.LButton | Keys.Space | Keys.Shift | Keys.Control | Keys.Alt,
+            Add(Keys.Prior | Keys.Shift | Keys.Control | Keys.Alt,
                 handlers.SelectScreenTopEvent, SelectionType.Block);
-            Add(Keys.RButton | Keys.Space | Keys.Shift | Keys.Control | Keys.Alt,
+            Add(Keys.Next | Keys.Shift | Keys.Control | Keys.Alt,
                 handlers.SelectScreenBottomEvent, SelectionType.Block);
 
             // Rectangular Selection-related
@@ -806,11 +806,11 @@ namespace Veldevik.Editor
         public virtual void InitKeysClipboard()
         {
             Add(Keys.C | Keys.Control, handlers.CopyEvent);
-            Add(Keys.LButton | Keys.MButton | Keys.Back | Keys.Space | Keys.Control, handlers.CopyEvent);
+            Add(Keys.Insert | Keys.Control, handlers.CopyEvent);
             Add(Keys.X | Keys.Control, handlers.CutEvent);
-            Add(Keys.RButton | Keys.MButton | Keys.Back | Keys.Space | Keys.Shift, handlers.CutEvent);
+            Add(Keys.Delete | Keys.Shift, handlers.CutEvent);
             Add(Keys.V | Keys.Control, handlers.PasteEvent);
-            Add(Keys.LButton | Keys.MButton | Keys.Back | Keys.Space | Keys.Shift, handlers.PasteEvent);
+            Add(Keys.Insert | Keys.Shift, handlers.PasteEvent);
             Add(Keys.L | Keys.Control, handlers.LineCutEvent);
             Add(Keys.L | Keys.Shift | Keys.Control, handlers.LineDeleteEvent);
         }
