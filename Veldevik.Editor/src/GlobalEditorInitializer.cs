@@ -54,18 +54,15 @@ namespace Veldevik.Editor
             // unchanged.
             if (UseDefaultMenu)
             {
-                edit.ContextMenuStrip = (System.Windows.Forms.ContextMenuStrip?)edit.DefaultMenu;
+                edit.ContextMenuStrip = edit.DefaultMenu;
             }
 
             // Only the PaintLineNumbers flag is passed for change. HasLineNumbers is nullable, so
             // it may be null here.
-            GutterOptions changed = Gutter.ChangeOptionsIfSpecified(
+            edit.Gutter.Options = Gutter.ChangeOptionsIfSpecified(
                 edit.Gutter.Options,
                 GutterOptions.PaintLineNumbers,
                 HasLineNumbers);
-
-            // The returned options take effect only once they are assigned back to the gutter.
-            edit.Gutter.Options = changed;
         }
     }
 }

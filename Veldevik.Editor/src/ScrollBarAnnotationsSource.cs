@@ -35,8 +35,8 @@ namespace Veldevik.Editor
                 {ScrollBarAnnotationKinds.LineStyle, GetLineStyles}
             };
 
-            var allKinds = ((ScrollBarAnnotationKinds[])Enum.GetValues(
-                typeof(ScrollBarAnnotationKinds))).Cast<ScrollBarAnnotationKinds>();
+            var allKinds = (ScrollBarAnnotationKinds[])Enum.GetValues(
+                typeof(ScrollBarAnnotationKinds));
 
             var activeKinds = allKinds.Where(x => (kinds & x) != 0);
 

@@ -65,7 +65,7 @@ namespace Veldevik.Editor.CodeCompletion
             set
             {
                 categoryAlphaImages = value;
-                if ((object)value != null && DisplayScaling.NeedsScaling)
+                if (value != null && DisplayScaling.NeedsScaling)
                     ImageScalingSize = value.ImageSize;
             }
         }

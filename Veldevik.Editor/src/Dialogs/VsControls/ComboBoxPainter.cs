@@ -80,8 +80,8 @@ namespace Veldevik.Editor.Dialogs.VsControls
         public virtual System.Drawing.Color GetBackgroundColor(Control control, DrawElementArgs e)
         {
             var brushType = GetBackgroundBrushType(control, e);
-            var color = GetBrush(brushType) as SolidBrush;
-            return color?.Color
+            var brush = GetBrush(brushType) as SolidBrush;
+            return brush?.Color
                 ?? ColorHelper.FromRgb(this.BackgroundColor);
         }
 
@@ -163,7 +163,7 @@ namespace Veldevik.Editor.Dialogs.VsControls
 
             var brushType = GetBorderType(control, e);
             var brush = GetBrush(brushType);
-            DrawingUtilities.DrawBorderWithBrush(e.Graphics, brush, e.Rect, PainterResources<BrushType, PenType, ImageType, ImageListType, TextStyleType>.AutoScale(1));
+            DrawingUtilities.DrawBorderWithBrush(e.Graphics, brush, e.Rect, AutoScale(1));
         }
 
         public virtual void PaintArrow(Control control, DrawElementArgs e)
