@@ -29,9 +29,7 @@ namespace Veldevik.Editor
         {
             // The KeyCode mask keeps the key and the Modifiers mask keeps Shift, Control and Alt,
             // so Control | S splits into (S, Control).
-            Keys key = keys & Keys.KeyCode;
-            Keys modifiers = keys & Keys.Modifiers;
-            return (KeyCode: key, Modifiers: modifiers);
+            return (KeyCode: keys & Keys.KeyCode, Modifiers: keys & Keys.Modifiers);
         }
 
         /// <summary>

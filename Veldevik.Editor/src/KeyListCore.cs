@@ -839,7 +839,7 @@ namespace Veldevik.Editor
 
             Debug.WriteLine($"KeyList: {keyList1.GetType().Name}, time: {timeNorm}");
             Debug.WriteLine($"KeyListOptimized: {keyList2.GetType().Name}, time: {timeOpt}");
-            Debug.WriteLine($"Speed up: {(double)timeNorm / (double)timeOpt}");
+            Debug.WriteLine($"Speed up: {(double)timeNorm / timeOpt}");
         }
 
         [Conditional("DEBUG")]
@@ -850,13 +850,11 @@ namespace Veldevik.Editor
 
         static internal long CalculateTime(IKeyList keyList)
         {
-            long total = Veldevik.Common.Utilities.RepeatActionAndGetTotalRunTime(100_000, () =>
+            return Veldevik.Common.Utilities.RepeatActionAndGetTotalRunTime(100_000, () =>
             {
                 foreach (var keyCode in EditUtilities.GetAllKeyCodes())
                     keyList.GetKeyData(keyCode, 0);
             });
-
-            return total;
         }
     }
 }

@@ -78,13 +78,12 @@ namespace Veldevik.Editor.TextSource
             private static BookmarksData LoadData(BookmarksXmlData data)
             {
                 var bookMarks = data.Bookmarks?.Select(x => new BookmarksData.BookmarkData(x.FilePath, x.Position, x.Index)).ToArray();
-                var result = new BookmarksData(bookMarks ?? new BookmarksData.BookmarkData[0]);
-                return result;
+                return new BookmarksData(bookMarks ?? new BookmarksData.BookmarkData[0]);
             }
 
             private static BookmarksXmlData GetSettingsData(BookmarksData data)
             {
-                var xmlData = new BookmarksXmlData
+                return new BookmarksXmlData
                 {
                     Bookmarks = data.Bookmarks.Select(x => new BookmarksXmlData.Bookmark
                     {
@@ -93,7 +92,6 @@ namespace Veldevik.Editor.TextSource
                         Index = x.Index
                     }).ToArray()
                 };
-                return xmlData;
             }
 
             /// <summary>

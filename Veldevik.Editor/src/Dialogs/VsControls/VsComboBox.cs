@@ -224,8 +224,7 @@ namespace Veldevik.Editor.Dialogs.VsControls
                     return;
 
                 comboBox.Text = value;
-                var v2 = comboBox.Text;
-                textBox.Text = v2;
+                textBox.Text = comboBox.Text;
                 OnTextChanged(EventArgs.Empty);
             }
         }
@@ -1338,8 +1337,7 @@ namespace Veldevik.Editor.Dialogs.VsControls
 
         protected override void SetBoundsCore(int x, int y, int width, int height, BoundsSpecified specified)
         {
-            var minH = MinimumHeight;
-            height = Math.Max(height, minH);
+            height = Math.Max(height, MinimumHeight);
 
             var buttonRect = GetButtonRect();
 
