@@ -64,15 +64,13 @@ namespace Veldevik.Editor.TextSource
             public static void Serialize(BookmarksData data, Stream stream)
             {
                 var xmlSerializer = new System.Xml.Serialization.XmlSerializer(typeof(BookmarksXmlData));
-                var fsData = GetSettingsData(data);
-                xmlSerializer.Serialize(stream, fsData);
+                xmlSerializer.Serialize(stream, GetSettingsData(data));
             }
 
             public static BookmarksData Deserialize(Stream stream)
             {
                 var xmlSerializer = new System.Xml.Serialization.XmlSerializer(typeof(BookmarksXmlData));
-                var fsData = (BookmarksXmlData)xmlSerializer.Deserialize(stream);
-                return LoadData(fsData);
+                return LoadData((BookmarksXmlData)xmlSerializer.Deserialize(stream));
             }
 
             private static BookmarksData LoadData(BookmarksXmlData data)
