@@ -136,11 +136,11 @@ namespace Veldevik.Editor.CodeCompletion.Painting
         public void PaintNoSuggestionsText(
             Graphics graphics, string text, Rectangle clientRectangle)
         {
-            var b = GetTextStyle(CodeCompletionBoxPainterTextStyle.NoSuggestionsText);
+            var style = GetTextStyle(CodeCompletionBoxPainterTextStyle.NoSuggestionsText);
             var m = new Size(NoSuggestionsTextMargin.Left,
                 NoSuggestionsTextMargin.Top);
-            TextRenderer.DrawText(graphics, text, b.Font,
-                clientRectangle.LeftTop() + m, b.ForeColor);
+            TextRenderer.DrawText(graphics, text, style.Font,
+                clientRectangle.LeftTop() + m, style.ForeColor);
         }
 
         /// <summary>
@@ -151,8 +151,8 @@ namespace Veldevik.Editor.CodeCompletion.Painting
         /// <returns>Size of text.</returns>
         public Size MeasureNoSuggestionsText(string text)
         {
-            var b = GetTextStyle(CodeCompletionBoxPainterTextStyle.NoSuggestionsText);
-            return TextRenderer.MeasureText(text, b.Font) +
+            var style = GetTextStyle(CodeCompletionBoxPainterTextStyle.NoSuggestionsText);
+            return TextRenderer.MeasureText(text, style.Font) +
                 NoSuggestionsTextMargin.Size;
         }
 
