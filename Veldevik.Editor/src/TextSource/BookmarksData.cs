@@ -64,27 +64,24 @@ namespace Veldevik.Editor.TextSource
             public static void Serialize(BookmarksData data, Stream stream)
             {
                 var xmlSerializer = new System.Xml.Serialization.XmlSerializer(typeof(BookmarksXmlData));
-                var fsData = GetSettingsData(data);
-                xmlSerializer.Serialize(stream, fsData);
+                xmlSerializer.Serialize(stream, GetSettingsData(data));
             }
 
             public static BookmarksData Deserialize(Stream stream)
             {
                 var xmlSerializer = new System.Xml.Serialization.XmlSerializer(typeof(BookmarksXmlData));
-                var fsData = (BookmarksXmlData)xmlSerializer.Deserialize(stream);
-                return LoadData(fsData);
+                return LoadData((BookmarksXmlData)xmlSerializer.Deserialize(stream));
             }
 
             private static BookmarksData LoadData(BookmarksXmlData data)
             {
                 var bookMarks = data.Bookmarks?.Select(x => new BookmarksData.BookmarkData(x.FilePath, x.Position, x.Index)).ToArray();
-                var result = new BookmarksData(bookMarks ?? new BookmarksData.BookmarkData[0]);
-                return result;
+                return new BookmarksData(bookMarks ?? new BookmarksData.BookmarkData[0]);
             }
 
             private static BookmarksXmlData GetSettingsData(BookmarksData data)
             {
-                var xmlData = new BookmarksXmlData
+                return new BookmarksXmlData
                 {
                     Bookmarks = data.Bookmarks.Select(x => new BookmarksXmlData.Bookmark
                     {
@@ -93,7 +90,6 @@ namespace Veldevik.Editor.TextSource
                         Index = x.Index
                     }).ToArray()
                 };
-                return xmlData;
             }
 
             /// <summary>
