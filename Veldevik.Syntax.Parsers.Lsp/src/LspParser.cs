@@ -447,11 +447,11 @@ namespace Veldevik.Syntax.Parsers.Lsp
             if (LanguageClient is null || Document is null)
                 return null;
 
-            LocationOrLocationLinks? references = null;
+            LocationOrLocationLinks? definitions = null;
 
             try
             {
-                references = await LanguageClient.TextDocument.RequestDefinition(
+                definitions = await LanguageClient.TextDocument.RequestDefinition(
                     new()
                     {
                         TextDocument = Document.FileName,
@@ -468,9 +468,9 @@ namespace Veldevik.Syntax.Parsers.Lsp
                 // Do nothing.
             }
 
-            if (references is null || !references.Any())
+            if (definitions is null || !definitions.Any())
                 return null;
-            return references.First().LspLocationToSymbolLocation();
+            return definitions.First().LspLocationToSymbolLocation();
         }
 
         /// <inheritdoc/>
@@ -1252,11 +1252,11 @@ namespace Veldevik.Syntax.Parsers.Lsp
             if (provider is null || (!provider.IsValue && !provider.Bool))
                 return;
 
-            LocationContainer? locations0 = null;
+            LocationContainer? locationContainer = null;
 
             try
             {
-                locations0 = await LanguageClient.TextDocument
+                locationContainer = await LanguageClient.TextDocument
                     .RequestReferences(
                         new()
                         {
@@ -1278,10 +1278,10 @@ namespace Veldevik.Syntax.Parsers.Lsp
                 // Do nothing.
             }
 
-            if (locations0 is null)
+            if (locationContainer is null)
                 return;
 
-            var locations = locations0.Select(x => x.LspLocationToFileRange(GetLocationSourceText(x)));
+            var locations = locationContainer.Select(x => x.LspLocationToFileRange(GetLocationSourceText(x)));
 
             foreach (var location in locations)
             {

@@ -114,15 +114,15 @@ namespace Veldevik.Syntax.Parsers.Lsp
             string? text = item.InsertText;
             if (text is not null)
                 return text;
-            TextEditOrInsertReplaceEdit? textEditOrInserRepace = item.TextEdit;
-            if (textEditOrInserRepace is null)
+            TextEditOrInsertReplaceEdit? textEditOrInsertReplace = item.TextEdit;
+            if (textEditOrInsertReplace is null)
                 return null;
 
-            if (textEditOrInserRepace.IsInsertReplaceEdit)
-                return (textEditOrInserRepace.InsertReplaceEdit ?? throw new InvalidOperationException())
+            if (textEditOrInsertReplace.IsInsertReplaceEdit)
+                return (textEditOrInsertReplace.InsertReplaceEdit ?? throw new InvalidOperationException())
                     .NewText;
-            if (textEditOrInserRepace.IsTextEdit)
-                return (textEditOrInserRepace.TextEdit ?? throw new InvalidOperationException())
+            if (textEditOrInsertReplace.IsTextEdit)
+                return (textEditOrInsertReplace.TextEdit ?? throw new InvalidOperationException())
                     .NewText;
             throw new InvalidOperationException();
         }
@@ -140,8 +140,8 @@ namespace Veldevik.Syntax.Parsers.Lsp
                 listMember.Parameters = new ParameterMembers();
                 IEnumerable<ParameterInformation>? parameters =
                     signature.Parameters?.Where(x => x.Label.IsLabel);
-                IEnumerable<ParameterInformation> parameters2 = parameters ?? Enumerable.Empty<ParameterInformation>();
-                foreach (ParameterInformation parameter in parameters2)
+                IEnumerable<ParameterInformation> signatureParameters = parameters ?? Enumerable.Empty<ParameterInformation>();
+                foreach (ParameterInformation parameter in signatureParameters)
                 {
                     IParameterMember parameterMember = listMember.Parameters.AddParameterMember();
                     parameterMember.Name = GetSignatureParameterName(parameter);
@@ -150,7 +150,7 @@ namespace Veldevik.Syntax.Parsers.Lsp
                 }
 
                 // Without an active signature, the first one with room for the current parameter is taken.
-                if (activeSignatureIndex < 0 && parameters2.Count() > (signatureHelp.ActiveParameter ?? 0))
+                if (activeSignatureIndex < 0 && signatureParameters.Count() > (signatureHelp.ActiveParameter ?? 0))
                     activeSignatureIndex = signatureIndex;
                 listMember.Description = GetSignatureDescription(signature);
                 listMember.CurrentParamIndex = signature.ActiveParameter ?? signatureHelp.ActiveParameter ?? -1;
@@ -329,35 +329,35 @@ namespace Veldevik.Syntax.Parsers.Lsp
             if (s.Length == 0)
                 return null;
             bool startFound = false;
-            int new_x = MathUtilities.Clamp(position.X - 1, 0, s.Length - 1);
-            while (new_x >= 0)
+            int startX = MathUtilities.Clamp(position.X - 1, 0, s.Length - 1);
+            while (startX >= 0)
             {
-                if (char.IsLetterOrDigit(s[new_x]) || s[new_x] == '_')
+                if (char.IsLetterOrDigit(s[startX]) || s[startX] == '_')
                     startFound = true;
                 else
                 {
                     break;
                 }
-                new_x--;
+                startX--;
             }
-            Point startPos = startFound ? new Point(new_x + 1, position.Y) : position;
+            Point startPoint = startFound ? new Point(startX + 1, position.Y) : position;
 
             startFound = false;
-            int endPos = MathUtilities.Clamp(position.X, 0, s.Length - 1);
-            while (endPos < s.Length)
+            int endX = MathUtilities.Clamp(position.X, 0, s.Length - 1);
+            while (endX < s.Length)
             {
-                if (char.IsLetterOrDigit(s[endPos]) || s[endPos] == '_')
+                if (char.IsLetterOrDigit(s[endX]) || s[endX] == '_')
                     startFound = true;
                 else
                 {
                     break;
                 }
-                endPos++;
+                endX++;
             }
-            Point endPosit = startFound ? new Point(Math.Max(endPos, position.X), position.Y) : position;
+            Point endPoint = startFound ? new Point(Math.Max(endX, position.X), position.Y) : position;
             var result = new TextEdit()
             {
-                Range = new Range(startPos.PointToLspPosition(), endPosit.PointToLspPosition())
+                Range = new Range(startPoint.PointToLspPosition(), endPoint.PointToLspPosition())
             };
 
             return result;

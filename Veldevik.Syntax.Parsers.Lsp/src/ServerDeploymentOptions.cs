@@ -23,7 +23,7 @@ namespace Veldevik.Syntax.Parsers.Lsp
         /// Backing field for the <see cref="EmbeddedDeploymentTargetDirectory"/> property
         /// whose default value is null.
         /// </summary>
-        private string? embeddedDeploymentTargetPath = null;
+        private string? embeddedDeploymentTargetDirectory = null;
         /// <summary>
         /// Create an instance of this class.
         /// </summary>
@@ -90,10 +90,10 @@ namespace Veldevik.Syntax.Parsers.Lsp
         /// </remarks>
         public string? EmbeddedDeploymentTargetDirectory
         {
-            get => this.embeddedDeploymentTargetPath;
+            get => this.embeddedDeploymentTargetDirectory;
             set
             {
-                if (this.embeddedDeploymentTargetPath == value) return;
+                if (this.embeddedDeploymentTargetDirectory == value) return;
                 if (this.isConnectedToServer())
                 {
                     throw new System.Exception(
@@ -101,7 +101,7 @@ namespace Veldevik.Syntax.Parsers.Lsp
                         $"only before the connection to LSP server has been made. " +
                         $"Please set this property earlier in the initialization process.");
                 }
-                this.embeddedDeploymentTargetPath = value;
+                this.embeddedDeploymentTargetDirectory = value;
             }
         }
     }
