@@ -114,7 +114,7 @@ namespace Veldevik.Syntax.Parsers.Lsp
                     base.Strings = value;
 
                     if (tokenizer is not null)
-                        ((Parser)tokenizer).Strings = value;
+                        tokenizer.Strings = value;
                     ReparseText();
                 }
             }
@@ -836,18 +836,14 @@ namespace Veldevik.Syntax.Parsers.Lsp
         /// <returns>Returns error or <c>null</c> if conversion is not possible.</returns>
         protected virtual ISyntaxError? DiagnosticToSyntaxError(Diagnostic value)
         {
-            var stringRange = LspPrimitivesHelper.LspRangeToRange(value.Range);
-
-            SyntaxError result = new()
+            return new SyntaxError
             {
-                Range = stringRange,
+                Range = LspPrimitivesHelper.LspRangeToRange(value.Range),
                 Description = value.Message,
                 Name = value.Code is not null ? value.Code.Value.LspDiagnosticCodeToString() : null,
                 ErrorCode = value.Code is not null ? value.Code.Value.LspDiagnosticCodeToString() : null,
                 ErrorType = value.Severity.GetValueOrDefault(DiagnosticSeverity.Information).LspSeverityToErrorType(),
             };
-
-            return result;
         }
 
         /// <summary>
@@ -876,7 +872,7 @@ namespace Veldevik.Syntax.Parsers.Lsp
         /// <returns>Source text or empty string.</returns>
         protected virtual string GetLocationSourceText(Location value)
         {
-            var doc = ((LspWorkspace)Workspace)
+            var doc = Workspace
                 .TryGetDocumentByFileName(value.Uri.GetFileSystemPath());
 
             if (doc is null)
@@ -1034,15 +1030,13 @@ namespace Veldevik.Syntax.Parsers.Lsp
 
             try
             {
-                Container<FoldingRange>? foldingRanges = await LanguageClient.TextDocument
+                return await LanguageClient.TextDocument
                     .RequestFoldingRange(
                         new()
                         {
                             TextDocument = Document.FileName,
                         },
                         cancellationToken);
-
-                return foldingRanges;
             }
             catch (RequestException)
             {

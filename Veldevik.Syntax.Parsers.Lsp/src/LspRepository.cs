@@ -355,12 +355,10 @@ namespace Veldevik.Syntax.Parsers.Lsp
                 endX++;
             }
             Point endPoint = startFound ? new Point(Math.Max(endX, position.X), position.Y) : position;
-            var result = new TextEdit()
+            return new TextEdit()
             {
                 Range = new Range(startPoint.PointToLspPosition(), endPoint.PointToLspPosition())
             };
-
-            return result;
         }
 
         private async Task ListMembersAsync(Point position, CodeCompletionArgs e, LspDocument document,
@@ -391,7 +389,6 @@ namespace Veldevik.Syntax.Parsers.Lsp
             if (items is not null && items.Length > 0)
             {
                 var members = new LspListMembers();
-                Point startPos = e.StartPosition;
                 FillMembers(items, members, out int selectedIndex);
                 members.Images = ScaledImages;
                 e.Provider = members;
