@@ -8,7 +8,7 @@ namespace Veldevik.Syntax.Parsers.TextMate
     /// <summary>
     /// Provides extension methods for <see cref="LanguageDefinition"/> class.
     /// </summary>
-    public static class LanguageDefinitonExtensions
+    public static class LanguageDefinitionExtensions
     {
         /// <summary>
         /// Converts collection of brackets to array of open brackets.
