@@ -279,9 +279,9 @@ namespace Veldevik.Syntax.Parsers.TextMate
             if (autoIndent)
             {
                 var indents = languageDefinition.Configuration?.IndentationRules;
-                bool huveIndents = indents is not null && !indents.IsEmpty;
+                bool haveIndents = indents is not null && !indents.IsEmpty;
 
-                if (huveIndents)
+                if (haveIndents)
                 {
                     if (FoldedRanges.FindRange(index) is FoldedRange range)
                         return range.Level;
@@ -440,9 +440,9 @@ namespace Veldevik.Syntax.Parsers.TextMate
         protected string GetMatchingIndentString(int index)
         {
             var config = languageDefinition.Configuration?.IndentationRules;
-            bool huveConfig = config is not null && !config.IsEmpty;
+            bool haveConfig = config is not null && !config.IsEmpty;
 
-            if (huveConfig)
+            if (haveConfig)
             {
                 var range = FoldedRanges.FindRange(index) as FoldedRange;
                 if (range is not null)
@@ -476,9 +476,9 @@ namespace Veldevik.Syntax.Parsers.TextMate
             {
                 var text = Strings[index];
                 var config = this.LanguageDefinition?.Configuration?.IndentationRules;
-                bool huveConfig = config is not null && !config.IsEmpty;
+                bool haveConfig = config is not null && !config.IsEmpty;
 
-                if (huveConfig)
+                if (haveConfig)
                 {
                     var regex = new Regex(
                         config.Decrease,
@@ -495,11 +495,11 @@ namespace Veldevik.Syntax.Parsers.TextMate
         protected override void ProcessIndentationBasedFolding()
         {
             var config = languageDefinition.Configuration?.IndentationRules;
-            bool huveConfig = config is not null && !config.IsEmpty;
+            bool haveConfig = config is not null && !config.IsEmpty;
 
             // With indentation rules, ProcessFolding already built the ranges, so base indentation
             // folding would add a second set.
-            if (huveConfig)
+            if (haveConfig)
             {
                 // RegEx parsing for indentation-based folding would be done in ProcessFolding instead.
                 return;
@@ -522,10 +522,10 @@ namespace Veldevik.Syntax.Parsers.TextMate
 
             var folding = languageDefinition.Configuration?.Folding;
             var config = languageDefinition.Configuration?.IndentationRules;
-            bool huveConfig = config is not null && !config.IsEmpty;
-            bool huveFolding = folding is not null && !folding.IsEmpty;
+            bool haveConfig = config is not null && !config.IsEmpty;
+            bool haveFolding = folding is not null && !folding.IsEmpty;
 
-            if (huveConfig)
+            if (haveConfig)
             {
                 increaseRegEx = new Regex(
                         config.Increase,
@@ -543,7 +543,7 @@ namespace Veldevik.Syntax.Parsers.TextMate
                     : null;
             }
 
-            if (huveFolding)
+            if (haveFolding)
             {
                 startFoldingRegEx = new Regex(
                         folding.Markers.Start,
@@ -556,7 +556,7 @@ namespace Veldevik.Syntax.Parsers.TextMate
 
             // The regexes are built first, and nothing is folded when neither folding markers nor
             // indentation rules exist.
-            if (!huveFolding && !huveConfig)
+            if (!haveFolding && !haveConfig)
                 return;
 
             // This variable represents folded region level,
@@ -1065,7 +1065,7 @@ namespace Veldevik.Syntax.Parsers.TextMate
 
                 var textFontStyle = fontStyle.ToFontStyle();
 
-                int token2 = FindOrAddLexStyle(
+                int styleIndex = FindOrAddLexStyle(
                     ruleName,
                     backColor,
                     foreColor,
@@ -1075,7 +1075,7 @@ namespace Veldevik.Syntax.Parsers.TextMate
                 {
                     Position = start,
                     TokenString = str.Substring(start, end - start),
-                    Token = token2,
+                    Token = styleIndex,
                 };
 
                 tokenList.Add(item);
@@ -1084,7 +1084,7 @@ namespace Veldevik.Syntax.Parsers.TextMate
                 {
                     // The style index is stored offset by one in a byte, so indices must stay
                     // below 255. colorData must be at least as long as the line.
-                    colorData[i].Data = (byte)(token2 + 1);
+                    colorData[i].Data = (byte)(styleIndex + 1);
                     colorData[i].TextStyle = TextStyle.None;
                 }
             }
