@@ -1204,9 +1204,7 @@ namespace Veldevik.Syntax.Parsers.TextMate
             if (colorId == -1)
                 return Color.Empty;
 
-            System.Drawing.Color color = ColorHelper.HexToColor(theme.GetColor(colorId));
-
-            return color;
+            return ColorHelper.HexToColor(theme.GetColor(colorId));
         }
 
         /// <summary>
