@@ -114,7 +114,7 @@ namespace Veldevik.Syntax.Parsers.Lsp
                     base.Strings = value;
 
                     if (tokenizer is not null)
-                        ((Parser)tokenizer).Strings = value;
+                        tokenizer.Strings = value;
                     ReparseText();
                 }
             }
@@ -447,11 +447,11 @@ namespace Veldevik.Syntax.Parsers.Lsp
             if (LanguageClient is null || Document is null)
                 return null;
 
-            LocationOrLocationLinks? references = null;
+            LocationOrLocationLinks? definitions = null;
 
             try
             {
-                references = await LanguageClient.TextDocument.RequestDefinition(
+                definitions = await LanguageClient.TextDocument.RequestDefinition(
                     new()
                     {
                         TextDocument = Document.FileName,
@@ -468,9 +468,9 @@ namespace Veldevik.Syntax.Parsers.Lsp
                 // Do nothing.
             }
 
-            if (references is null || !references.Any())
+            if (definitions is null || !definitions.Any())
                 return null;
-            return references.First().LspLocationToSymbolLocation();
+            return definitions.First().LspLocationToSymbolLocation();
         }
 
         /// <inheritdoc/>
@@ -836,18 +836,14 @@ namespace Veldevik.Syntax.Parsers.Lsp
         /// <returns>Returns error or <c>null</c> if conversion is not possible.</returns>
         protected virtual ISyntaxError? DiagnosticToSyntaxError(Diagnostic value)
         {
-            var stringRange = LspPrimitivesHelper.LspRangeToRange(value.Range);
-
-            SyntaxError result = new()
+            return new SyntaxError
             {
-                Range = stringRange,
+                Range = LspPrimitivesHelper.LspRangeToRange(value.Range),
                 Description = value.Message,
                 Name = value.Code is not null ? value.Code.Value.LspDiagnosticCodeToString() : null,
                 ErrorCode = value.Code is not null ? value.Code.Value.LspDiagnosticCodeToString() : null,
                 ErrorType = value.Severity.GetValueOrDefault(DiagnosticSeverity.Information).LspSeverityToErrorType(),
             };
-
-            return result;
         }
 
         /// <summary>
@@ -876,7 +872,7 @@ namespace Veldevik.Syntax.Parsers.Lsp
         /// <returns>Source text or empty string.</returns>
         protected virtual string GetLocationSourceText(Location value)
         {
-            var doc = ((LspWorkspace)Workspace)
+            var doc = Workspace
                 .TryGetDocumentByFileName(value.Uri.GetFileSystemPath());
 
             if (doc is null)
@@ -1034,15 +1030,13 @@ namespace Veldevik.Syntax.Parsers.Lsp
 
             try
             {
-                Container<FoldingRange>? foldingRanges = await LanguageClient.TextDocument
+                return await LanguageClient.TextDocument
                     .RequestFoldingRange(
                         new()
                         {
                             TextDocument = Document.FileName,
                         },
                         cancellationToken);
-
-                return foldingRanges;
             }
             catch (RequestException)
             {
@@ -1252,11 +1246,11 @@ namespace Veldevik.Syntax.Parsers.Lsp
             if (provider is null || (!provider.IsValue && !provider.Bool))
                 return;
 
-            LocationContainer? locations0 = null;
+            LocationContainer? locationContainer = null;
 
             try
             {
-                locations0 = await LanguageClient.TextDocument
+                locationContainer = await LanguageClient.TextDocument
                     .RequestReferences(
                         new()
                         {
@@ -1278,10 +1272,10 @@ namespace Veldevik.Syntax.Parsers.Lsp
                 // Do nothing.
             }
 
-            if (locations0 is null)
+            if (locationContainer is null)
                 return;
 
-            var locations = locations0.Select(x => x.LspLocationToFileRange(GetLocationSourceText(x)));
+            var locations = locationContainer.Select(x => x.LspLocationToFileRange(GetLocationSourceText(x)));
 
             foreach (var location in locations)
             {
