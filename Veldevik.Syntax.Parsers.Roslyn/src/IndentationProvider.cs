@@ -88,7 +88,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn
 
             private bool getIndentationTakesIndentationOptionsParameter;
 
-            private bool getIndentationTakesSmartDocumentParameter;
+            private bool getIndentationTakesParsedDocumentParameter;
 
             private object defaultIndentationOptions;
 
@@ -111,14 +111,14 @@ namespace Veldevik.Syntax.Parsers.Roslyn
                 // ParsedDocument built from the document, or the document itself; either
                 // IndentationOptions, or IndentStyle.Smart. The array order must match the
                 // four-parameter call.
-                var documentOrSmartDocument = getIndentationTakesSmartDocumentParameter ?
+                var documentOrParsedDocument = getIndentationTakesParsedDocumentParameter ?
                     CreateParsedDocument(document, cancellationToken) : (object)document;
 
                 var indentationOptionsOrIndentStyle = getIndentationTakesIndentationOptionsParameter ?
                     GetOrCreateIndentationOptions(useSpaces, spacesInTab) : (object)FormattingOptions.IndentStyle.Smart;
 
                 var result = indentationMethod.Invoke(indentationService, new object[]
-                    { documentOrSmartDocument, line, indentationOptionsOrIndentStyle, cancellationToken });
+                    { documentOrParsedDocument, line, indentationOptionsOrIndentStyle, cancellationToken });
 
                 if (result == null)
                     return -1;
@@ -148,11 +148,11 @@ namespace Veldevik.Syntax.Parsers.Roslyn
 
                     if (document.TryGetText(out SourceText text))
                     {
-                        var locationInfo = text.Lines.GetLineFromPosition(basePosition);
+                        var textLine = text.Lines.GetLineFromPosition(basePosition);
 
-                        var s = locationInfo.ToString();
+                        var s = textLine.ToString();
 
-                        var offsetInLine = basePosition - locationInfo.Start;
+                        var offsetInLine = basePosition - textLine.Start;
 
                         indent = 0;
                         for (int i = 0; i < offsetInLine; i++)
@@ -243,14 +243,14 @@ namespace Veldevik.Syntax.Parsers.Roslyn
 
                 var parameters = indentationMethod.GetParameters();
 
-                getIndentationTakesSmartDocumentParameter =
+                getIndentationTakesParsedDocumentParameter =
                     parameters.Length > 0 && parameters[0].ParameterType?.Name == "ParsedDocument";
 
                 getIndentationTakesIndentationOptionsParameter =
                     parameters.Length > 2 && parameters[2].ParameterType.Name == "IndentationOptions";
 
                 if (getIndentationTakesIndentationOptionsParameter ||
-                    getIndentationTakesSmartDocumentParameter)
+                    getIndentationTakesParsedDocumentParameter)
 
                 {
                     Assembly a = FindOrLoadAssembly("Microsoft.CodeAnalysis.Workspaces");
@@ -284,7 +284,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn
                         defaultIndentationOptions = CreateIndentationOptions();
                     }
 
-                    if (getIndentationTakesSmartDocumentParameter)
+                    if (getIndentationTakesParsedDocumentParameter)
                     {
                         parsedDocumentType = types.FirstOrDefault(x => x.Name == "ParsedDocument");
 
