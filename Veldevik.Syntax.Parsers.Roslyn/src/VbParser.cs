@@ -165,14 +165,14 @@ namespace Veldevik.Syntax.Parsers.Roslyn
         {
             var started = new List<TextSpan>();
             var texts = new List<string>();
-            var bar = -1;
+            var stackIndex = -1;
             var text = "...";
             IEnumerable<SyntaxTrivia> trivias = node!.DescendantTrivia();
             foreach (var td in trivias)
             {
                 if (td.IsKind(SyntaxKind.RegionDirectiveTrivia))
                 {
-                    bar++;
+                    stackIndex++;
                     level++;
                     started.Add(td.Span);
                     text = GetOutlineText(td);
@@ -181,13 +181,13 @@ namespace Veldevik.Syntax.Parsers.Roslyn
 
                 if (td.IsKind(SyntaxKind.EndRegionDirectiveTrivia))
                 {
-                    if (bar >= 0 && bar < started.Count)
+                    if (stackIndex >= 0 && stackIndex < started.Count)
                     {
-                        var span = new TextSpan(started[bar].Start, td.Span.End - started[bar].Start);
-                        text = texts[bar];
-                        started.RemoveAt(bar);
-                        texts.RemoveAt(bar);
-                        bar--;
+                        var span = new TextSpan(started[stackIndex].Start, td.Span.End - started[stackIndex].Start);
+                        text = texts[stackIndex];
+                        started.RemoveAt(stackIndex);
+                        texts.RemoveAt(stackIndex);
+                        stackIndex--;
                         level--;
                         var position = resolver.GetLineSpan(span);
                         ranges.Add(new OutlineRange(
