@@ -16,12 +16,12 @@ namespace Veldevik.Syntax.Parsers.Roslyn
         /// Initializes a new instance of the <see cref="CodeFixCollection" /> class.
         /// </summary>
         /// <param name="provider">The code fix provider associated with this set of <see cref="CodeFix"/>.</param>
-        /// <param name="texSpan">The span to which this code fix is applicable.</param>
+        /// <param name="textSpan">The span to which this code fix is applicable.</param>
         /// <param name="fixes">The individual code fixes.</param>
-        public CodeFixCollection(object provider, TextSpan texSpan, IEnumerable<CodeFix> fixes)
+        public CodeFixCollection(object provider, TextSpan textSpan, IEnumerable<CodeFix> fixes)
         {
             Provider = provider;
-            TextSpan = texSpan;
+            TextSpan = textSpan;
             Fixes = fixes;
         }
 

@@ -15,12 +15,12 @@ namespace Veldevik.Syntax.Parsers.Roslyn
         /// </summary>
         ///
         /// <param name="provider">The code refactoring provider associated with this set of <see cref="CodeFix"/>.</param>
-        /// <param name="texSpan">The span to which this code refactoring is applicable.</param>
+        /// <param name="textSpan">The span to which this code refactoring is applicable.</param>
         /// <param name="actions">The individual code actions.</param>
-        public CodeRefactoring(object provider, TextSpan texSpan, IEnumerable<CodeAction> actions)
+        public CodeRefactoring(object provider, TextSpan textSpan, IEnumerable<CodeAction> actions)
         {
             Provider = provider;
-            TextSpan = texSpan;
+            TextSpan = textSpan;
             Actions = actions;
         }
 

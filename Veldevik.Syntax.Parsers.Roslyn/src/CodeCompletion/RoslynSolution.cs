@@ -28,7 +28,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
         /// Entries are never removed.
         /// </summary>
         private static IDictionary<string, IEnumerable<MetadataReference>>?
-            metaDataRefernces = new Dictionary<string, IEnumerable<MetadataReference>>();
+            metadataReferences = new Dictionary<string, IEnumerable<MetadataReference>>();
 
         private Workspace? workspace = null;
         private ProjectId? projectId = null;
@@ -1552,7 +1552,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
             // the dictionary itself. The provider is not part of the key. For a given key, the
             // provider passed on the first call decides the cached references for all later
             // callers.
-            lock (metaDataRefernces!)
+            lock (metadataReferences!)
             {
                 // Key layout is technology, framework version and language joined by dashes. With
                 // no target framework and an empty GetLanguage result, both trailing slots are
@@ -1560,11 +1560,11 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
                 // entries.
                 var key = string.Format("{0}-{1}-{2}", technology.ToString(),
                     targetFramework?.Version.ToString(), GetLanguage());
-                if (!metaDataRefernces!.TryGetValue(key, out result))
+                if (!metadataReferences!.TryGetValue(key, out result))
                 {
                     var assemblies = GetDefaultAssemblies(technology, targetFramework, provider);
                     result = GetDefaultReferences(assemblies, provider, targetFramework);
-                    metaDataRefernces[key] = result;
+                    metadataReferences[key] = result;
                 }
             }
             return result;
