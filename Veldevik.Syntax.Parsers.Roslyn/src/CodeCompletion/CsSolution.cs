@@ -216,11 +216,11 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
                 .WithKind(SourceKind)
                 .WithPreprocessorSymbols(GetPreprocessorSymbols(conditionals));
 
-            var languageVersionX = GetLanguageVersion(projectId);
-            if (!string.IsNullOrWhiteSpace(languageVersionX))
+            var languageVersionText = GetLanguageVersion(projectId);
+            if (!string.IsNullOrWhiteSpace(languageVersionText))
             {
                 if (Microsoft.CodeAnalysis.CSharp.LanguageVersionFacts
-                    .TryParse(languageVersionX, out var languageVersion))
+                    .TryParse(languageVersionText, out var languageVersion))
                     result = result.WithLanguageVersion(languageVersion);
             }
 
