@@ -45,9 +45,8 @@ public static class ClassificationOptionsHelper
             throw new InvalidOperationException("GetClassifiedSpans method not found");
 
         var args = new object[] { solutionServices, project, semanticModel, textSpan, classificationOptions, cancellationToken };
-        var result = (System.Collections.Generic.IEnumerable<ClassifiedSpan>)
+        return (System.Collections.Generic.IEnumerable<ClassifiedSpan>)
             methodGetClassifiedSpansWithOptions.Invoke(null, args);
-        return result;
     }
 
     public static async Task<System.Collections.Generic.IEnumerable<ClassifiedSpan>> GetClassifiedSpansAsync(
@@ -55,9 +54,8 @@ public static class ClassificationOptionsHelper
     {
         var options = CreateClassificationOptions(false);
         var semanticModel = await document.GetRequiredSemanticModelAsync(cancellationToken).ConfigureAwait(false);
-        var spans = CallGetClassifiedSpansWithOptions(document.Project.Solution.Services,
+        return CallGetClassifiedSpansWithOptions(document.Project.Solution.Services,
             document.Project, semanticModel, span, options, cancellationToken);
-        return spans;
     }
 
     public static object CreateClassificationOptions(bool colorizeRegexPatterns)

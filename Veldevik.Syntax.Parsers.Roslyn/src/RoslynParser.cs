@@ -1554,8 +1554,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn
         public override bool SmartFormat(ref Point pos, bool useSpaces, int spacesInTab, ITextUndoList operations, string key)
         {
             UpdateDocument();
-            var result = Repository.SmartFormat(ref pos, useSpaces, spacesInTab, operations);
-            return result;
+            return Repository.SmartFormat(ref pos, useSpaces, spacesInTab, operations);
         }
 
         /// <inheritdoc />
@@ -1568,8 +1567,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn
             ITextUndoList operations)
         {
             UpdateDocument();
-            var result = Repository.SmartFormat(ref start, ref end, useSpaces, spacesInTab, extended, operations);
-            return result;
+            return Repository.SmartFormat(ref start, ref end, useSpaces, spacesInTab, extended, operations);
         }
 
         /// <inheritdoc />

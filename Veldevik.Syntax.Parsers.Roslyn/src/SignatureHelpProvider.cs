@@ -234,8 +234,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn
                     var task = (GetItemsMethod.Invoke(Provider, parameters) as Task)!;
                     PropertyInfo resultProp = typeof(Task<>).MakeGenericType(
                         signatureItemsType!).GetProperty("Result");
-                    var result = resultProp.GetValue(task);
-                    return result;
+                    return resultProp.GetValue(task);
                 }
             }
 

@@ -67,11 +67,10 @@ namespace Veldevik.Syntax.Parsers.Roslyn
         /// <inheritdoc/>
         public override ICodeCompletionRepository CreateRepository()
         {
-            var repository = new VbRepository(this, RoslynSolution, false)
+            return new VbRepository(this, RoslynSolution, false)
             {
                 ProjectName = ProjectName,
             };
-            return repository;
         }
 
         /// <inheritdoc/>

@@ -71,7 +71,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
             var projectId = ProjectId.CreateNewId();
 
             // Create the project info with the default options.
-            ProjectInfo projectInfo = ProjectInfo.Create(
+            return ProjectInfo.Create(
                         projectId,
                         VersionStamp.Default,
                         projectName,
@@ -82,8 +82,6 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
                         parseOptions: GetParserOptions(projectId),
                         isSubmission: ScriptGlobalsType != null,
                         hostObjectType: ScriptGlobalsType);
-
-            return projectInfo;
         }
 
         public override ProjectId AddProject(string projectName, string projectPath)
@@ -239,7 +237,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
 
             if (exception is FileNotFoundException)
             {
-                string s = ((FileNotFoundException)(object)exception).FileName;
+                string s = ((FileNotFoundException)exception).FileName;
 
                 if (s.ToLower().Contains(".features"))
                 {

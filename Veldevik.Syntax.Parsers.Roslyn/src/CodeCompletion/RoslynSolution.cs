@@ -448,10 +448,9 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
             // A new resolver is built on every call, so it always sees the current search paths
             // and base directory.
             var resolver = new AssemblyReferenceResolver(assemblySearchPaths, null, baseDirectory);
-            var result = resolver.ResolveAssemblyName(
+            return resolver.ResolveAssemblyName(
                 name, defaultAssembliesProvider ?? this.defaultAssembliesProvider.Value,
                 targetFramework, false);
-            return result;
         }
 
         /// <inheritdoc/>
@@ -462,9 +461,8 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
             if (solution is null)
                 return null;
             // Projects are matched by exact, case-sensitive name, and the first match wins.
-            var projectId = solution.Projects.FirstOrDefault(
+            return solution.Projects.FirstOrDefault(
                 x => x.Name == reference)?.Id;
-            return projectId;
         }
 
         /// <summary>

@@ -66,7 +66,6 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
                 {
                     foreach (var e in errors)
                     {
-                        var str = VisualBasicDiagnosticFormatter.Instance.Format(e);
                         if (e.Severity == DiagnosticSeverity.Error)
                             return GetCode(e, out code);
                     }
@@ -625,8 +624,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
                         newRoot = documentRoot.ReplaceTokens(replacements.Keys, (token, x) => replacements[token]);
                 }
             }
-            var result = base.CreateFormattedDocument(document, newRoot, span, useSpaces, spacesInTab);
-            return result;
+            return base.CreateFormattedDocument(document, newRoot, span, useSpaces, spacesInTab);
         }
 
         /// <summary>

@@ -101,7 +101,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
             }
 
             var projectId = ProjectId.CreateNewId();
-            ProjectInfo result = ProjectInfo.Create(
+            return ProjectInfo.Create(
                 projectId,
                 VersionStamp.Default,
                 projectName,
@@ -112,8 +112,6 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
                 parseOptions: GetParserOptions(projectId),
                 isSubmission: ScriptGlobalsType != null,
                 hostObjectType: ScriptGlobalsType);
-
-            return result;
         }
 
         /// <inheritdoc/>
