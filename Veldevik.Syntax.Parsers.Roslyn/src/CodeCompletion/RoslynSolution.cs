@@ -494,16 +494,16 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
                 var newReferences = new List<MetadataReference>();
                 var list = new List<string>();
                 list.Add(name);
-                var checkPackages = NuGetReferenceResolver.ResolveReferences(
+                var packageAssemblies = NuGetReferenceResolver.ResolveReferences(
                     GetFrameworkVersion(targetFramework),
                     GetProjectOption(project.Id, "IsWPF"),
                     GetProjectOption(project.Id, "IsMAUI"),
                     list,null);
                 // Only packages the resolver returns are turned into file references, and all of
                 // them are added in one change.
-                if (checkPackages.Count > 0)
+                if (packageAssemblies.Count > 0)
                     InternalResolveReferences(provider, project, targetFramework,
-                        checkPackages, newReferences);
+                        packageAssemblies, newReferences);
                 if (newReferences.Count > 0)
                     ApplySolutionChanges(s => s.AddMetadataReferences(project.Id, newReferences));
                 return newReferences.Count > 0;
@@ -572,16 +572,16 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
             BeginUpdate();
             try
             {
-                IList<string> full = new List<string>();
-                IList<string> partial = new List<string>();
-                foreach (var rfr in references)
+                IList<string> assemblyNames = new List<string>();
+                IList<string> packageReferences = new List<string>();
+                foreach (var reference in references)
                 {
                     // References are split so that plain names and package names are resolved
                     // separately.
-                    if (IsPackageReference(rfr))
-                        partial.Add(rfr);
+                    if (IsPackageReference(reference))
+                        packageReferences.Add(reference);
                     else
-                        full.Add(rfr);
+                        assemblyNames.Add(reference);
                 }
 
                 var newReferences = new List<MetadataReference>();
@@ -589,17 +589,17 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
                 // Plain names are resolved first and package references after them. Both sets end
                 // up in one list applied in a single change.
                 InternalResolveReferences(provider, project, targetFramework,
-                        full, newReferences);
-                if (partial.Count > 0)
+                        assemblyNames, newReferences);
+                if (packageReferences.Count > 0)
                 {
-                    var checkPackages = NuGetReferenceResolver.ResolveReferences(
+                    var packageAssemblies = NuGetReferenceResolver.ResolveReferences(
                         GetFrameworkVersion(targetFramework),
                         GetProjectOption(project.Id, "IsWPF"),
                         GetProjectOption(project.Id, "IsMAUI"),
-                        partial, null);
-                    if (checkPackages.Count > 0)
+                        packageReferences, null);
+                    if (packageAssemblies.Count > 0)
                         InternalResolveReferences(provider, project, targetFramework,
-                            checkPackages, newReferences);
+                            packageAssemblies, newReferences);
                 }
                 if (newReferences.Count > 0)
                     ApplySolutionChanges(s => s.AddMetadataReferences(project.Id, newReferences));
@@ -997,7 +997,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
             {
                 var provider = GetDefaultAssembliesProvider(targetFramework);
                 var references = new List<MetadataReference>();
-                IEnumerable<MetadataReference>? checkReferences = null;
+                IEnumerable<MetadataReference>? defaultReferences = null;
                 // The minimal set is used only when running on .NET Framework. Elsewhere the
                 // cached default references for the technology are used.
                 if (minimal && Consts.IsNetFramework)
@@ -1005,14 +1005,14 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
                     var assemblies = GetDefaultAssemblies(tech, targetFramework, provider);
                     var minimals = MinimalDotNetCoreDependenciesService
                         .GetReferences(assemblies, tech).ToArray();
-                    checkReferences = GetDefaultReferences(minimals, provider,
+                    defaultReferences = GetDefaultReferences(minimals, provider,
                         targetFramework);
                 }
 
-                if (checkReferences is null)
-                    checkReferences = GetDefaultReferences(tech, targetFramework, provider);
+                if (defaultReferences is null)
+                    defaultReferences = GetDefaultReferences(tech, targetFramework, provider);
 
-                foreach (var reference in checkReferences)
+                foreach (var reference in defaultReferences)
                 {
                     // With keepExisting, references already in the project, matched by file path,
                     // are skipped. A reference that is not a PortableExecutableReference has no
