@@ -969,26 +969,26 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
             int symbolPos,
             bool isStatic)
         {
-            var symSym = symbol as IEventSymbol;
-            var methodSym = symSym?.AddMethod;
+            var eventSym = symbol as IEventSymbol;
+            var methodSym = eventSym?.AddMethod;
             if (methodSym != null)
             {
                 var builder = new StringBuilder();
                 builder.AppendLine();
                 var paramSym = methodSym.Parameters.FirstOrDefault();
-                var typeSym = (paramSym.Type as INamedTypeSymbol)?.DelegateInvokeMethod;
-                typeSym = typeSym ?? methodSym;
+                var invokeSym = (paramSym.Type as INamedTypeSymbol)?.DelegateInvokeMethod;
+                invokeSym = invokeSym ?? methodSym;
                 builder.Append("private " + (isStatic ? "static " : string.Empty) +
-                    typeSym.ReturnType.ToMinimalDisplayString(model, symbolPos) + " ");
+                    invokeSym.ReturnType.ToMinimalDisplayString(model, symbolPos) + " ");
                 builder.Append(symbolName);
                 builder.Append("(");
-                for (int i = 0; i < typeSym.Parameters.Length; i++)
+                for (int i = 0; i < invokeSym.Parameters.Length; i++)
                 {
                     if (i != 0)
                         builder.Append(", ");
-                    var typeParam = typeSym.Parameters[i];
-                    builder.Append(typeParam.Type.ToMinimalDisplayString(model, symbolPos) + " " +
-                        typeParam.Name);
+                    var parameter = invokeSym.Parameters[i];
+                    builder.Append(parameter.Type.ToMinimalDisplayString(model, symbolPos) + " " +
+                        parameter.Name);
                 }
 
                 builder.Append(")");
