@@ -236,8 +236,8 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
                 case SyntaxKind.MultiLineDocumentationCommentTrivia:
                 case SyntaxKind.MultiLineCommentTrivia:
                     outlineText = trivia.IsKind(SyntaxKind.MultiLineCommentTrivia)
-                        ? outlineText = GetFirstLineComment(trivia)
-                        : outlineText = GetCommentSummary(trivia);
+                        ? GetFirstLineComment(trivia)
+                        : GetCommentSummary(trivia);
 
                     ret = true;
                     start = start == -1 ? trivia.FullSpan.Start
