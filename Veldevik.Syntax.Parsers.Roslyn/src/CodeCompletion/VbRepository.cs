@@ -482,8 +482,8 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
             }
             else if (token.IsKind(SyntaxKind.OpenParenToken))
             {
-                var tokenTest = token.GetNextToken(false, false, false, false);
-                if (!tokenTest.IsKind(SyntaxKind.CloseParenToken) || HasLineBreakAfter(token))
+                var nextToken = token.GetNextToken(false, false, false, false);
+                if (!nextToken.IsKind(SyntaxKind.CloseParenToken) || HasLineBreakAfter(token))
                     brace = SyntaxConsts.DefaultCaretAndSelectSymbol + ")";
             }
             if (!string.IsNullOrEmpty(brace))
@@ -514,19 +514,19 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
             if (!GetDocumentTextAndTree(out doc, out text, out tree))
                 return false;
             var pos = GetPosFromPosition(text, position);
-            var commentStruct = GetXmlComment();
-            var trivialTest = tree.GetRoot().FindTrivia(pos);
-            if (commentStruct != string.Empty && pos >= 0 && pos == trivialTest.SpanStart && IsXmlCommentArea(trivialTest))
+            var xmlComment = GetXmlComment();
+            var trivia = tree.GetRoot().FindTrivia(pos);
+            if (xmlComment != string.Empty && pos >= 0 && pos == trivia.SpanStart && IsXmlCommentArea(trivia))
             {
                 var token = tree.GetRoot().FindToken(pos);
-                var declarationStatementToken = token.Parent as DeclarationStatementSyntax;
-                if (declarationStatementToken != null)
+                var declarationStatement = token.Parent as DeclarationStatementSyntax;
+                if (declarationStatement != null)
                 {
-                    var comment = GetCommentTemplateForNode(declarationStatementToken, commentStruct);
+                    var comment = GetCommentTemplateForNode(declarationStatement, xmlComment);
                     if (comment != string.Empty)
                     {
                         e.EndPosition = position;
-                        e.StartPosition = new Point(Math.Max(0, position.X - commentStruct.Length), position.Y);
+                        e.StartPosition = new Point(Math.Max(0, position.X - xmlComment.Length), position.Y);
                         e.Provider = new CommentInfo();
                         (e.Provider as CommentInfo).Text = comment;
                         e.SelIndex = 0;
@@ -1063,9 +1063,9 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
         /// <returns></returns>
         private string GetFirstLineComment(SyntaxTrivia trivia)
         {
-            var words = trivia.ToFullString().Split('\r', '\n');
-            if (words.Length > 0)
-                return LimitCommentText(words[0] + " ...");
+            var lines = trivia.ToFullString().Split('\r', '\n');
+            if (lines.Length > 0)
+                return LimitCommentText(lines[0] + " ...");
             return "...";
         }
 
@@ -1073,11 +1073,11 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
         {
             if (!SyntaxConsts.DisplaySummaryForCommentOutline)
                 return "...";
-            var words = trivia.ToFullString().Split('\r', '\n');
+            var lines = trivia.ToFullString().Split('\r', '\n');
             var save = false;
-            for (int i = 0; i < words.Length; i++)
+            for (int i = 0; i < lines.Length; i++)
             {
-                var line = words[i];
+                var line = lines[i];
                 if (save)
                 {
                     if (!string.IsNullOrWhiteSpace(line))
