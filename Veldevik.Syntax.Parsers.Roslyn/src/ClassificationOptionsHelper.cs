@@ -29,7 +29,7 @@ public static class ClassificationOptionsHelper
         if (methodGetClassifiedSpansWithOptions == null)
         {
             var t = typeof(Classifier);
-            System.Type[] t2 = new System.Type[] {
+            System.Type[] parameterTypes = new System.Type[] {
                 solutionServices.GetType(),
                 typeof(Project),
                 typeof(SemanticModel),
@@ -38,7 +38,7 @@ public static class ClassificationOptionsHelper
                 typeof(CancellationToken)
             };
             methodGetClassifiedSpansWithOptions = t.GetMethod("GetClassifiedSpans",
-                BindingFlags.Static | BindingFlags.NonPublic, null, t2, null);
+                BindingFlags.Static | BindingFlags.NonPublic, null, parameterTypes, null);
         }
 
         if (methodGetClassifiedSpansWithOptions == null)
