@@ -167,22 +167,22 @@ namespace Veldevik.Syntax.Parsers.Roslyn
             var stackIndex = -1;
             var text = "...";
             IEnumerable<SyntaxTrivia> trivias = node!.DescendantTrivia();
-            foreach (var td in trivias)
+            foreach (var trivia in trivias)
             {
-                if (td.IsKind(SyntaxKind.RegionDirectiveTrivia))
+                if (trivia.IsKind(SyntaxKind.RegionDirectiveTrivia))
                 {
                     stackIndex++;
                     level++;
-                    started.Add(td.Span);
-                    text = GetOutlineText(td);
+                    started.Add(trivia.Span);
+                    text = GetOutlineText(trivia);
                     texts.Add(text);
                 }
 
-                if (td.IsKind(SyntaxKind.EndRegionDirectiveTrivia))
+                if (trivia.IsKind(SyntaxKind.EndRegionDirectiveTrivia))
                 {
                     if (stackIndex >= 0 && stackIndex < started.Count)
                     {
-                        var span = new TextSpan(started[stackIndex].Start, td.Span.End - started[stackIndex].Start);
+                        var span = new TextSpan(started[stackIndex].Start, trivia.Span.End - started[stackIndex].Start);
                         text = texts[stackIndex];
                         started.RemoveAt(stackIndex);
                         texts.RemoveAt(stackIndex);

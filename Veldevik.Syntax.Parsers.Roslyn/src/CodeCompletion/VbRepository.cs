@@ -678,9 +678,9 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
             SyntaxNode block = node?.Parent;
             if (block != null && this.IsBlockNode(block, node.Span.End))
             {
-                var childs = block.ChildNodes();
-                if (childs.Count() > 1)
-                    if (childs.ElementAt(childs.Count() - 2) == node)
+                var children = block.ChildNodes();
+                if (children.Count() > 1)
+                    if (children.ElementAt(children.Count() - 2) == node)
                         return true;
             }
             return false;
