@@ -230,13 +230,13 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
             string[] conditionals = GetConditionals(projectId);
             var result = VisualBasicParseOptions.Default.WithKind(SourceKind)
                 .WithPreprocessorSymbols(GetPreprocessorSymbols(conditionals));
-            string? v = GetLanguageVersion(projectId);
-            if (!string.IsNullOrWhiteSpace(v))
+            string? languageVersionText = GetLanguageVersion(projectId);
+            if (!string.IsNullOrWhiteSpace(languageVersionText))
             {
-                LanguageVersion lv = Microsoft.CodeAnalysis.VisualBasic.LanguageVersion.Default;
-                if (LanguageVersionFacts.TryParse(v, ref lv))
+                LanguageVersion languageVersion = Microsoft.CodeAnalysis.VisualBasic.LanguageVersion.Default;
+                if (LanguageVersionFacts.TryParse(languageVersionText, ref languageVersion))
                 {
-                    result = result.WithLanguageVersion(lv);
+                    result = result.WithLanguageVersion(languageVersion);
                 }
             }
 
