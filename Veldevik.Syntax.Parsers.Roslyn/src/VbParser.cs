@@ -67,11 +67,10 @@ namespace Veldevik.Syntax.Parsers.Roslyn
         /// <inheritdoc/>
         public override ICodeCompletionRepository CreateRepository()
         {
-            var repository = new VbRepository(this, RoslynSolution, false)
+            return new VbRepository(this, RoslynSolution, false)
             {
                 ProjectName = ProjectName,
             };
-            return repository;
         }
 
         /// <inheritdoc/>
@@ -165,29 +164,29 @@ namespace Veldevik.Syntax.Parsers.Roslyn
         {
             var started = new List<TextSpan>();
             var texts = new List<string>();
-            var bar = -1;
+            var stackIndex = -1;
             var text = "...";
             IEnumerable<SyntaxTrivia> trivias = node!.DescendantTrivia();
-            foreach (var td in trivias)
+            foreach (var trivia in trivias)
             {
-                if (td.IsKind(SyntaxKind.RegionDirectiveTrivia))
+                if (trivia.IsKind(SyntaxKind.RegionDirectiveTrivia))
                 {
-                    bar++;
+                    stackIndex++;
                     level++;
-                    started.Add(td.Span);
-                    text = GetOutlineText(td);
+                    started.Add(trivia.Span);
+                    text = GetOutlineText(trivia);
                     texts.Add(text);
                 }
 
-                if (td.IsKind(SyntaxKind.EndRegionDirectiveTrivia))
+                if (trivia.IsKind(SyntaxKind.EndRegionDirectiveTrivia))
                 {
-                    if (bar >= 0 && bar < started.Count)
+                    if (stackIndex >= 0 && stackIndex < started.Count)
                     {
-                        var span = new TextSpan(started[bar].Start, td.Span.End - started[bar].Start);
-                        text = texts[bar];
-                        started.RemoveAt(bar);
-                        texts.RemoveAt(bar);
-                        bar--;
+                        var span = new TextSpan(started[stackIndex].Start, trivia.Span.End - started[stackIndex].Start);
+                        text = texts[stackIndex];
+                        started.RemoveAt(stackIndex);
+                        texts.RemoveAt(stackIndex);
+                        stackIndex--;
                         level--;
                         var position = resolver.GetLineSpan(span);
                         ranges.Add(new OutlineRange(

@@ -71,7 +71,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
             var projectId = ProjectId.CreateNewId();
 
             // Create the project info with the default options.
-            ProjectInfo projectInfo = ProjectInfo.Create(
+            return ProjectInfo.Create(
                         projectId,
                         VersionStamp.Default,
                         projectName,
@@ -82,8 +82,6 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
                         parseOptions: GetParserOptions(projectId),
                         isSubmission: ScriptGlobalsType != null,
                         hostObjectType: ScriptGlobalsType);
-
-            return projectInfo;
         }
 
         public override ProjectId AddProject(string projectName, string projectPath)
@@ -216,11 +214,11 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
                 .WithKind(SourceKind)
                 .WithPreprocessorSymbols(GetPreprocessorSymbols(conditionals));
 
-            var languageVersionX = GetLanguageVersion(projectId);
-            if (!string.IsNullOrWhiteSpace(languageVersionX))
+            var languageVersionText = GetLanguageVersion(projectId);
+            if (!string.IsNullOrWhiteSpace(languageVersionText))
             {
                 if (Microsoft.CodeAnalysis.CSharp.LanguageVersionFacts
-                    .TryParse(languageVersionX, out var languageVersion))
+                    .TryParse(languageVersionText, out var languageVersion))
                     result = result.WithLanguageVersion(languageVersion);
             }
 
@@ -239,7 +237,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
 
             if (exception is FileNotFoundException)
             {
-                string s = ((FileNotFoundException)(object)exception).FileName;
+                string s = ((FileNotFoundException)exception).FileName;
 
                 if (s.ToLower().Contains(".features"))
                 {

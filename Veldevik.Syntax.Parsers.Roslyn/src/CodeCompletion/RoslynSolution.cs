@@ -28,7 +28,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
         /// Entries are never removed.
         /// </summary>
         private static IDictionary<string, IEnumerable<MetadataReference>>?
-            metaDataRefernces = new Dictionary<string, IEnumerable<MetadataReference>>();
+            metadataReferences = new Dictionary<string, IEnumerable<MetadataReference>>();
 
         private Workspace? workspace = null;
         private ProjectId? projectId = null;
@@ -448,10 +448,9 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
             // A new resolver is built on every call, so it always sees the current search paths
             // and base directory.
             var resolver = new AssemblyReferenceResolver(assemblySearchPaths, null, baseDirectory);
-            var result = resolver.ResolveAssemblyName(
+            return resolver.ResolveAssemblyName(
                 name, defaultAssembliesProvider ?? this.defaultAssembliesProvider.Value,
                 targetFramework, false);
-            return result;
         }
 
         /// <inheritdoc/>
@@ -462,9 +461,8 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
             if (solution is null)
                 return null;
             // Projects are matched by exact, case-sensitive name, and the first match wins.
-            var projectId = solution.Projects.FirstOrDefault(
+            return solution.Projects.FirstOrDefault(
                 x => x.Name == reference)?.Id;
-            return projectId;
         }
 
         /// <summary>
@@ -496,16 +494,16 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
                 var newReferences = new List<MetadataReference>();
                 var list = new List<string>();
                 list.Add(name);
-                var checkPackages = NuGetReferenceResolver.ResolveReferences(
+                var packageAssemblies = NuGetReferenceResolver.ResolveReferences(
                     GetFrameworkVersion(targetFramework),
                     GetProjectOption(project.Id, "IsWPF"),
                     GetProjectOption(project.Id, "IsMAUI"),
                     list,null);
                 // Only packages the resolver returns are turned into file references, and all of
                 // them are added in one change.
-                if (checkPackages.Count > 0)
+                if (packageAssemblies.Count > 0)
                     InternalResolveReferences(provider, project, targetFramework,
-                        checkPackages, newReferences);
+                        packageAssemblies, newReferences);
                 if (newReferences.Count > 0)
                     ApplySolutionChanges(s => s.AddMetadataReferences(project.Id, newReferences));
                 return newReferences.Count > 0;
@@ -574,16 +572,16 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
             BeginUpdate();
             try
             {
-                IList<string> full = new List<string>();
-                IList<string> partial = new List<string>();
-                foreach (var rfr in references)
+                IList<string> assemblyNames = new List<string>();
+                IList<string> packageReferences = new List<string>();
+                foreach (var reference in references)
                 {
                     // References are split so that plain names and package names are resolved
                     // separately.
-                    if (IsPackageReference(rfr))
-                        partial.Add(rfr);
+                    if (IsPackageReference(reference))
+                        packageReferences.Add(reference);
                     else
-                        full.Add(rfr);
+                        assemblyNames.Add(reference);
                 }
 
                 var newReferences = new List<MetadataReference>();
@@ -591,17 +589,17 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
                 // Plain names are resolved first and package references after them. Both sets end
                 // up in one list applied in a single change.
                 InternalResolveReferences(provider, project, targetFramework,
-                        full, newReferences);
-                if (partial.Count > 0)
+                        assemblyNames, newReferences);
+                if (packageReferences.Count > 0)
                 {
-                    var checkPackages = NuGetReferenceResolver.ResolveReferences(
+                    var packageAssemblies = NuGetReferenceResolver.ResolveReferences(
                         GetFrameworkVersion(targetFramework),
                         GetProjectOption(project.Id, "IsWPF"),
                         GetProjectOption(project.Id, "IsMAUI"),
-                        partial, null);
-                    if (checkPackages.Count > 0)
+                        packageReferences, null);
+                    if (packageAssemblies.Count > 0)
                         InternalResolveReferences(provider, project, targetFramework,
-                            checkPackages, newReferences);
+                            packageAssemblies, newReferences);
                 }
                 if (newReferences.Count > 0)
                     ApplySolutionChanges(s => s.AddMetadataReferences(project.Id, newReferences));
@@ -999,7 +997,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
             {
                 var provider = GetDefaultAssembliesProvider(targetFramework);
                 var references = new List<MetadataReference>();
-                IEnumerable<MetadataReference>? checkReferences = null;
+                IEnumerable<MetadataReference>? defaultReferences = null;
                 // The minimal set is used only when running on .NET Framework. Elsewhere the
                 // cached default references for the technology are used.
                 if (minimal && Consts.IsNetFramework)
@@ -1007,14 +1005,14 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
                     var assemblies = GetDefaultAssemblies(tech, targetFramework, provider);
                     var minimals = MinimalDotNetCoreDependenciesService
                         .GetReferences(assemblies, tech).ToArray();
-                    checkReferences = GetDefaultReferences(minimals, provider,
+                    defaultReferences = GetDefaultReferences(minimals, provider,
                         targetFramework);
                 }
 
-                if (checkReferences is null)
-                    checkReferences = GetDefaultReferences(tech, targetFramework, provider);
+                if (defaultReferences is null)
+                    defaultReferences = GetDefaultReferences(tech, targetFramework, provider);
 
-                foreach (var reference in checkReferences)
+                foreach (var reference in defaultReferences)
                 {
                     // With keepExisting, references already in the project, matched by file path,
                     // are skipped. A reference that is not a PortableExecutableReference has no
@@ -1552,7 +1550,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
             // the dictionary itself. The provider is not part of the key. For a given key, the
             // provider passed on the first call decides the cached references for all later
             // callers.
-            lock (metaDataRefernces!)
+            lock (metadataReferences!)
             {
                 // Key layout is technology, framework version and language joined by dashes. With
                 // no target framework and an empty GetLanguage result, both trailing slots are
@@ -1560,11 +1558,11 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
                 // entries.
                 var key = string.Format("{0}-{1}-{2}", technology.ToString(),
                     targetFramework?.Version.ToString(), GetLanguage());
-                if (!metaDataRefernces!.TryGetValue(key, out result))
+                if (!metadataReferences!.TryGetValue(key, out result))
                 {
                     var assemblies = GetDefaultAssemblies(technology, targetFramework, provider);
                     result = GetDefaultReferences(assemblies, provider, targetFramework);
-                    metaDataRefernces[key] = result;
+                    metadataReferences[key] = result;
                 }
             }
             return result;

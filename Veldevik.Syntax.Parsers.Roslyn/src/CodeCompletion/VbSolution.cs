@@ -101,7 +101,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
             }
 
             var projectId = ProjectId.CreateNewId();
-            ProjectInfo result = ProjectInfo.Create(
+            return ProjectInfo.Create(
                 projectId,
                 VersionStamp.Default,
                 projectName,
@@ -112,8 +112,6 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
                 parseOptions: GetParserOptions(projectId),
                 isSubmission: ScriptGlobalsType != null,
                 hostObjectType: ScriptGlobalsType);
-
-            return result;
         }
 
         /// <inheritdoc/>
@@ -232,13 +230,13 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
             string[] conditionals = GetConditionals(projectId);
             var result = VisualBasicParseOptions.Default.WithKind(SourceKind)
                 .WithPreprocessorSymbols(GetPreprocessorSymbols(conditionals));
-            string? v = GetLanguageVersion(projectId);
-            if (!string.IsNullOrWhiteSpace(v))
+            string? languageVersionText = GetLanguageVersion(projectId);
+            if (!string.IsNullOrWhiteSpace(languageVersionText))
             {
-                LanguageVersion lv = Microsoft.CodeAnalysis.VisualBasic.LanguageVersion.Default;
-                if (LanguageVersionFacts.TryParse(v, ref lv))
+                LanguageVersion languageVersion = Microsoft.CodeAnalysis.VisualBasic.LanguageVersion.Default;
+                if (LanguageVersionFacts.TryParse(languageVersionText, ref languageVersion))
                 {
-                    result = result.WithLanguageVersion(lv);
+                    result = result.WithLanguageVersion(languageVersion);
                 }
             }
 
